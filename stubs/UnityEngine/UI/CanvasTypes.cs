@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: canvas-side UI types (Canvas, CanvasGroup, CanvasRenderer, text enums, UIVertex, RectOffset).
-using System.Collections.Generic;
 using UnityEngine.UI;
 
 namespace UnityEngine
@@ -86,13 +85,11 @@ namespace UnityEngine
         public bool blocksRaycasts { get; set; } = true;
     }
 
-    /// <summary>Root of a UI tree. A root screen-space canvas sizes its RectTransform to the screen
-    /// divided by scaleFactor; dirty Graphics rebuild their meshes at the end of every frame.</summary>
+    /// <summary>Root of a UI tree (render settings are state only). Canvas.ForceUpdateCanvases and the
+    /// end of every frame rebuild the meshes of dirty Graphics.</summary>
     [RequireComponent(typeof(RectTransform))]
     public sealed partial class Canvas : Behaviour
     {
-        private static readonly List<Canvas> enabledCanvases = new List<Canvas>();
-        private RenderMode mode = RenderMode.ScreenSpaceOverlay;
         private float scale = 1f;
 
         static Canvas()
@@ -100,94 +97,25 @@ namespace UnityEngine
             UIFrameUpdate.Hook();
         }
 
-        public RenderMode renderMode
-        {
-            get => mode;
-            set
-            {
-                mode = value;
-                UpdateRootRect();
-            }
-        }
-
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
 
+        /// <summary>Set by a CanvasScaler on the same object; always above 0.</summary>
         public float scaleFactor
         {
             get => scale;
-            set
-            {
-                scale = value > 0f ? value : 1f;
-                UpdateRootRect();
-            }
+            set => scale = value > 0f ? value : 1f;
         }
 
-        private bool isRootCanvas
-        {
-            get
-            {
-                Transform parent = transform.parent;
-                return parent == null || parent.GetComponentInParent<Canvas>() == null;
-            }
-        }
-
-        /// <summary>Sizes the canvases and rebuilds every dirty Graphic now.</summary>
+        /// <summary>Rebuilds every dirty Graphic now.</summary>
         public static void ForceUpdateCanvases()
         {
             UIFrameUpdate.Run();
         }
-
-        private void OnEnable()
-        {
-            if (!enabledCanvases.Contains(this))
-            {
-                enabledCanvases.Add(this);
-            }
-            UpdateRootRect();
-        }
-
-        private void OnDisable()
-        {
-            enabledCanvases.Remove(this);
-        }
-
-        internal static void UpdateAllRootRects()
-        {
-            foreach (Canvas canvas in enabledCanvases.ToArray())
-            {
-                if (canvas != null)
-                {
-                    canvas.UpdateRootRect();
-                }
-            }
-        }
-
-        private void UpdateRootRect()
-        {
-            if (mode == RenderMode.WorldSpace || !isRootCanvas)
-            {
-                return;
-            }
-
-            RectTransform rect = transform as RectTransform;
-            if (rect == null)
-            {
-                return;
-            }
-
-            float width = Screen.width;
-            float height = Screen.height;
-            rect.anchorMin = Vector2.zero;
-            rect.anchorMax = Vector2.zero;
-            rect.pivot = new Vector2(0.5f, 0.5f);
-            rect.sizeDelta = new Vector2(width / scale, height / scale);
-            rect.localScale = new Vector3(scale, scale, scale);
-            rect.position = new Vector3(width * 0.5f, height * 0.5f, 0f);
-        }
     }
 
-    /// <summary>End-of-frame UI pass: canvas sizing first, then dirty Graphic meshes.</summary>
+    /// <summary>End-of-frame UI pass: rebuilds dirty Graphic meshes.</summary>
     internal static class UIFrameUpdate
     {
         private static bool hooked;
@@ -203,7 +131,6 @@ namespace UnityEngine
 
         internal static void Run()
         {
-            Canvas.UpdateAllRootRects();
             Graphic.RebuildDirtyGraphics();
         }
     }

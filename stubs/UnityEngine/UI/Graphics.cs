@@ -53,7 +53,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_RaycastTarget = true;
         [SerializeField] private Material m_Material;
         private bool verticesDirty = true;
-        private bool materialDirty = true;
         private bool hasBuilt;
         private Rect lastBuiltRect;
 
@@ -118,9 +117,9 @@ namespace UnityEngine.UI
             verticesDirty = true;
         }
 
+        /// <summary>Nothing is rendered, so a material change needs no work.</summary>
         public virtual void SetMaterialDirty()
         {
-            materialDirty = true;
         }
 
         public Rect GetPixelAdjustedRect()
@@ -175,8 +174,7 @@ namespace UnityEngine.UI
             Rect rect = GetPixelAdjustedRect();
             if (!verticesDirty && hasBuilt && rect == lastBuiltRect)
             {
-                materialDirty = false;
-                return;
+                    return;
             }
 
             var helper = new VertexHelper();
@@ -186,7 +184,6 @@ namespace UnityEngine.UI
             lastBuiltRect = rect;
             hasBuilt = true;
             verticesDirty = false;
-            materialDirty = false;
         }
     }
 

@@ -12,8 +12,6 @@ namespace UnityEngine
     public partial class GUIContent
     {
         public static GUIContent none => new GUIContent();
-
-        public string text { get; set; } = string.Empty;
     }
 
     public partial class GUIStyleState
@@ -136,7 +134,7 @@ namespace UnityEngine
 
         private static bool WasClicked(Rect position)
         {
-            if (!enabled || !InputState.MouseButtonUp(0))
+            if (!enabled || !InputState.KeyUp(KeyCode.Mouse0))
             {
                 return false;
             }
