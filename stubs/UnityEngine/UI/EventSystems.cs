@@ -76,7 +76,11 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current
         {
-            get => systems.Count > 0 ? systems[0] : null;
+            get
+            {
+                systems.RemoveAll(system => system == null);
+                return systems.Count > 0 ? systems[0] : null;
+            }
             set
             {
                 int index = systems.IndexOf(value);

@@ -160,6 +160,7 @@ namespace UnityEngine.UI
 
         internal static void RebuildDirtyGraphics()
         {
+            enabledGraphics.RemoveAll(graphic => graphic == null);
             foreach (Graphic graphic in enabledGraphics.ToArray())
             {
                 if (graphic != null && graphic.IsActive())

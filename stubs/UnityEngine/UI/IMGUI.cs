@@ -78,6 +78,12 @@ namespace UnityEngine
 
         private static readonly Stack<ScrollView> scrollViews = new Stack<ScrollView>();
 
+        static GUI()
+        {
+            // A scroll view left open (e.g. by an exception in OnGUI) does not leak into the next frame.
+            EngineLoop.EndOfFrame += scrollViews.Clear;
+        }
+
         public static GUISkin skin { get; set; } = new GUISkin();
         public static bool enabled { get; set; } = true;
 
