@@ -48,6 +48,7 @@ namespace UnityEngine
         internal void SetParentSilently(Transform p, bool worldPositionStays)
         {
             if (p == m_Parent) return;
+            if (p != null && p.IsChildOf(this)) { Debug.LogError("A transform can't be parented to itself or to one of its children."); return; }
             Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
             SceneManagement.SceneData scene = root.gameObject.m_Scene;
             if (m_Parent != null) m_Parent.m_Children.Remove(this);

@@ -17,7 +17,7 @@ namespace SELSAREL.Utilities
             {
                 // The result includes this transform itself, hence the check below.
                 gameobjectschilds = GetComponentsInChildren<Transform>();
-                for (int i = 0; i < gameobjectschilds.Length - 1; i++)
+                for (int i = 0; i < gameobjectschilds.Length; i++)
                 {
                     if(gameobjectschilds[i] != transform) gameobjectschilds[i].transform.SetParent(Mesh.transform);
                 }
