@@ -73,12 +73,12 @@ namespace UnityEngine
     }
 
     /// <summary>Marker component that Unity puts beside every Graphic; nothing is drawn here.</summary>
-    public sealed partial class CanvasRenderer : Component
+    public partial class CanvasRenderer : Component
     {
     }
 
     /// <summary>Fades and gates a UI subtree. Selectable.IsInteractable honours interactable.</summary>
-    public sealed partial class CanvasGroup : Behaviour
+    public partial class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
@@ -88,14 +88,9 @@ namespace UnityEngine
     /// <summary>Root of a UI tree (render settings are state only). Canvas.ForceUpdateCanvases and the
     /// end of every frame rebuild the meshes of dirty Graphics.</summary>
     [RequireComponent(typeof(RectTransform))]
-    public sealed partial class Canvas : Behaviour
+    public partial class Canvas : Behaviour
     {
         private float scale = 1f;
-
-        static Canvas()
-        {
-            UIFrameUpdate.Hook();
-        }
 
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder { get; set; }
@@ -110,26 +105,6 @@ namespace UnityEngine
 
         /// <summary>Rebuilds every dirty Graphic now.</summary>
         public static void ForceUpdateCanvases()
-        {
-            UIFrameUpdate.Run();
-        }
-    }
-
-    /// <summary>End-of-frame UI pass: rebuilds dirty Graphic meshes.</summary>
-    internal static class UIFrameUpdate
-    {
-        private static bool hooked;
-
-        internal static void Hook()
-        {
-            if (!hooked)
-            {
-                hooked = true;
-                EngineLoop.EndOfFrame += Run;
-            }
-        }
-
-        internal static void Run()
         {
             Graphic.RebuildDirtyGraphics();
         }

@@ -58,7 +58,7 @@ namespace UnityEngine.UI
 
         static Graphic()
         {
-            UIFrameUpdate.Hook();
+            EngineLoop.EndOfFrame += RebuildDirtyGraphics;
         }
 
         public virtual Color color
