@@ -1,6 +1,7 @@
 using SELSAREL.UI;
 using SELSAREL.Utilities;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -22,6 +23,24 @@ namespace Example
             new GameObject("Auto Disable").AddComponent<AutoDisable>().SecondsToDisable = 2f;
             new GameObject("Quit Application").AddComponent<QuitApplication>();
             CreateObject("Level Transition", new Vector3(10f, 0f, 0f), 1f, true).AddComponent<SimpleLevelTransition>();
+
+            Canvas hud = CreateCanvas("HUD");
+            AddUI<UICircularArcGraphic>("Timer Arc", hud.transform, new Vector2(200f, 200f));
+            AddUI<UITacticalTimerDecorationGraphic>("Timer Ticks", hud.transform, new Vector2(200f, 200f));
+        }
+
+        public static Canvas CreateCanvas(string name)
+        {
+            var canvasObject = new GameObject(name, typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
+            return canvasObject.GetComponent<Canvas>();
+        }
+
+        public static T AddUI<T>(string name, Transform parent, Vector2 size) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            ((RectTransform)go.transform).sizeDelta = size;
+            return go.AddComponent<T>();
         }
     }
 }

@@ -1,4 +1,5 @@
 using SELSAREL.UI;
+using UnityEngine.UI;
 using SELSAREL.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -98,6 +99,45 @@ namespace Tests
             Seconds(2f);
             Assert.Equal(0, mesh.transform.childCount);
             Assert.Equal(3, mesh.Mesh.transform.childCount);
+        }
+    }
+}
+
+namespace Tests
+{
+    public class GraphicTests : SceneTest
+    {
+        [Fact]
+        public void ArcRebuildsItsRingWhenItsPropertiesChange()
+        {
+            Start();
+            var arc = Find<UICircularArcGraphic>();
+            // 240 segments over 300 degrees: 200 segments, 201 rows of 4 vertices, 3 bands of 2 triangles each.
+            Assert.Equal(201 * 4, arc.LastMeshVertices.Length);
+            Assert.Equal(200 * 3 * 6, arc.LastMeshIndices.Length);
+
+            arc.FillAmount = 0.5f;
+            Frames();
+            Assert.Equal(101 * 4, arc.LastMeshVertices.Length);
+
+            arc.FillAmount = 0f;
+            Frames();
+            Assert.Empty(arc.LastMeshVertices);
+        }
+
+        [Fact]
+        public void TickMarksRebuildWithTheirCountAndMarker()
+        {
+            Start();
+            var ticks = Find<UITacticalTimerDecorationGraphic>();
+            Assert.Equal(52 * 4 + 3, ticks.LastMeshVertices.Length);
+
+            ticks.TickCount = 5;
+            ticks.TopMarkerSize = 0f;
+            Frames();
+            Assert.Equal(12, ticks.TickCount);
+            Assert.Equal(12 * 4, ticks.LastMeshVertices.Length);
+            Assert.Equal(12 * 6, ticks.LastMeshIndices.Length);
         }
     }
 }

@@ -65,6 +65,13 @@ namespace UnityEngine
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
+        public void SetAsLastSibling()
+        {
+            if (m_Parent == null) return;
+            m_Parent.m_Children.Remove(this);
+            m_Parent.m_Children.Add(this);
+        }
+
         public Transform Find(string n)
         {
             Transform t = this;
@@ -141,13 +148,14 @@ namespace UnityEngine
             return new Vector2(Screen.width, Screen.height);
         }
 
-        bool IsRootCanvas => !(parent is RectTransform) && gameObject.m_Components.Any(c => c.GetType().Name == "Canvas");
+        Canvas RootCanvas => parent is RectTransform ? null : gameObject.GetComponent<Canvas>();
 
         public Rect rect
         {
             get
             {
-                Vector2 size = IsRootCanvas ? new Vector2(Screen.width, Screen.height)
+                Canvas canvas = RootCanvas;
+                Vector2 size = canvas != null ? new Vector2(Screen.width, Screen.height) / Mathf.Max(canvas.scaleFactor, 1e-4f)
                     : ParentSize() * (m_AnchorMax - m_AnchorMin) + m_SizeDelta;
                 return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
             }
