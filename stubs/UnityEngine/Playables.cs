@@ -236,6 +236,11 @@ namespace UnityEngine.Animations
             return new AnimationPlayableOutput { target = target };
         }
 
+        public Animator GetTarget()
+        {
+            return target;
+        }
+
         public void SetSourcePlayable<V>(V playable) where V : struct, IPlayable
         {
             source = playable.State;
