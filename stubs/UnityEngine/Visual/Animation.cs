@@ -35,6 +35,9 @@ namespace UnityEngine
 
     public partial class AnimationClip : Object
     {
+        /// <summary>Duration in seconds; set by whoever makes the clip.</summary>
+        public float length { get; set; }
+
         /// <summary>Poses the object as the clip does at the given time; a clip here has no curves, so nothing changes.</summary>
         public void SampleAnimation(GameObject go, float time)
         {

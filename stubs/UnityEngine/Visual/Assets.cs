@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: state of the visual asset types (Shader, Material, Mesh, Texture2D, Font) and Resources.
+// Stand-in for the Unity engine: state of the visual asset types (Shader, Material, Mesh, Texture2D) and Resources.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -210,6 +210,9 @@ namespace UnityEngine
     {
         private Color[] pixels;
 
+        public int width { get; private set; }
+        public int height { get; private set; }
+
         public Texture2D(int width, int height)
         {
             this.width = width;
@@ -234,20 +237,6 @@ namespace UnityEngine
 
         public void Apply()
         {
-        }
-    }
-
-    public partial class Font : Object
-    {
-        /// <summary>A font named after the first requested OS font; no font file is read.</summary>
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size)
-        {
-            return new Font { name = fontname ?? "" };
-        }
-
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size)
-        {
-            return CreateDynamicFontFromOSFont(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "", size);
         }
     }
 

@@ -5,6 +5,8 @@ namespace UnityEngine
 {
     public partial class AudioClip : Object
     {
+        /// <summary>Duration in seconds; set by whoever makes the clip.</summary>
+        public float length { get; set; }
     }
 
     public partial class AudioSource : Behaviour
@@ -37,6 +39,11 @@ namespace UnityEngine
             {
                 Play();
             }
+        }
+
+        private void OnDisable()
+        {
+            Stop();
         }
 
         /// <summary>Starts clip from the beginning; a disabled source or one without a clip plays nothing.</summary>

@@ -168,6 +168,53 @@ namespace UnityEngine
         }
     }
 
+    public enum PrimitiveType
+    {
+        Sphere,
+        Capsule,
+        Cylinder,
+        Cube,
+        Plane,
+        Quad
+    }
+
+    public partial class GameObject
+    {
+        /// <summary>
+        /// A new object named after the shape, with a MeshFilter holding a mesh of the shape's size,
+        /// a MeshRenderer with a default material, and for a sphere a SphereCollider.
+        /// </summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject primitive = new GameObject(type.ToString());
+            Vector3 size;
+            switch (type)
+            {
+                case PrimitiveType.Plane:
+                    size = new Vector3(10f, 0f, 10f);
+                    break;
+                case PrimitiveType.Quad:
+                    size = new Vector3(1f, 1f, 0f);
+                    break;
+                case PrimitiveType.Capsule:
+                case PrimitiveType.Cylinder:
+                    size = new Vector3(1f, 2f, 1f);
+                    break;
+                default:
+                    size = Vector3.one;
+                    break;
+            }
+            Mesh mesh = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
+            primitive.AddComponent<MeshFilter>().sharedMesh = mesh;
+            primitive.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
+            if (type == PrimitiveType.Sphere)
+            {
+                primitive.AddComponent<SphereCollider>();
+            }
+            return primitive;
+        }
+    }
+
     /// <summary>Editor drawing helpers; calls keep the colour and draw nothing.</summary>
     public static partial class Gizmos
     {
