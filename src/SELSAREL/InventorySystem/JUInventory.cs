@@ -1,3 +1,4 @@
+using SELSAREL;
 using System.Collections.Generic;
 using SELSAREL.ItemSystem;
 using UnityEngine;
@@ -115,6 +116,11 @@ namespace SELSAREL.InventorySystem
                     if (holdable.Owner == null)
                     {
                         holdable.Owner = gameObject;
+                    }
+
+                    if (holdable.TPSControllerUser == null)
+                    {
+                        holdable.TPSControllerUser = GetComponent<JUCharacterController>();
                     }
                 }
 
@@ -254,6 +260,11 @@ namespace SELSAREL.InventorySystem
         /// </summary>
         private void PickUpItem(JUItem worldItem)
         {
+            if (worldItem is JUDroppedPickup pickup)
+            {
+                pickup.TryCollect(this);
+                return;
+            }
 
             JUItem owned = null;
             foreach (JUItem item in AllItems)

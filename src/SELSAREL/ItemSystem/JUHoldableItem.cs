@@ -1,3 +1,4 @@
+using SELSAREL;
 using UnityEngine;
 
 namespace SELSAREL.ItemSystem
@@ -10,5 +11,6 @@ namespace SELSAREL.ItemSystem
         [Header("Holdable")]
         public bool IsLeftHandItem;
         public GameObject Owner;
+        public JUCharacterController TPSControllerUser;
     }
 }

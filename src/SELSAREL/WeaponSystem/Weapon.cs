@@ -27,7 +27,7 @@ namespace SELSAREL.WeaponSystem
                 return;
             }
 
-            if (InfiniteAmmo)
+            if (InfiniteAmmo || JUSceneAmmoRule.ShouldUseInfiniteReserveAmmo(this))
             {
                 BulletsAmounts = BulletsPerMagazine;
                 return;

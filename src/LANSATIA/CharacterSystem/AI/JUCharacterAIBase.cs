@@ -1,3 +1,4 @@
+using SELSAREL;
 using UnityEngine;
 
 namespace LANSATIA.CharacterSystem.AI
@@ -9,5 +10,14 @@ namespace LANSATIA.CharacterSystem.AI
     {
         [Header("AI")]
         public bool MoveEnabled = true;
+        public JUCharacterController Character;
+
+        protected virtual void Awake()
+        {
+            if (Character == null)
+            {
+                Character = GetComponent<JUCharacterController>();
+            }
+        }
     }
 }

@@ -33,6 +33,12 @@ namespace SELSAREL.InventorySystem.UI
             item.ItemQuantity = 0;
             Inventory.RefreshInBodyItemVisibility();
 
+            GameObject dropped = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            dropped.name = "Dropped " + item.ItemName;
+            dropped.transform.position = Inventory.transform.position + Inventory.transform.forward;
+            dropped.transform.localScale = Vector3.one * 0.25f;
+            JUDroppedPickup pickup = dropped.AddComponent<JUDroppedPickup>();
+            pickup.Configure(JUDroppedPickup.PickupRewardType.InventoryItem, item.ItemName, item, quantity, false);
             ItemIDToDraw = -1;
         }
 

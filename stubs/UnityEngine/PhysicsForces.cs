@@ -1,0 +1,38 @@
+// Stand-in for the Unity engine: Rigidbody forces and collision detection mode (state only), UnityException.
+namespace UnityEngine
+{
+    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+
+    public partial class Rigidbody
+    {
+        public float mass { get; set; } = 1f;
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
+
+        /// <summary>An impulse or velocity change alters velocity at once; nothing moves the body.</summary>
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (isKinematic)
+            {
+                return;
+            }
+
+            switch (mode)
+            {
+                case ForceMode.Impulse:
+                    velocity += force / Mathf.Max(0.0001f, mass);
+                    break;
+                case ForceMode.VelocityChange:
+                    velocity += force;
+                    break;
+            }
+        }
+    }
+
+    public class UnityException : System.Exception
+    {
+        public UnityException() { }
+        public UnityException(string message) : base(message) { }
+    }
+}
