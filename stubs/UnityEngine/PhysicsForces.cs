@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Rigidbody forces and collision detection mode (state only), UnityException.
+// Stand-in for the Unity engine: Rigidbody forces and collision detection mode (state only),
+// Collider.ClosestPoint on the collider's bounds, UnityException.
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
@@ -27,6 +28,15 @@ namespace UnityEngine
                     velocity += force;
                     break;
             }
+        }
+    }
+
+    public partial class Collider
+    {
+        /// <summary>The point of the collider's bounds nearest to the position.</summary>
+        public Vector3 ClosestPoint(Vector3 position)
+        {
+            return bounds.ClosestPoint(position);
         }
     }
 
