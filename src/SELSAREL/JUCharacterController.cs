@@ -29,6 +29,8 @@ namespace SELSAREL
         public bool FiringModeIK;
         public bool InverseKinematics = true;
 
+        public Animator anim;
+
         private JUHealth characterHealth;
         private float horizontalInput;
         private float verticalInput;
@@ -59,6 +61,14 @@ namespace SELSAREL
         }
 
         private bool LocomotionAllowed => CanMove && !DisableAllMove;
+
+        private void Awake()
+        {
+            if (anim == null)
+            {
+                anim = GetComponentInChildren<Animator>();
+            }
+        }
 
         private void Update()
         {

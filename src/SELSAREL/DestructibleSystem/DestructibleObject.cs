@@ -68,6 +68,11 @@ namespace SELSAREL.DestructibleSystem
                 Instantiate(FracturedObject, transform.position + PositionOffset, transform.rotation);
             }
 
+            if (FractureSound != null)
+            {
+                AudioSource.PlayClipAtPoint(FractureSound, transform.position, FractureSoundVolume);
+            }
+
             Destroy(gameObject);
         }
     }

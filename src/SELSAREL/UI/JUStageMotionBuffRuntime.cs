@@ -91,7 +91,7 @@ namespace SELSAREL.UI
             activeType = type;
             // Gun damage is read through the static multiplier and needs no health component; the
             // other types fail and leave nothing assigned.
-            if (activeType != JUStageMotionCountdownSettings.RewardBuffType.GunDamage && !HasValidHealth())
+            if (activeType != JUStageMotionCountdownSettings.RewardBuffType.GunDamageUp && !HasValidHealth())
             {
                 player = null;
                 activeHealth = null;
@@ -131,7 +131,7 @@ namespace SELSAREL.UI
         {
             if (activeInstance == null ||
                 !activeInstance.HasActiveBuff ||
-                activeInstance.activeType != JUStageMotionCountdownSettings.RewardBuffType.GunDamage ||
+                activeInstance.activeType != JUStageMotionCountdownSettings.RewardBuffType.GunDamageUp ||
                 !activeInstance.IsPlayerOwner(damageOwner))
             {
                 return 1f;
