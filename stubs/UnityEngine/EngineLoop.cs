@@ -260,10 +260,13 @@ namespace UnityEngine
         public static bool EchoLog { get; set; } = true;
         public static string PlayerPrefsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json");
 
+        /// <summary>Adds the scene; registering a name again replaces its builder in place, so the
+        /// first registered scene stays the one Start loads.</summary>
         public static void RegisterScene(string name, Action build)
         {
-            s_Scenes.RemoveAll(s => s.name == name);
-            s_Scenes.Add((name, build));
+            int index = s_Scenes.FindIndex(s => s.name == name);
+            if (index >= 0) s_Scenes[index] = (name, build);
+            else s_Scenes.Add((name, build));
         }
 
         /// <summary>Runs the [RuntimeInitializeOnLoadMethod] methods and loads the first registered scene.</summary>
