@@ -37,6 +37,89 @@ namespace LANSATIA.CharacterSystem.AI
 
         private float nextViewRefresh;
 
+        private void Update()
+        {
+            if (FieldOfView.Enabled && Time.time >= nextViewRefresh)
+            {
+                nextViewRefresh = Time.time + FieldOfView.RefreshRate;
+                Collider seen = LookForTarget();
+                if (seen)
+                {
+                    CurrentTarget = seen;
+                }
+            }
+
+            if (OverrideTarget)
+            {
+                CurrentTarget = OverrideTarget;
+            }
+
+            if (!CurrentTarget || !CurrentTarget.gameObject.activeInHierarchy)
+            {
+                CurrentTarget = null;
+                CurrentState = ZombieState.Idle;
+                return;
+            }
+
+            Vector3 toTarget = CurrentTarget.transform.position - transform.position;
+            toTarget.y = 0f;
+            if (toTarget.magnitude <= AttackDistance)
+            {
+                CurrentState = ZombieState.Attacking;
+                return;
+            }
+
+            CurrentState = ZombieState.Chasing;
+            if (!MoveEnabled)
+            {
+                return;
+            }
+
+            // The character walks when there is one; a bare zombie slides at MoveSpeed.
+            Vector3 direction = toTarget.normalized;
+            if (Character)
+            {
+                Character._Move(direction.x, direction.z, false);
+            }
+            else
+            {
+                transform.position += direction * MoveSpeed * Time.deltaTime;
+            }
+        }
+
+        /// <summary>
+        /// The nearest object with one of the target tags within Distance and within Angle degrees
+        /// of the zombie's forward direction.
+        /// </summary>
+        private Collider LookForTarget()
+        {
+            Collider nearest = null;
+            float nearestDistance = float.MaxValue;
+            foreach (string tag in FieldOfView.TargetTags)
+            {
+                foreach (GameObject candidate in GameObject.FindGameObjectsWithTag(tag))
+                {
+                    Collider candidateCollider = candidate.GetComponent<Collider>();
+                    Vector3 toCandidate = candidate.transform.position - transform.position;
+                    float distance = toCandidate.magnitude;
+                    if (candidateCollider == null || distance > FieldOfView.Distance || distance >= nearestDistance)
+                    {
+                        continue;
+                    }
+
+                    if (distance > 0.001f && (float)Math.Acos(Mathf.Clamp(Vector3.Dot(transform.forward, toCandidate / distance), -1f, 1f)) * Mathf.Rad2Deg > FieldOfView.Angle)
+                    {
+                        continue;
+                    }
+
+                    nearest = candidateCollider;
+                    nearestDistance = distance;
+                }
+            }
+
+            return nearest;
+        }
+
         /// <summary>
         /// Takes the target at once; with attackImmediately the zombie attacks without chasing
         /// first.
