@@ -1,3 +1,5 @@
+using CombatGirlsCharacterPack;
+using SELSAREL.Tutorial;
 using SELSAREL.UI;
 using SELSAREL.Utilities;
 using UnityEngine;
@@ -27,6 +29,18 @@ namespace Example
             Canvas hud = CreateCanvas("HUD");
             AddUI<UICircularArcGraphic>("Timer Arc", hud.transform, new Vector2(200f, 200f));
             AddUI<UITacticalTimerDecorationGraphic>("Timer Ticks", hud.transform, new Vector2(200f, 200f));
+
+            var feedback = new GameObject("Button Audio Feedback").AddComponent<JUUIButtonAudioFeedback>();
+            Inspector.Set(feedback, "clickSound", new AudioClip { name = "UI Click", length = 0.2f });
+            Inspector.Set(feedback, "hoverSound", new AudioClip { name = "UI Hover", length = 0.1f });
+            AddUI<Image>("Menu Button", hud.transform, new Vector2(160f, 40f)).gameObject.AddComponent<Button>();
+
+            Toggle rootMotion = AddUI<Image>("Root Motion Toggle", hud.transform, new Vector2(40f, 40f)).gameObject.AddComponent<Toggle>();
+            var character = new GameObject("Animated Character");
+            character.AddComponent<Animator>();
+            character.AddComponent<AnimatorControl>().rootMotionToggle = rootMotion;
+
+            CreateObject("Tutorial Zone", new Vector3(0f, 0f, 6f), 1f, true).AddComponent<TutorialTextTrigger>();
         }
 
         public static Canvas CreateCanvas(string name)

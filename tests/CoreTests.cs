@@ -141,3 +141,96 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class InterfaceTests : SceneTest
+    {
+        [Fact]
+        public void TutorialZoneShowsItsMessageToThePlayerOnly()
+        {
+            Start();
+            var zone = Find<SELSAREL.Tutorial.TutorialTextTrigger>();
+            var root = Example.Inspector.Get<GameObject>(zone, "generatedRoot");
+            var group = Example.Inspector.Get<CanvasGroup>(zone, "canvasGroup");
+            Assert.False(root.activeSelf);
+            Assert.NotNull(root.GetComponentInParent<Canvas>());
+
+            GameObject crate = Example.Scenes.CreateObject("Crate", zone.transform.position);
+            crate.AddComponent<Rigidbody>();
+            Frames(3);
+            Assert.False(root.activeSelf);
+            Object.Destroy(crate);
+
+            Player.transform.position = zone.transform.position;
+            Frames(2);
+            Assert.True(root.activeSelf);
+            Assert.InRange(group.alpha, 0.01f, 0.99f);
+            Seconds(0.3f);
+            Assert.Equal(1f, group.alpha);
+            Assert.StartsWith("「人類は", Example.Inspector.Get<Text>(zone, "messageText").text);
+
+            Player.transform.position = new Vector3(0f, 0f, 20f);
+            Seconds(0.5f);
+            Assert.False(root.activeSelf);
+        }
+
+        [Fact]
+        public void TutorialShowOnlyOnceKeepsItHiddenOnReturn()
+        {
+            Start();
+            var zone = Find<SELSAREL.Tutorial.TutorialTextTrigger>();
+            var root = Example.Inspector.Get<GameObject>(zone, "generatedRoot");
+            Example.Inspector.Get<SELSAREL.Tutorial.TutorialTextTrigger.MessageSettings>(zone, "message").ShowOnlyOnce = true;
+            for (int visit = 0; visit < 2; visit++)
+            {
+                Player.transform.position = zone.transform.position;
+                Seconds(0.5f);
+                Assert.Equal(visit == 0, root.activeSelf);
+                Player.transform.position = new Vector3(0f, 0f, 20f);
+                Seconds(0.5f);
+            }
+        }
+
+        [Fact]
+        public void ButtonsPlayClickAndHoverSoundsAndGetTheShadow()
+        {
+            Start();
+            var source = Find<JUUIButtonAudioFeedback>().GetComponent<AudioSource>();
+            GameObject button = GameObject.Find("Menu Button");
+            Assert.True(EngineHost.Click(button));
+            EngineHost.PointerEnter(button);
+            Assert.Equal(new[] { "UI Click", "UI Hover" }, source.PlayedClips.ConvertAll(c => c.name));
+            Assert.NotNull(button.GetComponent<LeTai.TrueShadow.TrueShadowInteractionAnimation>());
+
+            button.GetComponent<Button>().interactable = false;
+            EngineHost.PointerEnter(button);
+            Assert.Equal(2, source.PlayedClips.Count);
+        }
+
+        [Fact]
+        public void ButtonsAddedLaterAreFoundByTheRefresh()
+        {
+            Start();
+            var source = Find<JUUIButtonAudioFeedback>().GetComponent<AudioSource>();
+            Button late = Example.Scenes.AddUI<Image>("Late Button", Find<Canvas>().transform, new Vector2(80f, 30f)).gameObject.AddComponent<Button>();
+            late.onClick.Invoke();
+            Assert.Empty(source.PlayedClips);
+            Seconds(0.6f);
+            late.onClick.Invoke();
+            Assert.Single(source.PlayedClips);
+        }
+
+        [Fact]
+        public void RootMotionToggleSwitchesTheAnimator()
+        {
+            Start();
+            var animator = Find<CombatGirlsCharacterPack.AnimatorControl>().GetComponent<Animator>();
+            Toggle toggle = GameObject.Find("Root Motion Toggle").GetComponent<Toggle>();
+            toggle.isOn = false;
+            Assert.False(animator.applyRootMotion);
+            toggle.isOn = true;
+            Assert.True(animator.applyRootMotion);
+        }
+    }
+}
