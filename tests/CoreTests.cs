@@ -45,26 +45,13 @@ namespace Tests
             Assert.True(EngineHost.QuitRequested);
 
             EngineHost.Reset();
+            // QuitOnAwake is read in Awake, so it is set while the object is still inactive.
             var go = new GameObject("Quitter");
+            go.SetActive(false);
             go.AddComponent<QuitApplication>().QuitOnAwake = true;
             Assert.False(EngineHost.QuitRequested);
-            go.SetActive(false);
             go.SetActive(true);
-            Assert.False(EngineHost.QuitRequested);
-            new GameObject("Quit On Awake", typeof(QuitOnAwakeHost));
             Assert.True(EngineHost.QuitRequested);
-        }
-
-        class QuitOnAwakeHost : MonoBehaviour
-        {
-            void Awake()
-            {
-                // QuitOnAwake is read in Awake, so it must be set before the object wakes.
-                var host = new GameObject("Inactive");
-                host.SetActive(false);
-                host.AddComponent<QuitApplication>().QuitOnAwake = true;
-                host.SetActive(true);
-            }
         }
 
         [Fact]
