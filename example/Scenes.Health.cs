@@ -1,5 +1,7 @@
 using LANSATIA;
 using SELSAREL;
+using SELSAREL.DestructibleSystem;
+using SELSAREL.UI;
 using SELSAREL.Utilities;
 using SELSAREL.WeaponSystem;
 using UnityEngine;
@@ -17,9 +19,16 @@ namespace Example
             player.AddComponent<JURollDamageReduction>();
         }
 
-        /// <summary>An explosive barrel whose grenade gives the explosion.</summary>
+        /// <summary>A practice target that breaks into pieces and comes back, an explosive barrel
+        /// whose grenade gives the explosion, and the runtime of the stage reward buffs.</summary>
         static partial void AddHealthParts(GameObject player)
         {
+            GameObject target = CreateObject("Shooting Target", new Vector3(4f, 0f, 4f));
+            target.AddComponent<MeshRenderer>();
+            target.AddComponent<JUHealth>();
+            target.AddComponent<DestructibleObject>().FracturedObject = EngineHost.CreatePrefab("Target Pieces");
+            target.AddComponent<JUShootingTargetHealth>();
+
             GameObject explosion = EngineHost.CreatePrefab("Explosion");
 
             GameObject barrel = CreateObject("Explosive Barrel", new Vector3(-4f, 0f, 4f));
@@ -29,6 +38,8 @@ namespace Example
             var explosive = barrel.AddComponent<JUShootExplosiveObject>();
             explosive.SetMaxHealth(30f);
             explosive.SetHealth(30f);
+
+            new GameObject("Stage Motion Buff Runtime").AddComponent<JUStageMotionBuffRuntime>();
         }
     }
 }

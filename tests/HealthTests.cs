@@ -1,8 +1,11 @@
 using LANSATIA;
 using SELSAREL;
+using SELSAREL.UI;
 using SELSAREL.Utilities;
 using SELSAREL.WeaponSystem;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -170,6 +173,110 @@ namespace Tests
             Assert.False(character.DisableAllMove);
             Seconds(1.1f);
             Assert.True(character.CanMove);
+        }
+        static Image TargetFill(JUShootingTargetHealth target) =>
+            target.transform.Find("Shooting Target HP Bar/Fill").GetComponent<Image>();
+
+        [Fact]
+        public void ShootingTargetBarFallsAndRefillsAfterTheRecoveryDelay()
+        {
+            Start();
+            var target = Find<JUShootingTargetHealth>();
+            var health = target.GetComponent<JUHealth>();
+            Shoot(target.transform.position, 40f, Player);
+            Frames(1);
+            Assert.Equal(60f, health.Health);
+            Assert.Equal(0.6f, TargetFill(target).fillAmount, 3);
+            Assert.True(target != null);
+
+            Seconds(2.9f);
+            Assert.Equal(60f, health.Health);
+            Seconds(0.2f);
+            Assert.Equal(100f, health.Health);
+            Assert.Equal(1f, TargetFill(target).fillAmount, 3);
+        }
+
+        [Fact]
+        public void KilledShootingTargetBreaksAndRespawnsWithFullHealth()
+        {
+            Start();
+            var target = Find<JUShootingTargetHealth>();
+            var health = target.GetComponent<JUHealth>();
+            target.transform.position += Vector3.up;
+            Assert.True(health.DoDamage(100f).WasKilled);
+            Seconds(0.1f);
+            Assert.NotNull(GameObject.Find("Target Pieces(Clone)"));
+            Assert.False(target.GetComponent<Renderer>().enabled);
+            Assert.False(target.GetComponent<Collider>().enabled);
+
+            Seconds(3f);
+            Assert.True(target != null);
+            Assert.Null(GameObject.Find("Target Pieces(Clone)"));
+            Assert.True(target.GetComponent<Renderer>().enabled);
+            Assert.Equal(new Vector3(4f, 0f, 4f), target.transform.position);
+            Assert.False(health.IsDead);
+            Assert.Equal(100f, health.Health);
+            Assert.Equal(1f, TargetFill(target).fillAmount, 3);
+        }
+
+        [Fact]
+        public void ShootingTargetStaysOffOutsideItsScene()
+        {
+            Start();
+            SceneManager.LoadScene("Hub");
+            Frames(2);
+            var target = Find<JUShootingTargetHealth>();
+            Assert.False(target.enabled);
+            Assert.Null(target.transform.Find("Shooting Target HP Bar"));
+        }
+
+        [Fact]
+        public void DamageReductionBuffScalesIncomingDamage()
+        {
+            Start();
+            var buffs = Find<JUStageMotionBuffRuntime>();
+            var health = Player.GetComponent<JUHealth>();
+            Assert.True(buffs.ApplyBuff(Player.GetComponent<JUCharacterController>(), JUStageMotionCountdownSettings.RewardBuffType.DamageReduction, 40f, 0.5f));
+            Assert.Equal(30f, health.DoDamage(50f).RealDamage, 3);
+
+            buffs.ClearActiveBuff();
+            Assert.Equal(50f, health.DoDamage(50f).RealDamage);
+        }
+
+        [Fact]
+        public void AutoRecoveryBuffHealsPerSecondUpToTheMaximum()
+        {
+            Start();
+            var buffs = Find<JUStageMotionBuffRuntime>();
+            var health = Player.GetComponent<JUHealth>();
+            health.DoDamage(30f);
+            Assert.True(buffs.ApplyBuff(Player.GetComponent<JUCharacterController>(), JUStageMotionCountdownSettings.RewardBuffType.AutoRecovery, 10f, 0.5f));
+            Seconds(1.01f);
+            Assert.Equal(80f, health.Health);
+            Seconds(5f);
+            Assert.Equal(100f, health.Health);
+        }
+
+        [Fact]
+        public void GunDamageBuffRaisesOnlyThePlayersBullets()
+        {
+            Start();
+            var buffs = Find<JUStageMotionBuffRuntime>();
+            var barrel = Find<JUShootExplosiveObject>();
+            var stranger = new GameObject("Stranger");
+            Assert.False(buffs.ApplyBuff(null, JUStageMotionCountdownSettings.RewardBuffType.GunDamageUp, 25f, 0.5f));
+            Assert.False(buffs.HasActiveBuff);
+
+            Assert.True(buffs.ApplyBuff(Player.GetComponent<JUCharacterController>(), JUStageMotionCountdownSettings.RewardBuffType.GunDamageUp, 25f, 0.5f));
+            Assert.Equal(1.25f, JUStageMotionBuffRuntime.GetGunDamageMultiplier(Player));
+            Assert.Equal(1f, JUStageMotionBuffRuntime.GetGunDamageMultiplier(stranger));
+
+            Shoot(barrel.transform.position, 20f, Player);
+            Frames(1);
+            Assert.Equal(5f, barrel.Health);
+            Shoot(barrel.transform.position, 4f, stranger);
+            Frames(1);
+            Assert.Equal(1f, barrel.Health);
         }
     }
 }

@@ -1,4 +1,5 @@
 using LANSATIA;
+using SELSAREL.UI;
 using UnityEngine;
 
 namespace SELSAREL.WeaponSystem
@@ -64,7 +65,8 @@ namespace SELSAREL.WeaponSystem
             {
                 health.DoDamage(new IHealth.DamageInfo
                 {
-                    Damage = Damage,
+                    // A gun damage reward buff on the shooter raises the damage.
+                    Damage = Damage * JUStageMotionBuffRuntime.GetGunDamageMultiplier(Owner),
                     HitPosition = transform.position,
                     HitDirection = transform.forward,
                     HitOriginPosition = Owner != null ? Owner.transform.position : transform.position,
