@@ -169,6 +169,13 @@ namespace Tests
             Frames(1);
             Assert.True(Player.transform.position.z > z);
 
+            var menu = new GameObject("Menu");
+            JUBlockingUIState.SetOpen(menu, true);
+            z = Player.transform.position.z;
+            Frames(2);
+            Assert.Equal(z, Player.transform.position.z);
+            JUBlockingUIState.SetOpen(menu, false);
+
             character.DisableLocomotion(1f, false);
             Assert.False(character.DisableAllMove);
             Seconds(1.1f);

@@ -72,9 +72,17 @@ namespace SELSAREL
 
         private void Update()
         {
-            if (UseDefaultControllerInput && !JUBlockingUIState.IsAnyOpen)
+            if (UseDefaultControllerInput)
             {
-                ReadDefaultInput();
+                // An open menu or dialog takes the keys, so the character stands still.
+                if (JUBlockingUIState.IsAnyOpen)
+                {
+                    SetMoveInput(0f, 0f, 0f);
+                }
+                else
+                {
+                    ReadDefaultInput();
+                }
             }
 
             if (IsRolling)
