@@ -27,7 +27,7 @@ namespace Example
             target.AddComponent<MeshRenderer>();
             target.AddComponent<JUHealth>();
             target.AddComponent<DestructibleObject>().FracturedObject = EngineHost.CreatePrefab("Target Pieces");
-            target.AddComponent<JUShootingTargetHealth>();
+            Inspector.Set(target.AddComponent<JUShootingTargetHealth>(), "showDamageNumber", true);
 
             GameObject explosion = EngineHost.CreatePrefab("Explosion");
 
@@ -36,8 +36,8 @@ namespace Example
             granade.transform.SetParent(barrel.transform, false);
             granade.AddComponent<Granade>().ExplosionPrefab = explosion;
             var explosive = barrel.AddComponent<JUShootExplosiveObject>();
-            explosive.SetMaxHealth(30f);
-            explosive.SetHealth(30f);
+            Inspector.Set(explosive, "_maxHealth", 30f);
+            Inspector.Set(explosive, "_health", 30f);
 
             new GameObject("Stage Motion Buff Runtime").AddComponent<JUStageMotionBuffRuntime>();
         }

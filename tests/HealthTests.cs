@@ -1,5 +1,6 @@
 using LANSATIA;
 using SELSAREL;
+using SELSAREL.FX;
 using SELSAREL.UI;
 using SELSAREL.Utilities;
 using SELSAREL.WeaponSystem;
@@ -195,6 +196,7 @@ namespace Tests
             Assert.Equal(60f, health.Health);
             Assert.Equal(0.6f, TargetFill(target).fillAmount, 3);
             Assert.True(target != null);
+            Assert.Equal(40f, Find<HitMarkerEffect>().Damage);
 
             Seconds(2.9f);
             Assert.Equal(60f, health.Health);
@@ -224,6 +226,18 @@ namespace Tests
             Assert.False(health.IsDead);
             Assert.Equal(100f, health.Health);
             Assert.Equal(1f, TargetFill(target).fillAmount, 3);
+        }
+
+        [Fact]
+        public void KilledShootingTargetWithoutRespawnIsReplacedByItsPieces()
+        {
+            Start();
+            var target = Find<JUShootingTargetHealth>();
+            Example.Inspector.Set(target, "respawnAfterDestruction", false);
+            target.GetComponent<JUHealth>().Kill();
+            Seconds(0.1f);
+            Assert.True(target == null);
+            Assert.NotNull(GameObject.Find("Target Pieces(Clone)"));
         }
 
         [Fact]
