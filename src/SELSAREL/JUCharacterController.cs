@@ -168,7 +168,7 @@ namespace SELSAREL
 
         /// <summary>
         /// Stops locomotion: CanMove goes off and, when disableAllMove is set, DisableAllMove goes
-        /// on. A duration above 0 switches it back on after that many seconds; 0 waits for
+        /// on, and a roll stops. A duration above 0 switches it back on after that many seconds; 0 waits for
         /// enableMove.
         /// </summary>
         public void DisableLocomotion(float duration, bool disableAllMove)
@@ -180,6 +180,7 @@ namespace SELSAREL
             }
 
             SetMoveInput(0f, 0f, 0f);
+            IsRolling = false;
             CancelInvoke(nameof(enableMove));
             if (duration > 0f)
             {
