@@ -167,9 +167,9 @@ namespace SELSAREL
         }
 
         /// <summary>
-        /// Stops locomotion: CanMove goes off and, when disableAllMove is set, DisableAllMove goes
-        /// on, and a roll stops. A duration above 0 switches it back on after that many seconds; 0 waits for
-        /// enableMove.
+        /// Stops locomotion: CanMove goes off, DisableAllMove goes on when disableAllMove is set,
+        /// and a roll stops. A duration above 0 switches it back on after that many seconds; 0
+        /// waits for enableMove.
         /// </summary>
         public void DisableLocomotion(float duration, bool disableAllMove)
         {
