@@ -1,4 +1,3 @@
-using SELSAREL;
 using System.Collections.Generic;
 using SELSAREL.ItemSystem;
 using UnityEngine;
