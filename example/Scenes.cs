@@ -12,6 +12,7 @@ namespace Example
         {
             EngineHost.RegisterScene("SampleScene", BuildSampleScene);
             EngineHost.RegisterScene("Hub", BuildSampleScene);
+            RegisterStageScene();
             RegisterMoreScenes();
         }
 

@@ -206,10 +206,13 @@ namespace SELSAREL
         }
 
         /// <summary>
-        /// Equips the item with this switch ID in the right or left hand.
+        /// Equips the item with this switch ID in the right or left hand, through the character's
+        /// inventory.
         /// </summary>
         public void SwitchToItem(int itemSwitchID, bool rightHand)
         {
+            InventorySystem.JUInventory inventory = GetComponent<InventorySystem.JUInventory>();
+            if (inventory != null) inventory.SwitchToItem(itemSwitchID, rightHand);
         }
     }
 }
