@@ -1,0 +1,36 @@
+using UnityEngine;
+
+namespace SELSAREL.FX
+{
+    /// <summary>
+    /// A damage number shown where a hit landed; it rises and fades out after a moment.
+    /// </summary>
+    public class HitMarkerEffect : MonoBehaviour
+    {
+        public float Damage;
+        public bool IsCritical;
+        public float LifeTime = 1f;
+        public float RiseSpeed = 1f;
+
+        private float age;
+
+        public static void ShowDamageNumber(Vector3 position, float damage, bool critical)
+        {
+            var numberObject = new GameObject("Damage Number " + Mathf.RoundToInt(damage));
+            numberObject.transform.position = position;
+            HitMarkerEffect effect = numberObject.AddComponent<HitMarkerEffect>();
+            effect.Damage = damage;
+            effect.IsCritical = critical;
+        }
+
+        private void Update()
+        {
+            transform.position += Vector3.up * RiseSpeed * Time.deltaTime;
+            age += Time.deltaTime;
+            if (age >= LifeTime)
+            {
+                Destroy(gameObject);
+            }
+        }
+    }
+}
