@@ -105,8 +105,8 @@ namespace SELSAREL
         }
 
         /// <summary>
-        /// Moves the character one frame along (horizontal, vertical) on the ground plane and
-        /// turns it to face that way. Refused while locomotion is disabled.
+        /// Moves the character one frame along (horizontal, vertical) on the ground plane.
+        /// Refused while locomotion is disabled.
         /// </summary>
         public void _Move(float horizontal, float vertical, bool running)
         {
@@ -116,10 +116,13 @@ namespace SELSAREL
                 return;
             }
 
-            direction = Vector3.ClampMagnitude(direction, 1f);
+            if (direction.sqrMagnitude > 1f)
+            {
+                direction = direction.normalized;
+            }
+
             float speed = Speed * (running ? RunSpeedMultiplier : 1f);
             transform.position += direction * speed * Time.deltaTime;
-            transform.rotation = Quaternion.LookRotation(direction.normalized);
         }
 
         private void Roll()
