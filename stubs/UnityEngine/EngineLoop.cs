@@ -343,11 +343,12 @@ namespace UnityEngine
         public static void SetMouseButton(int button, bool down) => InputState.SetMouseButton(button, down);
         public static void SetMousePosition(Vector2 position) => InputState.MousePosition = position;
 
-        /// <summary>Ends the run and forgets every object, scene state, time and input, for a new run.</summary>
+        /// <summary>Ends the run and forgets every object, registered scene, scene state, time and input, for a new run.</summary>
         public static void Reset()
         {
             EngineLoop.Reset();
             SceneManager.Reset();
+            s_Scenes.Clear();
             Time.Reset();
             InputState.Reset();
             PlayerPrefs.Reload();
