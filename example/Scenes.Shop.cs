@@ -1,6 +1,7 @@
 // Example host: the player's costumes and the shop stand of SampleScene.
 using SELSAREL;
 using SELSAREL.CostumeSystem;
+using SELSAREL.InventorySystem;
 using UnityEngine;
 
 namespace Example
@@ -28,6 +29,15 @@ namespace Example
             var costumes = character.AddComponent<JUCostumeManager>();
             costumes.AutoCollectDirectChildren = true;
             character.SetActive(true);
+        }
+
+        /// <summary>The shop stand: its default products (UMP ammo, the "bunny" and "maid"
+        /// costumes) and the interactable that opens the shop screen, built on demand.</summary>
+        static partial void AddShopParts(GameObject player)
+        {
+            GameObject stand = CreateObject("Shop Stand", new Vector3(6f, 0f, 6f), 1f, true);
+            stand.AddComponent<JUShop>();
+            // JUShopInteractable joins once JUSortieUI (issue 5) builds.
         }
     }
 }
