@@ -35,7 +35,7 @@ namespace Example
         /// costumes) and the interactable that opens the shop screen, built on demand.</summary>
         static partial void AddShopParts(GameObject player)
         {
-            GameObject stand = CreateObject("Shop Stand", new Vector3(6f, 0f, 6f), 1f, true);
+            GameObject stand = CreateObject("Shop Stand", new Vector3(6f, 0f, -6f), 1f, true);
             stand.AddComponent<JUShop>();
             // JUShopInteractable joins once JUSortieUI (issue 5) builds.
         }
