@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using SELSAREL.CameraSystems;
 using SELSAREL.InteractionSystem;
+using SELSAREL.SceneManagement;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -16,8 +17,8 @@ namespace Example
         }
 
         /// <summary>The camera that follows the player, the scene's event system, the spawn point a
-        /// scene transition lands on, and the interactables west of the player: a healing station and
-        /// a gate back to the Hub.</summary>
+        /// scene transition lands on, and three interactables west of the player: a healing station,
+        /// a gate back to the Hub and the sortie board, whose stages name the scene "Stage01".</summary>
         static partial void AddInteractionParts(GameObject player)
         {
             var camera = new GameObject("Main Camera") { tag = "MainCamera" };
@@ -38,6 +39,15 @@ namespace Example
             JUSceneTransitionInteractable transition = gate.AddComponent<JUSceneTransitionInteractable>();
             SetField(transition, "destinationSceneName", "Hub");
             SetField(transition, "destinationSpawnMode", JUSceneTransitionInteractable.DestinationSpawnMode.NamedSpawnPoint);
+
+            GameObject boardObject = CreateObject("Sortie Board", new Vector3(-14f, 0f, 0f), 1f, true);
+            JUSortieBoard board = boardObject.AddComponent<JUSortieBoard>();
+            board.Stages.Clear();
+            board.Stages.Add(new JUSortieBoard.SortieStage { Id = "stage_01", DisplayName = "ベーシック", Subtitle = "港湾警備基地", Description = "標準的な交戦エリアです。", SceneName = "Stage01", RequiredCurrency = 100, ConsumeCurrencyOnSortie = true });
+            board.Stages.Add(new JUSortieBoard.SortieStage { Id = "stage_02", DisplayName = "ベーシック", Subtitle = "整備基地", Description = "中距離戦向けのエリアです。", SceneName = "Stage01", RequiredCurrency = 100000, ConsumeCurrencyOnSortie = true });
+            board.Stages.Add(new JUSortieBoard.SortieStage { Id = "stage_03", DisplayName = "演習", Subtitle = "準備中", Description = "出撃先はまだ決まっていません。", SceneName = "" });
+            board.Stages.Add(new JUSortieBoard.SortieStage { Id = "stage_ace", DisplayName = "エースマッチ", Subtitle = "暗礁宙域", Description = "高難度の出撃エリアです。", SceneName = "Stage01", Locked = true });
+            boardObject.AddComponent<JUSortieInteractable>();
         }
 
         /// <summary>Sets a serialised field the way a scene file would.</summary>

@@ -4,6 +4,7 @@ using LANSATIA.CharacterSystem.AI;
 using SELSAREL;
 using SELSAREL.CameraSystems;
 using SELSAREL.InteractionSystem;
+using SELSAREL.InventorySystem;
 using SELSAREL.SceneManagement;
 using SELSAREL.TitleMenu;
 using SELSAREL.UI;
@@ -254,6 +255,95 @@ namespace Tests
 
             Assert.Equal("Title", ActiveScene);
             Assert.Equal(new Vector3(3f, 0f, 3f), Player.transform.position);
+        }
+
+        static JUInventory Inventory => Player.GetComponent<JUInventory>() != null ? Player.GetComponent<JUInventory>() : Player.AddComponent<JUInventory>();
+
+        static string Text(string objectName) => GameObject.Find(objectName).GetComponent<Text>().text;
+
+        /// <summary>Clicks a stage card; the cards are rebuilt, so the old ones go at the end of the frame.</summary>
+        static void Pick(string stageId)
+        {
+            Assert.True(Click(stageId));
+            Frames(1);
+        }
+
+        void OpenSortie(int currency)
+        {
+            EngineHost.RegisterScene("Stage01", Example.Scenes.BuildSampleScene);
+            Start();
+            Inventory.AddCurrency(currency);
+            StandBy("Sortie Board");
+            Press(KeyCode.E);
+        }
+
+        [Fact]
+        public void SortieBoard_ACardShowsItsStageAndSortieSpendsTheCostToLoadIt()
+        {
+            OpenSortie(500);
+            Assert.True(JUSortieUI.IsAnySortieOpen);
+            Assert.True(JUBlockingUIState.IsAnyOpen);
+            Assert.False(Controller.CanMove);
+            Assert.False(Find<TPSCameraController>().enabled);
+            Assert.Equal(4, GameObject.Find("Stages").transform.childCount);
+
+            Pick("stage_02");
+            Assert.Equal("中距離戦向けのエリアです。", Text("Description"));
+            Pick("stage_01");
+            Assert.Equal("標準的な交戦エリアです。", Text("Description"));
+            Assert.True(Click("Sortie"));
+
+            Assert.Equal(400, Inventory.Currency);
+            Assert.True(JULoadingScreen.IsLoading);
+            WaitForLoad();
+            Assert.Equal("Stage01", ActiveScene);
+        }
+
+        [Fact]
+        public void SortieBoard_RefusesLockedPoorAndUnsetStagesWithTheirReasonAndSpendsNothing()
+        {
+            OpenSortie(500);
+            var board = Find<JUSortieBoard>();
+            var sortie = GameObject.Find("Sortie").GetComponent<Button>();
+
+            Pick("stage_ace");
+            Assert.False(sortie.interactable);
+            Assert.Equal("LOCKED", sortie.GetComponentInChildren<Text>().text);
+            Assert.Equal("このステージは未開放です", board.GetFailureReason(board.Stages[3], Inventory));
+
+            Pick("stage_02");
+            Assert.False(sortie.interactable);
+            Click("Sortie");
+            Assert.False(board.TrySortie(board.Stages[1], Inventory));
+            Assert.Equal("通貨が不足しています", board.GetFailureReason(board.Stages[1], Inventory));
+
+            Pick("stage_03");
+            Assert.True(sortie.interactable);
+            Click("Sortie");
+            Assert.Equal("移動先シーン名が未設定です", Text("Feedback"));
+
+            Frames(3);
+            Assert.Equal(500, Inventory.Currency);
+            Assert.False(JULoadingScreen.IsLoading);
+            Assert.Equal("SampleScene", ActiveScene);
+        }
+
+        [Fact]
+        public void SortieBoard_EscapeOrTheCrossClosesAndGivesInputBack()
+        {
+            OpenSortie(0);
+            Press(KeyCode.Escape);
+            Assert.False(JUSortieUI.IsAnySortieOpen);
+            Assert.False(JUBlockingUIState.IsAnyOpen);
+            Assert.True(Controller.CanMove);
+            Assert.True(Find<TPSCameraController>().enabled);
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+
+            Press(KeyCode.E);
+            Assert.True(JUSortieUI.IsAnySortieOpen);
+            Assert.True(Click("Close"));
+            Assert.False(JUSortieUI.IsAnySortieOpen);
+            Assert.True(Controller.CanMove);
         }
 
         [Fact]
