@@ -1,5 +1,6 @@
 using LANSATIA;
 using SELSAREL;
+using SELSAREL.FX;
 using SELSAREL.UI;
 using SELSAREL.Utilities;
 using SELSAREL.WeaponSystem;
@@ -169,6 +170,13 @@ namespace Tests
             Frames(1);
             Assert.True(Player.transform.position.z > z);
 
+            var menu = new GameObject("Menu");
+            JUBlockingUIState.SetOpen(menu, true);
+            z = Player.transform.position.z;
+            Frames(2);
+            Assert.Equal(z, Player.transform.position.z);
+            JUBlockingUIState.SetOpen(menu, false);
+
             character.DisableLocomotion(1f, false);
             Assert.False(character.DisableAllMove);
             Seconds(1.1f);
@@ -188,6 +196,7 @@ namespace Tests
             Assert.Equal(60f, health.Health);
             Assert.Equal(0.6f, TargetFill(target).fillAmount, 3);
             Assert.True(target != null);
+            Assert.Equal(40f, Find<HitMarkerEffect>().Damage);
 
             Seconds(2.9f);
             Assert.Equal(60f, health.Health);
@@ -217,6 +226,18 @@ namespace Tests
             Assert.False(health.IsDead);
             Assert.Equal(100f, health.Health);
             Assert.Equal(1f, TargetFill(target).fillAmount, 3);
+        }
+
+        [Fact]
+        public void KilledShootingTargetWithoutRespawnIsReplacedByItsPieces()
+        {
+            Start();
+            var target = Find<JUShootingTargetHealth>();
+            Example.Inspector.Set(target, "respawnAfterDestruction", false);
+            target.GetComponent<JUHealth>().Kill();
+            Seconds(0.1f);
+            Assert.True(target == null);
+            Assert.NotNull(GameObject.Find("Target Pieces(Clone)"));
         }
 
         [Fact]

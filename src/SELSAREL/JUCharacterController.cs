@@ -72,9 +72,17 @@ namespace SELSAREL
 
         private void Update()
         {
-            if (UseDefaultControllerInput && !JUBlockingUIState.IsAnyOpen)
+            if (UseDefaultControllerInput)
             {
-                ReadDefaultInput();
+                // An open menu or dialog takes the keys, so the character stands still.
+                if (JUBlockingUIState.IsAnyOpen)
+                {
+                    SetMoveInput(0f, 0f, 0f);
+                }
+                else
+                {
+                    ReadDefaultInput();
+                }
             }
 
             if (IsRolling)
@@ -159,9 +167,9 @@ namespace SELSAREL
         }
 
         /// <summary>
-        /// Stops locomotion: CanMove goes off and, when disableAllMove is set, DisableAllMove goes
-        /// on. A duration above 0 switches it back on after that many seconds; 0 waits for
-        /// enableMove.
+        /// Stops locomotion: CanMove goes off, DisableAllMove goes on when disableAllMove is set,
+        /// and a roll stops. A duration above 0 switches it back on after that many seconds; 0
+        /// waits for enableMove.
         /// </summary>
         public void DisableLocomotion(float duration, bool disableAllMove)
         {
@@ -172,6 +180,7 @@ namespace SELSAREL
             }
 
             SetMoveInput(0f, 0f, 0f);
+            IsRolling = false;
             CancelInvoke(nameof(enableMove));
             if (duration > 0f)
             {
