@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Reflection;
 using SELSAREL.CameraSystems;
 using SELSAREL.InteractionSystem;
 using SELSAREL.SceneManagement;
@@ -33,12 +31,12 @@ namespace Example
 
             GameObject healing = CreateObject("Healing Station", new Vector3(-6f, 0f, 0f), 1f, true);
             JUHealingInteractable heal = healing.AddComponent<JUHealingInteractable>();
-            SetField(heal, "healSound", new AudioClip { name = "Heal" });
+            Inspector.Set(heal, "healSound", new AudioClip { name = "Heal" });
 
             GameObject gate = CreateObject("Hub Gate", new Vector3(-10f, 0f, 0f), 1f, true);
             JUSceneTransitionInteractable transition = gate.AddComponent<JUSceneTransitionInteractable>();
-            SetField(transition, "destinationSceneName", "Hub");
-            SetField(transition, "destinationSpawnMode", JUSceneTransitionInteractable.DestinationSpawnMode.NamedSpawnPoint);
+            Inspector.Set(transition, "destinationSceneName", "Hub");
+            Inspector.Set(transition, "destinationSpawnMode", JUSceneTransitionInteractable.DestinationSpawnMode.NamedSpawnPoint);
 
             GameObject boardObject = CreateObject("Sortie Board", new Vector3(-14f, 0f, 0f), 1f, true);
             JUSortieBoard board = boardObject.AddComponent<JUSortieBoard>();
@@ -48,12 +46,6 @@ namespace Example
             board.Stages.Add(new JUSortieBoard.SortieStage { Id = "stage_03", DisplayName = "演習", Subtitle = "準備中", Description = "出撃先はまだ決まっていません。", SceneName = "" });
             board.Stages.Add(new JUSortieBoard.SortieStage { Id = "stage_ace", DisplayName = "エースマッチ", Subtitle = "暗礁宙域", Description = "高難度の出撃エリアです。", SceneName = "Stage01", Locked = true });
             boardObject.AddComponent<JUSortieInteractable>();
-        }
-
-        /// <summary>Sets a serialised field the way a scene file would.</summary>
-        static void SetField(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Reflection;
 using LANSATIA;
 using LANSATIA.CharacterSystem.AI;
 using SELSAREL;
@@ -30,9 +29,6 @@ namespace Tests
         static bool IsOpen(string canvasName) => GameObject.Find(canvasName) != null && GameObject.Find(canvasName).GetComponentInChildren<Button>() != null;
 
         static string ActiveScene => SceneManager.GetActiveScene().name;
-
-        static void Set(object target, string field, object value)
-            => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 
         static void WaitForLoad()
         {
@@ -117,8 +113,8 @@ namespace Tests
         {
             Start();
             var station = Find<JUHealingInteractable>();
-            Set(station, "healMode", JUHealingInteractable.HealMode.AddAmount);
-            Set(station, "healthToAdd", 15f);
+            Example.Inspector.Set(station, "healMode", JUHealingInteractable.HealMode.AddAmount);
+            Example.Inspector.Set(station, "healthToAdd", 15f);
             Health.DoDamage(40f);
             StandBy("Healing Station");
             Press(KeyCode.E);
@@ -222,7 +218,7 @@ namespace Tests
         {
             Start();
             var gate = Find<JUSceneTransitionInteractable>();
-            Set(gate, "destinationSceneName", "Nowhere");
+            Example.Inspector.Set(gate, "destinationSceneName", "Nowhere");
             bool failed = false;
             gate.OnTransitionFailed.AddListener(() => failed = true);
             StandBy("Hub Gate");
@@ -247,7 +243,7 @@ namespace Tests
                 start.AddComponent<JUTitleStartSpawnPoint>();
             });
             Start();
-            Set(Find<JUSceneTransitionInteractable>(), "destinationSceneName", "Title");
+            Example.Inspector.Set(Find<JUSceneTransitionInteractable>(), "destinationSceneName", "Title");
             StandBy("Hub Gate");
             Press(KeyCode.E);
             Click("Yes Button");
@@ -270,9 +266,9 @@ namespace Tests
 
         void OpenSortie(int currency)
         {
-            EngineHost.RegisterScene("Stage01", Example.Scenes.BuildSampleScene);
+            Example.Scenes.RegisterStageScene();
             Start();
-            Inventory.AddCurrency(currency);
+            Inventory.Currency = currency;
             StandBy("Sortie Board");
             Press(KeyCode.E);
         }
