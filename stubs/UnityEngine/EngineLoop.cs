@@ -236,8 +236,10 @@ namespace UnityEngine
             InputState.EndFrame();
         }
 
+        /// <summary>Ends the run as leaving play does: every object is disabled and destroyed.</summary>
         internal static void Reset()
         {
+            foreach (GameObject go in GameObject.s_All.Where(g => g.transform.parent == null).ToList()) DestroyNow(go);
             foreach (GameObject go in GameObject.s_All.ToList()) { go.m_Destroyed = true; foreach (Component c in go.m_Components) c.m_Destroyed = true; }
             GameObject.s_All.Clear();
             s_Deferred.Clear();
