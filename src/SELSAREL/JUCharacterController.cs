@@ -1,4 +1,5 @@
 using LANSATIA;
+using SELSAREL.InventorySystem;
 using SELSAREL.UI;
 using UnityEngine;
 
@@ -205,10 +206,16 @@ namespace SELSAREL
         }
 
         /// <summary>
-        /// Equips the item with this switch ID in the right or left hand.
+        /// Equips the item with this switch ID in the right or left hand of the character's
+        /// inventory; -1 empties the hand.
         /// </summary>
         public void SwitchToItem(int itemSwitchID, bool rightHand)
         {
+            JUInventory inventory = GetComponent<JUInventory>();
+            if (inventory != null)
+            {
+                inventory.SwitchToItem(itemSwitchID, rightHand);
+            }
         }
     }
 }
