@@ -71,7 +71,7 @@ namespace Tests
             Frames(2);
             costumes = Find<JUCostumeManager>();
             Assert.True(costumes.IsUnlocked("bunny"));
-            Assert.Equal("costume_a", costumes.EquippedCostumeId);
+            Assert.Equal("bunny", costumes.EquippedCostumeId); // the player's state persistence brings the equipped costume back
 
             costumes.ClearShopPurchaseRecords();
             Assert.False(costumes.IsUnlocked("bunny"));
