@@ -37,7 +37,7 @@ namespace Example
         {
             GameObject stand = CreateObject("Shop Stand", new Vector3(6f, 0f, -6f), 1f, true);
             stand.AddComponent<JUShop>();
-            // JUShopInteractable joins once JUSortieUI (issue 5) builds.
+            stand.AddComponent<JUShopInteractable>();
         }
     }
 }
