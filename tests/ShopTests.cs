@@ -80,3 +80,114 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class ShopTests : SceneTest
+    {
+        static JUShop Shop => Find<JUShop>();
+        static JUInventory Buyer => Player.GetComponent<JUInventory>();
+        static T Item<T>(string name) where T : SELSAREL.ItemSystem.JUItem => Buyer.AllItems.OfType<T>().First(i => i.ItemName == name);
+
+        static JUShop.ShopProduct AddProduct(string id, int price, params JUShop.ShopReward[] rewards)
+        {
+            var product = new JUShop.ShopProduct { ProductId = id, Price = price, Rewards = rewards.ToList() };
+            Shop.Products.Add(product);
+            return product;
+        }
+
+        [Fact]
+        public void APurchaseSpendsThePriceAndGivesItsRewards()
+        {
+            Start();
+            var succeeded = new List<string>();
+            Shop.OnPurchaseSucceeded.AddListener(p => succeeded.Add(p.ProductId));
+            var picked = new List<string>();
+            Buyer.OnPickUpItem += i => picked.Add(i.ItemName);
+            var ump = Item<SELSAREL.WeaponSystem.Weapon>("UMP");
+            int bullets = ump.TotalBullets;
+
+            Assert.True(Shop.TryPurchase("smg_ammo", Buyer));
+            Assert.Equal(bullets + 30, ump.TotalBullets);
+            Assert.Equal(900, Buyer.Currency);
+            Assert.Equal(1, Shop.GetProduct("smg_ammo").PurchasedCount);
+
+            var benelli = Item<SELSAREL.WeaponSystem.Weapon>("Benelli M4");
+            AddProduct("benelli_pack", 50,
+                new JUShop.ShopReward { Type = JUShop.ShopReward.RewardType.InventoryItem, TargetName = "Benelli M4", Amount = 1, AutoEquip = true },
+                new JUShop.ShopReward { Type = JUShop.ShopReward.RewardType.Currency, Amount = 200 });
+            Assert.True(Shop.TryPurchase("benelli_pack", Buyer));
+            Assert.True(benelli.Unlocked);
+            Assert.Equal(1, benelli.ItemQuantity);
+            Assert.Equal(benelli.ItemSwitchID, Buyer.CurrentRightHandItemID);
+            Assert.Equal(new[] { "Benelli M4" }, picked);
+            Assert.Equal(1050, Buyer.Currency);
+
+            Assert.True(Shop.TryPurchase("bunny", Buyer));
+            Assert.Equal(50, Buyer.Currency);
+            Assert.True(Player.GetComponentInChildren<JUCostumeManager>().IsUnlocked("bunny"));
+            Assert.Equal(new[] { "smg_ammo", "benelli_pack", "bunny" }, succeeded);
+        }
+
+        [Fact]
+        public void ARefusedPurchaseChangesNothingAndSaysWhy()
+        {
+            Start();
+            var failed = new List<string>();
+            Shop.OnPurchaseFailed.AddListener(p => failed.Add(p?.ProductId));
+            var ump = Item<SELSAREL.WeaponSystem.Weapon>("UMP");
+            var medkit = Item<SELSAREL.ItemSystem.JUItem>("Medkit");
+            int bullets = ump.TotalBullets;
+            var ammo = Shop.GetProduct("smg_ammo");
+
+            void Refused(JUShop.ShopProduct product, string reason)
+            {
+                int count = product.PurchasedCount;
+                Assert.Equal(reason, Shop.GetFailureReason(product, Buyer));
+                Assert.False(Shop.CanPurchase(product, Buyer));
+                Assert.False(Shop.TryPurchase(product, Buyer));
+                Assert.Equal(count, product.PurchasedCount);
+                Assert.Equal(1000, Buyer.Currency);
+                Assert.Equal(bullets, ump.TotalBullets);
+                Assert.Equal(1, medkit.ItemQuantity);
+                Assert.Equal(product.ProductId, failed.Last());
+            }
+
+            ammo.PurchaseLocked = true;
+            Refused(ammo, "製品版で解放されます");
+            ammo.PurchaseLocked = false;
+            ammo.PurchasedCount = ammo.MaxPurchaseCount;
+            Refused(ammo, "購入上限です");
+            ammo.PurchasedCount = 0;
+            ammo.Price = 1001;
+            Refused(ammo, "通貨が不足しています");
+
+            Refused(AddProduct("m9_ammo", 10, new JUShop.ShopReward { Type = JUShop.ShopReward.RewardType.WeaponAmmo, TargetName = "M9" }), "アイテムを受け取れません");
+            Refused(AddProduct("medkits", 10,
+                new JUShop.ShopReward { Type = JUShop.ShopReward.RewardType.Currency, Amount = 5 },
+                new JUShop.ShopReward { Type = JUShop.ShopReward.RewardType.InventoryItem, TargetName = "Medkit", Amount = 3 }), "アイテムを受け取れません");
+            Refused(AddProduct("nothing", 10), "アイテムを受け取れません");
+            Refused(AddProduct("swimsuit", 10, new JUShop.ShopReward { Type = JUShop.ShopReward.RewardType.CostumeUnlock, TargetName = "swimsuit" }), "アイテムを受け取れません");
+
+            Player.GetComponentInChildren<JUCostumeManager>().UnlockCostumeFromShop("maid");
+            Refused(Shop.GetProduct("maid"), "すでにアンロック済みです");
+            Assert.Equal("購入者インベントリがありません", Shop.GetFailureReason(Shop.GetProduct("bunny")));
+            Assert.False(Shop.TryPurchase("bunny"));
+            Assert.False(Shop.TryPurchase("unknown", Buyer));
+            Assert.Equal("商品が設定されていません", Shop.GetFailureReason(null, Buyer));
+        }
+
+        [Fact]
+        public void ThePurchaseLimitEndsOnItsLastPurchase()
+        {
+            Start();
+            Buyer.Currency = 5000;
+            var ammo = Shop.GetProduct("smg_ammo");
+            for (int i = 0; i < ammo.MaxPurchaseCount; i++) Assert.True(Shop.TryPurchase(ammo, Buyer));
+            Assert.True(ammo.IsSoldOut);
+            Assert.Equal("購入回数10/10", ammo.PurchaseCountText);
+            Assert.False(Shop.TryPurchase(ammo, Buyer));
+            Assert.Equal(4000, Buyer.Currency);
+        }
+    }
+}
