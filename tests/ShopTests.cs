@@ -191,3 +191,120 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class ShopScreenTests : SceneTest
+    {
+        static JUInventory Buyer => Player.GetComponent<JUInventory>();
+        static JUCharacterController Controller => Player.GetComponent<JUCharacterController>();
+        static Transform Panel => Find<SELSAREL.InventorySystem.UI.JUShopUI>().transform.Find("Generated Shop Canvas/Shop Screen/Shop Panel");
+        static string Text(string path) => Panel.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+        static bool Click(string path) => EngineHost.Click(Panel.Find(path).gameObject);
+
+        static void StandBy(string objectName)
+        {
+            Player.transform.position = GameObject.Find(objectName).transform.position + new Vector3(1.2f, 0f, 0f);
+            Press(KeyCode.E);
+        }
+
+        [Fact]
+        public void TheStandOpensTheShopWhereTheSelectedProductIsBought()
+        {
+            Start();
+            var ui = Find<SELSAREL.InventorySystem.UI.JUShopUI>();
+            Assert.False(ui.IsOpen);
+            CursorLockMode lockBefore = Cursor.lockState;
+            bool visibleBefore = Cursor.visible;
+
+            StandBy("Shop Stand");
+            Assert.True(ui.IsOpen);
+            Assert.True(SELSAREL.InventorySystem.UI.JUShopUI.IsAnyShopOpen);
+            Assert.True(SELSAREL.UI.JUBlockingUIState.IsAnyOpen);
+            Assert.False(Controller.CanMove);
+            Assert.False(Find<SELSAREL.CameraSystems.TPSCameraController>().enabled);
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+            Assert.True(Cursor.visible);
+            Assert.Equal("所持通貨  1,000", Text("Header/Currency"));
+            Transform rows = Panel.Find("ProductListPanel/Products");
+            Assert.Equal(new[] { "smg_ammo", "bunny", "maid" }, Enumerable.Range(0, rows.childCount).Select(i => rows.GetChild(i).name));
+            Assert.Equal("ナッツバニー", Text("ProductListPanel/Products/bunny/NameBackground/Name"));
+            Assert.Equal("1,000", Text("ProductListPanel/Products/bunny/Price"));
+            Assert.Equal("100", Text("ProductListPanel/Products/smg_ammo/Price"));
+
+            Assert.True(Click("ProductListPanel/Products/bunny"));
+            Assert.Equal("ナッツバニー", Text("ProductDetailPanel/ProductName"));
+            Assert.Equal("購入回数0/1", Text("ProductDetailPanel/PurchaseState"));
+            Assert.True(Click("ProductDetailPanel/PurchaseButton"));
+            Assert.Equal("購入しました", Text("ProductListPanel/Feedback"));
+            Assert.Equal(0, Buyer.Currency);
+            Assert.True(Player.GetComponentInChildren<JUCostumeManager>().IsUnlocked("bunny"));
+            Seconds(1f);
+            Assert.Equal("所持通貨  0", Text("Header/Currency"));
+            Assert.Equal("アンロック済み", Text("ProductDetailPanel/PurchaseState"));
+            Assert.Equal("購入済み", Text("ProductDetailPanel/PurchaseButton/Text"));
+            Assert.False(Panel.Find("ProductDetailPanel/PurchaseButton").GetComponent<UnityEngine.UI.Button>().interactable);
+
+            // The balance drops after the screen last looked: the purchase is refused with its reason.
+            Buyer.AddCurrency(150);
+            Frames(1);
+            Assert.True(Click("ProductListPanel/Products/smg_ammo"));
+            Buyer.SpendCurrency(100);
+            Assert.True(Click("ProductDetailPanel/PurchaseButton"));
+            Assert.Equal("通貨が不足しています", Text("ProductListPanel/Feedback"));
+            Assert.Equal(50, Buyer.Currency);
+            Assert.Equal(0, Find<JUShop>().GetProduct("smg_ammo").PurchasedCount);
+
+            Press(KeyCode.Escape);
+            Assert.False(ui.IsOpen);
+            Assert.False(SELSAREL.InventorySystem.UI.JUShopUI.IsAnyShopOpen);
+            Assert.True(Controller.CanMove);
+            Assert.True(Find<SELSAREL.CameraSystems.TPSCameraController>().enabled);
+            Assert.Equal(lockBefore, Cursor.lockState);
+            Assert.Equal(visibleBefore, Cursor.visible);
+        }
+
+        [Fact]
+        public void ALockedProductKeepsItsButtonShut()
+        {
+            Start();
+            Find<JUShop>().GetProduct("maid").PurchaseLocked = true;
+            StandBy("Shop Stand");
+            Assert.True(Click("ProductListPanel/Products/maid"));
+            Assert.Equal("【製品版で解放されます】", Text("ProductDetailPanel/PurchaseButton/Text"));
+            Assert.False(Panel.Find("ProductDetailPanel/PurchaseButton").GetComponent<UnityEngine.UI.Button>().interactable);
+            Click("ProductDetailPanel/PurchaseButton");
+            Assert.Equal("", Text("ProductListPanel/Feedback"));
+            Assert.Equal(1000, Buyer.Currency);
+            Assert.False(Player.GetComponentInChildren<JUCostumeManager>().IsUnlocked("maid"));
+        }
+
+        [Fact]
+        public void NothingOpensWhileAnotherShopTheSortieOrTheInventoryScreenIsOpen()
+        {
+            EngineHost.RegisterScene("Stage01", Example.Scenes.BuildSampleScene);
+            Start();
+            var stand = Find<JUShopInteractable>();
+            var ui = Find<SELSAREL.InventorySystem.UI.JUShopUI>();
+            Assert.True(stand.CanInteract(null));
+
+            StandBy("Shop Stand");
+            Assert.False(stand.CanInteract(null));
+            Press(KeyCode.Escape);
+
+            StandBy("Sortie Board");
+            Assert.True(SELSAREL.SceneManagement.JUSortieUI.IsAnySortieOpen);
+            Assert.False(stand.CanInteract(null));
+            StandBy("Shop Stand");
+            Assert.False(ui.IsOpen);
+            Press(KeyCode.Escape);
+            Assert.False(SELSAREL.SceneManagement.JUSortieUI.IsAnySortieOpen);
+
+            Press(KeyCode.I);
+            Assert.True(Find<SELSAREL.InventorySystem.UI.InventoryUIManager>().IsOpened);
+            Assert.False(stand.CanInteract(null));
+            Assert.False(ui.OpenShop());
+            Assert.False(ui.IsOpen);
+        }
+    }
+}
