@@ -1,5 +1,4 @@
 using LANSATIA;
-using SELSAREL.InventorySystem;
 using SELSAREL.UI;
 using UnityEngine;
 
@@ -207,16 +206,13 @@ namespace SELSAREL
         }
 
         /// <summary>
-        /// Equips the item with this switch ID in the right or left hand of the character's
-        /// inventory; -1 empties the hand.
+        /// Equips the item with this switch ID in the right or left hand, through the character's
+        /// inventory.
         /// </summary>
         public void SwitchToItem(int itemSwitchID, bool rightHand)
         {
-            JUInventory inventory = GetComponent<JUInventory>();
-            if (inventory != null)
-            {
-                inventory.SwitchToItem(itemSwitchID, rightHand);
-            }
+            InventorySystem.JUInventory inventory = GetComponent<InventorySystem.JUInventory>();
+            if (inventory != null) inventory.SwitchToItem(itemSwitchID, rightHand);
         }
     }
 }
