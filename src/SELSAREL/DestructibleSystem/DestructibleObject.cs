@@ -68,11 +68,6 @@ namespace SELSAREL.DestructibleSystem
                 Instantiate(FracturedObject, transform.position + PositionOffset, transform.rotation);
             }
 
-            if (FractureSound != null)
-            {
-                AudioSource.PlayClipAtPoint(FractureSound, transform.position, FractureSoundVolume);
-            }
-
             Destroy(gameObject);
         }
     }
