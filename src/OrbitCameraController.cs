@@ -1,0 +1,107 @@
+// Project class written from its callers: the animation preview camera, framing the character and switching to a first-person view.
+using UnityEngine;
+
+/// <summary>
+/// Frames the preview character from the front, or looks out from its eyes in the first-person
+/// preview. The framing follows the bounds the AnimationPreviewManager reports.
+/// </summary>
+[DisallowMultipleComponent]
+public class OrbitCameraController : MonoBehaviour
+{
+    public AnimationPreviewManager previewManager;
+    [Tooltip("Extra room around the character when framing, as a factor of its size.")]
+    public float framingPadding = 1.2f;
+
+    public bool IsFirstPersonPreview { get; private set; }
+
+    private void Start()
+    {
+        RefreshTargetAndFrame();
+    }
+
+    /// <summary>Looks the character up again and places the camera in front of it.</summary>
+    public void RefreshTargetAndFrame()
+    {
+        if (IsFirstPersonPreview)
+        {
+            RefreshFirstPersonTarget();
+            return;
+        }
+
+        Bounds bounds = GetTargetBounds();
+        Camera targetCamera = GetComponent<Camera>();
+        float halfFov = (targetCamera != null ? targetCamera.fieldOfView : 60f) * 0.5f * Mathf.Deg2Rad;
+        // The distance at which a sphere around the bounds fills the view.
+        float radius = Mathf.Max(0.25f, bounds.extents.magnitude) * Mathf.Max(1f, framingPadding);
+        float distance = radius / Mathf.Max(0.05f, Mathf.Sin(halfFov));
+
+        Vector3 forward = GetCharacterForward();
+        transform.position = bounds.center + forward * distance;
+        transform.rotation = FacingRotation(-forward);
+    }
+
+    /// <summary>Moves the first-person view to the character's eyes (just below the top of its bounds).</summary>
+    public void RefreshFirstPersonTarget()
+    {
+        if (!IsFirstPersonPreview)
+        {
+            return;
+        }
+
+        Bounds bounds = GetTargetBounds();
+        Vector3 forward = GetCharacterForward();
+        transform.position = new Vector3(bounds.center.x, bounds.max.y - 0.1f, bounds.center.z) + forward * 0.1f;
+        transform.rotation = FacingRotation(forward);
+    }
+
+    public void ToggleFirstPersonPreview()
+    {
+        IsFirstPersonPreview = !IsFirstPersonPreview;
+        if (IsFirstPersonPreview)
+        {
+            RefreshFirstPersonTarget();
+        }
+        else
+        {
+            RefreshTargetAndFrame();
+        }
+    }
+
+    /// <summary>Leaves the first-person view and frames the character again.</summary>
+    public void ResetCamera()
+    {
+        IsFirstPersonPreview = false;
+        RefreshTargetAndFrame();
+    }
+
+    /// <summary>A level rotation that looks along the given horizontal direction.</summary>
+    private static Quaternion FacingRotation(Vector3 direction)
+    {
+        return Quaternion.Euler(0f, System.MathF.Atan2(direction.x, direction.z) * Mathf.Rad2Deg, 0f);
+    }
+
+    private Bounds GetTargetBounds()
+    {
+        if (previewManager == null)
+        {
+            previewManager = FindObjectOfType<AnimationPreviewManager>();
+        }
+
+        return previewManager != null ? previewManager.GetPreviewBounds() : new Bounds(Vector3.up, Vector3.one * 2f);
+    }
+
+    private Vector3 GetCharacterForward()
+    {
+        Transform character = null;
+        if (previewManager != null)
+        {
+            character = previewManager.characterRoot != null
+                ? previewManager.characterRoot
+                : (previewManager.targetAnimator != null ? previewManager.targetAnimator.transform : null);
+        }
+
+        Vector3 forward = character != null ? character.forward : Vector3.forward;
+        forward.y = 0f;
+        return forward.sqrMagnitude > 0.0001f ? forward.normalized : Vector3.forward;
+    }
+}
