@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 
 namespace UnityEngine
@@ -334,6 +335,14 @@ namespace UnityEngine
                     return candidate;
                 }
                 directory = directory.Parent;
+            }
+            // Built to an artifacts path elsewhere: the src/ folder beside the stand-in's project.
+            foreach (AssemblyMetadataAttribute metadata in typeof(Resources).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>())
+            {
+                if (metadata.Key == "SourceFolder" && Directory.Exists(metadata.Value))
+                {
+                    return Path.GetFullPath(metadata.Value);
+                }
             }
             return null;
         }
