@@ -1,0 +1,204 @@
+using System.Linq;
+using SELSAREL;
+using SELSAREL.CostumeSystem;
+using SELSAREL.SceneManagement;
+using SELSAREL.TitleMenu;
+using SELSAREL.UI;
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The animation preview scene: its manager, its UI and its camera background.</summary>
+    public class PreviewTests : SceneTest
+    {
+        static AnimationPreviewManager Manager => Find<AnimationPreviewManager>();
+
+        static void Load(string scene)
+        {
+            SceneManager.LoadScene(scene);
+            Frames(2);
+        }
+
+        /// <summary>The object of that name, an active one first (rebuilt rows leave their old ones until the frame ends).</summary>
+        static GameObject Named(string name) =>
+            Object.FindObjectsOfType<Transform>(true).Where(t => t.name == name).OrderBy(t => t.gameObject.activeInHierarchy ? 0 : 1).First().gameObject;
+
+        static string TextOf(string name) => Named(name).GetComponent<Text>().text;
+
+        static void Click(string name) => Assert.True(EngineHost.Click(Named(name)), name + " took no click");
+
+        [Fact]
+        public void ManagerFindsTheCharacterAndBuildsItsEnvironment()
+        {
+            Start();
+            Load("AnimationPreview");
+            AnimationPreviewManager manager = Manager;
+            Assert.Equal("Character", manager.targetAnimator.name);
+            Assert.Equal("CharacterRoot", manager.characterRoot.name);
+            Assert.Equal("", manager.StatusMessage);
+
+            // The dome prefab is set and shown; the floor stays, hidden, and the grid waits.
+            GameObject dome = Named("[Preview] RifleGirl Dome Background");
+            Assert.True(dome.activeSelf);
+            Assert.False(Named("Preview Floor").GetComponent<Renderer>().enabled);
+            GameObject grid = Named("Preview Grid");
+            Assert.False(grid.activeSelf);
+            Assert.Equal(2 * 25, grid.transform.childCount);
+            Assert.Equal(2, grid.transform.GetChild(0).GetComponent<LineRenderer>().positionCount);
+
+            manager.useRifleGirlDomeBackground = false;
+            Frames(1);
+            Assert.False(dome.activeSelf);
+            Assert.True(Named("Preview Floor").GetComponent<Renderer>().enabled);
+            Assert.True(grid.activeSelf);
+            manager.ToggleGrid();
+            Assert.False(grid.activeSelf);
+        }
+
+        [Fact]
+        public void ManagerPlaysPausesResumesAndStopsAMotion()
+        {
+            Start();
+            Load("AnimationPreview");
+            AnimationPreviewManager manager = Manager;
+            var clips = new System.Collections.Generic.List<string>();
+            var speeds = new System.Collections.Generic.List<float>();
+            var loops = new System.Collections.Generic.List<bool>();
+            manager.CurrentClipChanged += clips.Add;
+            manager.PlaybackSpeedChanged += speeds.Add;
+            manager.LoopPlaybackChanged += loops.Add;
+            var character = manager.targetAnimator.GetComponent<JUCharacterController>();
+
+            manager.PlayClip(1);
+            Assert.Equal("Walk", manager.CurrentClipName);
+            Assert.False(character.InverseKinematics);
+            Assert.False(manager.targetAnimator.GetComponent<JUFootPlacement>().enabled);
+
+            manager.Pause();
+            Assert.True(manager.IsPaused);
+            manager.Resume();
+            Assert.False(manager.IsPaused);
+            manager.SetPlaybackSpeed(-3f);
+            Assert.Equal(0.01f, manager.playbackSpeed);
+            manager.SetPlaybackSpeed(1f);
+            manager.ToggleLoopPlayback();
+
+            // Without loop the clip holds its last frame, paused, once it has run its length.
+            Seconds(1.1f);
+            Assert.True(manager.IsPaused);
+            Assert.Equal("Walk (Paused)", clips.Last());
+
+            manager.Stop();
+            Assert.Equal("None", manager.CurrentClipName);
+            Assert.True(character.InverseKinematics);
+            Assert.True(manager.targetAnimator.GetComponent<JUFootPlacement>().enabled);
+            Assert.Equal(new[] { "Walk", "Walk (Paused)", "Walk", "Walk (Paused)", "None" }, clips);
+            Assert.Equal(new[] { 0.01f, 1f }, speeds);
+            Assert.Equal(new[] { false }, loops);
+        }
+
+        [Fact]
+        public void LoopingMotionStartsOverAtItsEnd()
+        {
+            Start();
+            Load("AnimationPreview");
+            AnimationPreviewManager manager = Manager;
+            manager.PlayClip(1);
+            Seconds(1.5f);
+            Assert.False(manager.IsPaused);
+            Assert.Equal("Walk", manager.CurrentClipName);
+        }
+
+        [Fact]
+        public void LockedMotionIsRefusedWithItsMessage()
+        {
+            Start();
+            Load("AnimationPreview");
+            AnimationPreviewManager manager = Manager;
+            manager.PlayClip(0);
+            manager.PlayClip(manager.previewMotions[2].Motion);
+            Assert.Equal("このモーションは体験版では選択できません。", manager.StatusMessage);
+            Assert.Equal("Idle", manager.CurrentClipName);
+        }
+
+        [Fact]
+        public void ManagerWithoutAnimatorReportsIt()
+        {
+            Start();
+            Load("AnimationPreview");
+            Object.Destroy(Find<Animator>());
+            Frames(1);
+            AnimationPreviewManager manager = Manager;
+            manager.RefreshCharacterReferences(false);
+            Assert.StartsWith("No character Animator found.", manager.StatusMessage);
+            manager.PlayClip(manager.previewMotions[0].Motion);
+            Assert.StartsWith("Target Animator is not assigned.", manager.StatusMessage);
+            Assert.Equal("None", manager.CurrentClipName);
+        }
+
+        [Fact]
+        public void BackgroundBuildsTheGradientQuadAndRemovesItWhenDisabled()
+        {
+            Start();
+            Load("AnimationPreview");
+            var background = Find<AnimationPreviewBackgroundController>();
+            GameObject quad = Named("Animation Preview Studio Background (Runtime)");
+            Assert.Equal(background.transform, quad.transform.parent);
+            Assert.Equal(900f, quad.transform.localPosition.z, 3);
+            Material material = quad.GetComponent<MeshRenderer>().sharedMaterial;
+            Assert.Equal(background.topColor, material.GetColor("_TopColor"));
+
+            background.bottomColor = Color.black;
+            Frames(1);
+            Assert.Equal(Color.black, material.GetColor("_BottomColor"));
+
+            background.useStudioBackground = false;
+            Frames(1);
+            Assert.False(quad.activeSelf);
+            background.enabled = false;
+            Frames(1);
+            Assert.True(quad == null);
+        }
+    }
+
+    /// <summary>The demo ending: fade-in with music, then a click returns to the title.</summary>
+    public class DemoEndingTests : SceneTest
+    {
+        static void Click()
+        {
+            EngineHost.SetMouseButton(0, true);
+            EngineHost.Step();
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
+        }
+
+        [Fact]
+        public void EndingFadesInWithMusicAndAClickAfterFiveSecondsLoadsTheTitle()
+        {
+            Start();
+            PlayerPrefs.SetFloat("JU_SETTINGS_BGM_VOLUME", 0.5f);
+            SceneManager.LoadScene("DemoEnding");
+            Frames(2);
+            var screen = Find<JUDemoEndingScreen>();
+            var music = screen.GetComponent<AudioSource>();
+            Image picture = screen.GetComponentsInChildren<Image>().First(i => i.name == "Background");
+            Assert.True(music.isPlaying);
+            Assert.True(picture.color.a < 0.1f);
+
+            Seconds(2f);
+            Assert.Equal(1f, picture.color.a, 3);
+            Assert.Equal(0.5f, music.volume, 3);
+
+            Click();
+            Assert.Equal("DemoEnding", SceneManager.GetActiveScene().name);
+            Seconds(3f);
+            Click();
+            Frames(3);
+            Assert.Equal("TitleScene", SceneManager.GetActiveScene().name);
+        }
+    }
+}
