@@ -260,10 +260,13 @@ namespace UnityEngine
         public static bool EchoLog { get; set; } = true;
         public static string PlayerPrefsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json");
 
+        /// <summary>Adds the scene; registering a name again replaces its builder in place, so the
+        /// first registered scene stays the one Start loads.</summary>
         public static void RegisterScene(string name, Action build)
         {
-            s_Scenes.RemoveAll(s => s.name == name);
-            s_Scenes.Add((name, build));
+            int index = s_Scenes.FindIndex(s => s.name == name);
+            if (index >= 0) s_Scenes[index] = (name, build);
+            else s_Scenes.Add((name, build));
         }
 
         /// <summary>Runs the [RuntimeInitializeOnLoadMethod] methods and loads the first registered scene.</summary>
@@ -343,11 +346,12 @@ namespace UnityEngine
         public static void SetMouseButton(int button, bool down) => InputState.SetMouseButton(button, down);
         public static void SetMousePosition(Vector2 position) => InputState.MousePosition = position;
 
-        /// <summary>Ends the run and forgets every object, scene state, time and input, for a new run.</summary>
+        /// <summary>Ends the run and forgets every object, registered scene, scene state, time and input, for a new run.</summary>
         public static void Reset()
         {
             EngineLoop.Reset();
             SceneManager.Reset();
+            s_Scenes.Clear();
             Time.Reset();
             InputState.Reset();
             PlayerPrefs.Reload();
