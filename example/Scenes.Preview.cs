@@ -1,8 +1,9 @@
-using System.Reflection;
 using SELSAREL;
 using SELSAREL.FX;
 using SELSAREL.TitleMenu;
+using SELSAREL.UI;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -54,14 +55,19 @@ namespace Example
                 PreviewMotion("Walk", 1f, false),
                 PreviewMotion("Dance", 4f, true)
             };
+
+            var ui = new GameObject("Animation Preview UI").AddComponent<AnimationPreviewUI>();
+            ui.showCurrentClipText = true;
+            ui.showSpeedText = true;
+            ui.sharedSettingsPrefab = CreateSettingsScreenPrefab();
         }
 
         /// <summary>The ending picture with its music, returning to "TitleScene" on a click.</summary>
         public static void BuildDemoEndingScene()
         {
             var screen = new GameObject("Demo Ending").AddComponent<JUDemoEndingScreen>();
-            SetPreviewField(screen, "backgroundSprite", new Sprite { name = "Demo Ending" });
-            SetPreviewField(screen, "bgm", new AudioClip { name = "Ending Theme", length = 90f });
+            Inspector.Set(screen, "backgroundSprite", new Sprite { name = "Demo Ending" });
+            Inspector.Set(screen, "bgm", new AudioClip { name = "Ending Theme", length = 90f });
         }
 
         /// <summary>The title screen the demo ending returns to; nothing of it is scripted here.</summary>
@@ -80,9 +86,15 @@ namespace Example
             };
         }
 
-        static void SetPreviewField(object target, string field, object value)
+        /// <summary>The shared settings screen: a "BG" backdrop and a content panel.</summary>
+        static GameObject CreateSettingsScreenPrefab()
         {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+            GameObject settings = EngineHost.CreatePrefab("Settings Screen");
+            settings.AddComponent<RectTransform>();
+            settings.AddComponent<JU_UISettings>();
+            new GameObject("BG", typeof(RectTransform), typeof(Image)).transform.SetParent(settings.transform, false);
+            new GameObject("Content", typeof(RectTransform)).transform.SetParent(settings.transform, false);
+            return settings;
         }
     }
 }

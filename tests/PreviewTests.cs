@@ -1,4 +1,5 @@
 using System.Linq;
+using LANSATIA.SaveLoad;
 using SELSAREL;
 using SELSAREL.CostumeSystem;
 using SELSAREL.SceneManagement;
@@ -138,6 +139,112 @@ namespace Tests
             manager.PlayClip(manager.previewMotions[0].Motion);
             Assert.StartsWith("Target Animator is not assigned.", manager.StatusMessage);
             Assert.Equal("None", manager.CurrentClipName);
+        }
+
+        [Fact]
+        public void UiListsTheMotionsAndPlaysTheClickedOne()
+        {
+            Start();
+            Load("AnimationPreview");
+            Assert.True(Named("Motion 1").GetComponent<Button>().interactable);
+            Assert.False(Named("Motion 3").GetComponent<Button>().interactable);
+            EngineHost.Click(Named("Motion 3"));
+            Assert.Equal("None", Manager.CurrentClipName);
+
+            Click("Motion 2");
+            Assert.Equal("Current: Walk", TextOf("Current Clip"));
+            Click("Pause");
+            Assert.Equal("Current: Walk (Paused)", TextOf("Current Clip"));
+            Click("Speed 1.5");
+            Assert.Equal("再生速度 x1.5", TextOf("Playback Speed"));
+            Click("Loop Toggle");
+            Assert.Equal("ループ OFF", Named("Loop Toggle").GetComponentInChildren<Text>().text);
+            Click("Stop");
+            Assert.Equal("Current: None", TextOf("Current Clip"));
+            Click("Play");
+            Assert.Equal("Current: Idle", TextOf("Current Clip"));
+
+            var orbit = Find<OrbitCameraController>();
+            Click("First Person Toggle");
+            Assert.True(orbit.IsFirstPersonPreview);
+            Assert.Equal("一人称視点 ON", Named("First Person Toggle").GetComponentInChildren<Text>().text);
+            Click("Reset Camera");
+            Assert.False(orbit.IsFirstPersonPreview);
+        }
+
+        [Fact]
+        public void UiEquipsACostumeAfterConfirmationAndSavesIt()
+        {
+            Start();
+            Load("AnimationPreview");
+            var costumes = Find<JUCostumeManager>();
+            Assert.Equal("costume_a", costumes.EquippedCostumeId);
+            GameObject dialog = Named("Preview Confirmation Dialog");
+
+            Click("Costume 2");
+            Assert.True(costumes.IsUnlocked("costume_b"));
+            Assert.False(dialog.activeSelf);
+            Click("Costume 2");
+            Assert.True(dialog.activeSelf);
+            Click("No");
+            Assert.Equal("costume_a", costumes.EquippedCostumeId);
+            Click("Costume 2");
+            Click("Yes");
+            Assert.Equal("costume_b", costumes.EquippedCostumeId);
+            Assert.False(Named("Costume A").activeSelf);
+            Assert.Equal("costume_b", PlayerPrefs.GetString("JU_PREVIEW_EQUIPPED_COSTUME_default"));
+
+            // A new visit starts with the saved costume while the shared player state holds none.
+            PlayerStateStore.Clear("default");
+            Load("AnimationPreview");
+            Assert.Equal("costume_b", Find<JUCostumeManager>().EquippedCostumeId);
+        }
+
+        [Fact]
+        public void HideKeyAndSettingsKeyToggleTheirScreens()
+        {
+            Start();
+            Load("AnimationPreview");
+            GameObject canvas = Named("Animation Preview Canvas");
+            Press(KeyCode.H);
+            Assert.False(canvas.activeSelf);
+            Press(KeyCode.H);
+            Assert.True(canvas.activeSelf);
+
+            GameObject settings = Named("Shared Settings Screen");
+            Press(KeyCode.Escape);
+            Assert.True(settings.activeSelf);
+            Press(KeyCode.Escape);
+            Assert.False(settings.activeSelf);
+            Press(KeyCode.Escape);
+            settings.GetComponent<JU_UISettings>().Close();
+            Assert.False(settings.activeSelf);
+        }
+
+        [Fact]
+        public void ReturnButtonAsksThenLoadsSampleScene()
+        {
+            Start();
+            Load("AnimationPreview");
+            Click("Return Button");
+            Assert.True(Named("Preview Confirmation Dialog").activeSelf);
+            Assert.Equal("AnimationPreview", SceneManager.GetActiveScene().name);
+            Click("Yes");
+            Assert.True(JULoadingScreen.IsLoading);
+            Frames(3);
+            Assert.Equal("SampleScene", SceneManager.GetActiveScene().name);
+            Assert.False(JULoadingScreen.IsLoading);
+        }
+
+        [Fact]
+        public void ReturnRefusedByTheLoadingScreenAsksAgain()
+        {
+            Start();
+            Load("AnimationPreview");
+            Click("Return Button");
+            Assert.True(JULoadingScreen.LoadScene("TitleScene", LoadSceneMode.Single, null, null));
+            Click("Yes");
+            Assert.True(Named("Preview Confirmation Dialog").activeSelf);
         }
 
         [Fact]
