@@ -6,7 +6,6 @@ using SELSAREL.SceneManagement;
 using SELSAREL.TitleMenu;
 using SELSAREL.UI;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
