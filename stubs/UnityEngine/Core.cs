@@ -133,7 +133,6 @@ namespace UnityEngine
         internal bool IsAsset => transform.root.gameObject.m_IsAssetRoot;
         public string tag { get => m_Tag; set => m_Tag = value; }
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public Scene scene => new Scene(transform.root.gameObject.m_Scene);
         public bool CompareTag(string tag) => m_Tag == tag;
 
@@ -239,7 +238,6 @@ namespace UnityEngine
             return null;
         }
         public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => LiveObjects(false).Where(g => g.m_Tag == tag).ToArray();
 
         internal override void OnDestroyedByEngine() => s_All.Remove(this);
@@ -320,11 +318,9 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public partial class ScriptableObject : Object
@@ -438,7 +434,6 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }

@@ -36,10 +36,6 @@ namespace UnityEngine.Events
             return calls.ToArray();
         }
 
-        public void RemoveAllListeners()
-        {
-            calls.Clear();
-        }
     }
 
     [Serializable]

@@ -39,7 +39,6 @@ namespace UnityEngine
     {
         public static bool GetKeyDown(KeyCode key) => InputState.KeyDown(key);
         public static bool GetMouseButtonDown(int button) => InputState.KeyDown(KeyCode.Mouse0 + button);
-        public static Vector3 mousePosition => InputState.MousePosition;
     }
 }
 
@@ -53,9 +52,7 @@ namespace UnityEngine.InputSystem
         {
             readonly KeyCode m_Key;
             internal ButtonControl(KeyCode key) { m_Key = key; }
-            public bool isPressed => InputState.Key(m_Key);
             public bool wasPressedThisFrame => InputState.KeyDown(m_Key);
-            public bool wasReleasedThisFrame => InputState.KeyUp(m_Key);
         }
 
         public sealed class KeyControl : ButtonControl

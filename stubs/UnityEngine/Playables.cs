@@ -123,11 +123,6 @@ namespace UnityEngine.Playables
             }
         }
 
-        public bool IsPlaying()
-        {
-            return IsValid() && State.Playing;
-        }
-
         /// <summary>Moves every playable of the graph on by deltaTime times its speed.</summary>
         public void Evaluate(float deltaTime = 0f)
         {
@@ -203,11 +198,6 @@ namespace UnityEngine.Animations
             return new AnimationClipPlayable { state = playable };
         }
 
-        public AnimationClip GetAnimationClip()
-        {
-            return state != null ? state.Clip : null;
-        }
-
         public void SetApplyFootIK(bool value)
         {
             if (state != null)
@@ -234,11 +224,6 @@ namespace UnityEngine.Animations
         public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target)
         {
             return new AnimationPlayableOutput { target = target };
-        }
-
-        public Animator GetTarget()
-        {
-            return target;
         }
 
         public void SetSourcePlayable<V>(V playable) where V : struct, IPlayable

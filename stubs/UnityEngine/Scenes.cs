@@ -28,11 +28,6 @@ namespace UnityEngine.SceneManagement
         public int handle => m_Data?.Handle ?? 0;
         public bool isLoaded => m_Data != null && m_Data.IsLoaded;
         public bool IsValid() => m_Data != null;
-        public GameObject[] GetRootGameObjects()
-        {
-            SceneData data = m_Data;
-            return Object.LiveObjects(true).Where(g => g.transform.parent == null && g.m_Scene == data).ToArray();
-        }
         public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
         public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
         public override bool Equals(object obj) => obj is Scene s && s == this;
@@ -60,16 +55,7 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static int sceneCount => s_Loaded.Count;
         public static Scene GetActiveScene() => new Scene(CurrentSceneForNewObjects);
-        public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
-        public static Scene GetSceneByName(string name) => new Scene(s_Loaded.FirstOrDefault(s => s.Name == name));
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            s_Active = scene.m_Data;
-            return true;
-        }
 
         static bool CheckCanLoad(string name)
         {
@@ -160,7 +146,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 

@@ -11,7 +11,6 @@ namespace UnityEngine.UI
         private readonly List<int> indices = new List<int>();
 
         public int currentVertCount => vertices.Count;
-        public int currentIndexCount => indices.Count;
 
         public void Clear()
         {

@@ -191,19 +191,6 @@ namespace UnityEngine
             return blendShapeNames.IndexOf(blendShapeName);
         }
 
-        public string GetBlendShapeName(int shapeIndex)
-        {
-            return blendShapeNames[shapeIndex];
-        }
-
-        /// <summary>Adds a blend shape by name (the deltas are not kept); a repeated name adds nothing.</summary>
-        public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
-        {
-            if (!blendShapeNames.Contains(shapeName))
-            {
-                blendShapeNames.Add(shapeName);
-            }
-        }
     }
 
     /// <summary>A texture whose pixels are kept in memory.</summary>
@@ -227,13 +214,6 @@ namespace UnityEngine
             {
                 pixels[y * width + x] = color;
             }
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, Math.Max(0, width - 1));
-            y = Mathf.Clamp(y, 0, Math.Max(0, height - 1));
-            return pixels.Length > 0 ? pixels[y * width + x] : Color.clear;
         }
 
         public void Apply()

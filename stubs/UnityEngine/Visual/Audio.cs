@@ -26,7 +26,6 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
-        public bool mute { get; set; }
         public bool isPlaying { get; private set; }
 
         /// <summary>Playback position of clip in seconds; moves on each frame while playing.</summary>

@@ -162,10 +162,6 @@ namespace UnityEngine
             positions[index] = position;
         }
 
-        public Vector3 GetPosition(int index)
-        {
-            return positions[index];
-        }
     }
 
     public enum PrimitiveType
