@@ -1,3 +1,4 @@
+using SELSAREL;
 using SELSAREL.CameraSystems;
 using SELSAREL.InteractionSystem;
 using SELSAREL.SceneManagement;
@@ -14,7 +15,7 @@ namespace Example
             player.AddComponent<JUInteractionSystem>();
         }
 
-        /// <summary>The camera that follows the player, the scene's event system, the spawn point a
+        /// <summary>The camera that follows the player, the scene's event system, the pause, the spawn point a
         /// scene transition lands on, and three interactables west of the player: a healing station,
         /// a gate back to the Hub and the sortie board, whose stages name the scene "Stage01".</summary>
         static partial void AddInteractionParts(GameObject player)
@@ -28,6 +29,7 @@ namespace Example
             eventSystem.AddComponent<StandaloneInputModule>();
 
             new GameObject("PlayerSpawnPoint").transform.position = new Vector3(-2f, 0f, 6f);
+            new GameObject("Pause Game").AddComponent<JUPauseGame>();
 
             GameObject healing = CreateObject("Healing Station", new Vector3(-6f, 0f, 0f), 1f, true);
             JUHealingInteractable heal = healing.AddComponent<JUHealingInteractable>();

@@ -192,6 +192,21 @@ namespace Tests
         }
 
         [Fact]
+        public void PauseKeyPausesUnlessAnOpenDialogForbidsIt()
+        {
+            Start();
+            Press(KeyCode.P);
+            Assert.Equal(0f, Time.timeScale);
+            Press(KeyCode.P);
+            Assert.Equal(1f, Time.timeScale);
+
+            StandBy("Hub Gate");
+            Press(KeyCode.E);
+            Press(KeyCode.P);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
         public void SceneTransition_NoClosesAndStays()
         {
             Start();

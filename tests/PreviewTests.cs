@@ -286,7 +286,6 @@ namespace Tests
         public void EndingFadesInWithMusicAndAClickAfterFiveSecondsLoadsTheTitle()
         {
             Start();
-            PlayerPrefs.SetFloat("JU_SETTINGS_BGM_VOLUME", 0.5f);
             SceneManager.LoadScene("DemoEnding");
             Frames(2);
             var screen = Find<JUDemoEndingScreen>();
@@ -297,7 +296,7 @@ namespace Tests
 
             Seconds(2f);
             Assert.Equal(1f, picture.color.a, 3);
-            Assert.Equal(0.5f, music.volume, 3);
+            Assert.Equal(1f, music.volume, 3);
 
             Click();
             Assert.Equal("DemoEnding", SceneManager.GetActiveScene().name);

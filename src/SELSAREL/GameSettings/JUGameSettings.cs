@@ -5,13 +5,11 @@ namespace SELSAREL.GameSettings
 {
     public static class JUGameSettings
     {
-        /// <summary>The player's music volume (0-1) as the settings screen stores it in PlayerPrefs.</summary>
-        private const string BgmVolumeKey = "JU_SETTINGS_BGM_VOLUME";
-
-        /// <summary>A track's own volume scaled by the player's music volume setting (1 when unset).</summary>
+        /// <summary>The volume a music track plays at. No settings screen changes the music
+        /// volume yet, so this is the track's own volume, kept in 0-1.</summary>
         public static float GetBgmPlaybackVolume(float trackVolume)
         {
-            return Mathf.Clamp01(trackVolume) * Mathf.Clamp01(PlayerPrefs.GetFloat(BgmVolumeKey, 1f));
+            return Mathf.Clamp01(trackVolume);
         }
     }
 }
