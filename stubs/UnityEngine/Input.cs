@@ -35,8 +35,9 @@ namespace UnityEngine
         public static void Reset() { s_Now.Clear(); s_Before.Clear(); MousePosition = Vector2.zero; }
     }
 
-    public static partial class Input
+    public static class Input
     {
+        public static bool GetKey(KeyCode key) => InputState.Key(key);
         public static bool GetKeyDown(KeyCode key) => InputState.KeyDown(key);
         public static bool GetMouseButtonDown(int button) => InputState.KeyDown(KeyCode.Mouse0 + button);
     }
