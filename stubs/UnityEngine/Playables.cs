@@ -215,20 +215,16 @@ namespace UnityEngine.Animations
         }
     }
 
-    /// <summary>Connects a graph to the Animator it would pose.</summary>
+    /// <summary>Connects a graph to the Animator it would pose; no poses are computed, so it holds nothing.</summary>
     public partial struct AnimationPlayableOutput
     {
-        private Animator target;
-        private PlayableState source;
-
         public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target)
         {
-            return new AnimationPlayableOutput { target = target };
+            return new AnimationPlayableOutput();
         }
 
         public void SetSourcePlayable<V>(V playable) where V : struct, IPlayable
         {
-            source = playable.State;
         }
     }
 }
