@@ -59,8 +59,6 @@ namespace UnityEngine
             => (T)InstantiateCore(original, parent, instantiateInWorldSpace, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)InstantiateCore(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)InstantiateCore(original, parent, true, position, rotation);
 
         static Object InstantiateCore(Object original, Transform parent, bool worldSpace, Vector3? pos, Quaternion? rot)
         {
@@ -189,9 +187,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c));
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed).OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
@@ -260,15 +256,12 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
     }
 
@@ -307,10 +300,6 @@ namespace UnityEngine
             return co;
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.Stop(); m_Coroutines.Remove(routine); } }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in m_Coroutines.Where(c => c.m_Root == routine).ToList()) StopCoroutine(co);
-        }
         public void StopAllCoroutines()
         {
             foreach (Coroutine co in m_Coroutines.ToList()) co.Stop();
@@ -318,23 +307,10 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-        public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
     }
 
-    public partial class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            SerializedFields.FillSerializedFields(so);
-            EngineLoop.SendMessage(so, "Awake");
-            EngineLoop.SendMessage(so, "OnEnable");
-            return so;
-        }
-    }
+    public partial class ScriptableObject : Object { }
 
     public class YieldInstruction { }
 
@@ -346,96 +322,54 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_Until;
-        public WaitForSecondsRealtime(float time) { m_Until = Time.unscaledTime + time; }
-        public override bool keepWaiting => Time.unscaledTime < m_Until;
-    }
-
-    public class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal enum Phase { Start, Update, EndOfFrame }
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Root;
-        readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
+        readonly IEnumerator m_Routine;
         object m_Waiting;
         float m_WaitUntil;
-        internal bool m_Done;
+        int m_YieldFrame;
+        bool m_Done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Root = routine;
-            m_Stack.Push(routine);
+            m_Routine = routine;
         }
 
-        internal void Stop() { m_Done = true; m_Stack.Clear(); }
+        internal void Stop() => m_Done = true;
 
+        // null and WaitForSeconds resume in the Update phase of a later frame than the yield;
+        // WaitForEndOfFrame at the end of the frame it was yielded in.
         bool Ready(Phase phase)
         {
-            switch (m_Waiting)
-            {
-                case null: return phase == Phase.Update;
-                case WaitForSeconds: return phase == Phase.Update && Time.time >= m_WaitUntil;
-                case WaitForEndOfFrame: return phase == Phase.EndOfFrame;
-                case Coroutine other: return phase == Phase.Update && other.m_Done;
-                case AsyncOperation op: return phase == Phase.Update && op.isDone;
-                default: return phase == Phase.Update;
-            }
+            if (m_Waiting is WaitForEndOfFrame) return phase == Phase.EndOfFrame;
+            return phase == Phase.Update && Time.frameCount > m_YieldFrame && (!(m_Waiting is WaitForSeconds) || Time.time >= m_WaitUntil);
         }
 
         /// <summary>Runs the routine until its next yield, if what it waits for is over.</summary>
         internal void MoveNext(Phase phase)
         {
             if (m_Done || (phase != Phase.Start && !Ready(phase))) return;
-            m_Waiting = null;
-            while (m_Stack.Count > 0)
+            bool more;
+            try { more = m_Routine.MoveNext(); }
+            catch (Exception e) { Debug.LogException(e, m_Owner); more = false; }
+            if (!more)
             {
-                IEnumerator top = m_Stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e, m_Owner); Stop(); return; }
-                if (!more) { m_Stack.Pop(); continue; }
-                object y = top.Current;
-                if (y is IEnumerator nested) { m_Stack.Push(nested); continue; }
-                m_Waiting = y;
-                if (y is WaitForSeconds w) m_WaitUntil = Time.time + w.m_Seconds;
+                m_Done = true;
+                m_Owner.m_Coroutines.Remove(this);
                 return;
             }
-            m_Done = true;
-            m_Owner.m_Coroutines.Remove(this);
+            m_Waiting = m_Routine.Current;
+            m_YieldFrame = Time.frameCount;
+            if (m_Waiting is WaitForSeconds w) m_WaitUntil = Time.time + w.m_Seconds;
         }
     }
 
     public partial class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public event Action<AsyncOperation> completed;
-        internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
 
     /// <summary>Finds and sends the script messages by name, as the engine does.</summary>

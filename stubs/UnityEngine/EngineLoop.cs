@@ -175,7 +175,6 @@ namespace UnityEngine
             => s_Invokes.Add(new InvokeEntry { Target = target, Method = method, Due = Time.time + time, Repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour target, string method)
             => s_Invokes.RemoveAll(i => i.Target == (object)target && (method == null || i.Method == method));
-        internal static bool IsInvoking(MonoBehaviour target, string method) => s_Invokes.Any(i => i.Target == (object)target && i.Method == method);
 
         static void RunInvokes()
         {
@@ -332,7 +331,8 @@ namespace UnityEngine
         /// <summary>Plays frames for the given seconds, or until Application.Quit ends the run.</summary>
         public static void Run(float seconds, float deltaTime = 1f / 60f)
         {
-            for (float t = 0f; t < seconds && !QuitRequested; t += deltaTime) Step(deltaTime);
+            int frames = (int)MathF.Round(seconds / deltaTime);
+            for (int i = 0; i < frames && !QuitRequested; i++) Step(deltaTime);
         }
 
         /// <summary>Makes a prefab: an object outside every scene that only Instantiate copies.</summary>
@@ -363,6 +363,8 @@ namespace UnityEngine
             Cursor.lockState = CursorLockMode.None;
             Cursor.visible = true;
             Physics.Reset();
+            AudioSource.ClipsPlayedAtPoint.Clear();
+            Playables.PlayableGraphState.Reset();
         }
     }
 }

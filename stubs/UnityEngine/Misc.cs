@@ -21,7 +21,6 @@ namespace UnityEngine
             if (EngineHost.EchoLog) Console.WriteLine(line);
         }
         public static void Log(object message) => Write("", message);
-        public static void Log(object message, Object context) => Write("", message);
         public static void LogWarning(object message) => Write("Warning: ", message);
         public static void LogWarning(object message, Object context) => Write("Warning: ", message);
         public static void LogError(object message) => Write("Error: ", message);
@@ -59,15 +58,12 @@ namespace UnityEngine
         public static void DeleteKey(string key) => Values.Remove(key);
         public static void SetString(string key, string value) => Values[key] = JsonValue.Create(value ?? "");
         public static void SetInt(string key, int value) => Values[key] = JsonValue.Create(value);
-        public static void SetFloat(string key, float value) => Values[key] = JsonValue.Create(value);
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue)
             => Values.TryGetValue(key, out JsonNode n) && n is JsonValue v && v.TryGetValue(out string s) ? s : defaultValue;
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue)
             => Values.TryGetValue(key, out JsonNode n) && n is JsonValue v && v.TryGetValue(out int i) ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f)
-            => Values.TryGetValue(key, out JsonNode n) && n is JsonValue v && v.TryGetValue(out float f) ? f : defaultValue;
 
         /// <summary>Writes the values to the file at EngineHost.PlayerPrefsPath.</summary>
         public static void Save()

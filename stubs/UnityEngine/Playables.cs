@@ -17,14 +17,8 @@ namespace UnityEngine.Playables
         public PlayableGraphState Graph;
         public double Time;
         public double Speed = 1.0;
-        public AnimationClip Clip;
-        public bool ApplyFootIK = true;
-        public bool ApplyPlayableIK;
 
-        public bool IsValid
-        {
-            get { return Graph != null && !Graph.Destroyed; }
-        }
+        public static bool IsValid(PlayableState state) => state != null && state.Graph != null && !state.Graph.Destroyed;
     }
 
     /// <summary>Shared state behind a graph; playing graphs are advanced once per host frame.</summary>
@@ -33,15 +27,13 @@ namespace UnityEngine.Playables
         private static readonly List<PlayableGraphState> liveGraphs = new List<PlayableGraphState>();
         private static bool hooked;
 
-        public string Name;
         public DirectorUpdateMode UpdateMode = DirectorUpdateMode.GameTime;
         public bool Playing;
         public bool Destroyed;
         public readonly List<PlayableState> Playables = new List<PlayableState>();
 
-        public PlayableGraphState(string name)
+        public PlayableGraphState()
         {
-            Name = name;
             liveGraphs.Add(this);
             if (!hooked)
             {
@@ -49,6 +41,8 @@ namespace UnityEngine.Playables
                 EngineLoop.EndOfFrame += AdvancePlayingGraphs;
             }
         }
+
+        internal static void Reset() => liveGraphs.Clear();
 
         public void Advance(float deltaTime)
         {
@@ -91,7 +85,7 @@ namespace UnityEngine.Playables
 
         public static PlayableGraph Create(string name)
         {
-            return new PlayableGraph { State = new PlayableGraphState(name) };
+            return new PlayableGraph { State = new PlayableGraphState() };
         }
 
         public bool IsValid()
@@ -112,14 +106,6 @@ namespace UnityEngine.Playables
             if (IsValid())
             {
                 State.Playing = true;
-            }
-        }
-
-        public void Stop()
-        {
-            if (IsValid())
-            {
-                State.Playing = false;
             }
         }
 
@@ -151,13 +137,13 @@ namespace UnityEngine.Playables
         public static double GetTime<U>(this U playable) where U : struct, IPlayable
         {
             PlayableState state = playable.State;
-            return state != null && state.IsValid ? state.Time : 0.0;
+            return PlayableState.IsValid(state) ? state.Time : 0.0;
         }
 
         public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable
         {
             PlayableState state = playable.State;
-            if (state != null && state.IsValid)
+            if (PlayableState.IsValid(state))
             {
                 state.Time = value;
             }
@@ -166,7 +152,7 @@ namespace UnityEngine.Playables
         public static void SetSpeed<U>(this U playable, double value) where U : struct, IPlayable
         {
             PlayableState state = playable.State;
-            if (state != null && state.IsValid)
+            if (PlayableState.IsValid(state))
             {
                 state.Speed = value;
             }
@@ -193,25 +179,18 @@ namespace UnityEngine.Animations
             {
                 return default;
             }
-            PlayableState playable = new PlayableState { Graph = graph.State, Clip = clip };
+            PlayableState playable = new PlayableState { Graph = graph.State };
             graph.State.Playables.Add(playable);
             return new AnimationClipPlayable { state = playable };
         }
 
+        // No poses are computed, so the IK switches have nothing to change.
         public void SetApplyFootIK(bool value)
         {
-            if (state != null)
-            {
-                state.ApplyFootIK = value;
-            }
         }
 
         public void SetApplyPlayableIK(bool value)
         {
-            if (state != null)
-            {
-                state.ApplyPlayableIK = value;
-            }
         }
     }
 

@@ -24,14 +24,12 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData m_Data;
         internal Scene(SceneData data) { m_Data = data; }
         public string name => m_Data?.Name;
-        public int buildIndex => m_Data?.BuildIndex ?? -1;
-        public int handle => m_Data?.Handle ?? 0;
         public bool isLoaded => m_Data != null && m_Data.IsLoaded;
         public bool IsValid() => m_Data != null;
         public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
         public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
         public override bool Equals(object obj) => obj is Scene s && s == this;
-        public override int GetHashCode() => handle;
+        public override int GetHashCode() => m_Data?.Handle ?? 0;
     }
 
     public static class SceneManager
@@ -43,7 +41,6 @@ namespace UnityEngine.SceneManagement
         static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> s_Pending = new List<(string, LoadSceneMode, AsyncOperation)>();
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
         internal static SceneData CurrentSceneForNewObjects
         {
@@ -70,7 +67,6 @@ namespace UnityEngine.SceneManagement
         {
             if (CheckCanLoad(sceneName)) s_Pending.Add((sceneName, mode, null));
         }
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(EngineHost.s_Scenes[sceneBuildIndex].name);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             if (!CheckCanLoad(sceneName)) return null;
@@ -106,7 +102,6 @@ namespace UnityEngine.SceneManagement
                 {
                     old.IsLoaded = false;
                     s_Loaded.Remove(old);
-                    sceneUnloaded?.Invoke(new Scene(old));
                 }
             }
             var data = new SceneData(name, index);
@@ -123,7 +118,7 @@ namespace UnityEngine.SceneManagement
                 EngineLoop.EndDefer();
             }
             sceneLoaded?.Invoke(new Scene(data), mode);
-            op?.Complete();
+            if (op != null) op.isDone = true;
         }
 
         internal static void Reset()
@@ -133,7 +128,6 @@ namespace UnityEngine.SceneManagement
             s_Active = null;
             s_Building = null;
             sceneLoaded = null;
-            sceneUnloaded = null;
         }
     }
 }
