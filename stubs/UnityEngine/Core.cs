@@ -152,12 +152,11 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in type.GetCustomAttributes<RequireComponent>(true))
             {
-                foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (r != null && GetComponent(r) == null) AddComponent(r);
-                }
+                if (GetComponent(req.m_Type) != null) continue;
+                // A required base type such as Collider can't be added: the scene must hold one.
+                if (req.m_Type.IsAbstract) Debug.LogError($"{type.Name} requires a {req.m_Type.Name}, which must be added by hand.");
+                else AddComponent(req.m_Type);
             }
-            if (NeedsRectTransform(type) && !(m_Transform is RectTransform)) ConvertToRectTransform();
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             SerializedFields.FillSerializedFields(c);
@@ -165,15 +164,6 @@ namespace UnityEngine
             c.OnAddedByEngine();
             EngineLoop.ComponentAdded(c);
             return c;
-        }
-
-        static bool NeedsRectTransform(Type type)
-        {
-            for (Type t = type; t != null; t = t.BaseType)
-            {
-                if (t.Name == "Graphic" || t.Name == "Canvas" || t.Name == "LayoutGroup" || t.Name == "ScrollRect") return true;
-            }
-            return false;
         }
 
         RectTransform ConvertToRectTransform()
@@ -215,24 +205,7 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in LiveObjects(false))
-            {
-                if (name.Contains('/'))
-                {
-                    string trimmed = name.TrimStart('/');
-                    int slash = trimmed.IndexOf('/');
-                    if (go.transform.parent == null && go.name == trimmed.Substring(0, slash))
-                    {
-                        Transform found = go.transform.Find(trimmed.Substring(slash + 1));
-                        if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
-                    }
-                }
-                else if (go.name == name) return go;
-            }
-            return null;
-        }
+        public static GameObject Find(string name) => LiveObjects(false).FirstOrDefault(g => g.name == name);
         public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
         public static GameObject[] FindGameObjectsWithTag(string tag) => LiveObjects(false).Where(g => g.m_Tag == tag).ToArray();
 
@@ -399,6 +372,8 @@ namespace UnityEngine
             => !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized
                && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null || f.GetCustomAttribute<SerializeReference>() != null);
 
+        internal static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+
         internal static IEnumerable<FieldInfo> Fields(Type type)
         {
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
@@ -412,10 +387,11 @@ namespace UnityEngine
 
         static bool IsEngineType(Type t) => t.Assembly == typeof(Object).Assembly;
 
+        // Arrays, lists, UnityEvents and [Serializable] classes; not dictionaries or other generic types.
         static bool IsFillable(Type t)
-            => t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            => t.IsArray || IsList(t)
                || (t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && t != typeof(string)
-                   && (t.IsSerializable || typeof(Events.UnityEventBase).IsAssignableFrom(t))
+                   && (typeof(Events.UnityEventBase).IsAssignableFrom(t) || (t.IsSerializable && !t.IsGenericType))
                    && !typeof(Delegate).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null);
 
         internal static void FillSerializedFields(object target, int depth = 0)
@@ -424,10 +400,18 @@ namespace UnityEngine
             foreach (FieldInfo f in Fields(target.GetType()))
             {
                 if (!IsSerialized(f) || f.GetValue(target) != null || !IsFillable(f.FieldType)) continue;
-                object value = f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType);
-                f.SetValue(target, value);
-                if (!f.FieldType.IsArray && !(value is IList)) FillSerializedFields(value, depth + 1);
+                f.SetValue(target, NewFilled(f.FieldType, depth + 1));
             }
+        }
+
+        /// <summary>A new empty value of a serialisable field type, as the engine fills it; null for others.</summary>
+        internal static object NewFilled(Type t, int depth = 0)
+        {
+            if (!IsFillable(t)) return null;
+            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            object value = Activator.CreateInstance(t);
+            if (!(value is IList)) FillSerializedFields(value, depth);
+            return value;
         }
 
         // ---- cloning ----

@@ -131,27 +131,15 @@ namespace UnityEngine
             {
                 case GameObject go:
                     List<GameObject> all = Subtree(go, false).ToList();
-                    if (go.activeInHierarchy)
-                    {
-                        foreach (GameObject g in all) foreach (Component c in g.m_Components.ToList()) Deactivate(c, true);
-                    }
-                    foreach (GameObject g in all)
-                    {
-                        foreach (Component c in g.m_Components.ToList())
-                        {
-                            if (c.m_Awoken) SendMessage(c, "OnDestroy");
-                            if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); CancelInvoke(mb, null); }
-                            c.m_Destroyed = true;
-                        }
-                    }
+                    // Every component is disabled before the first OnDestroy, as the engine does.
+                    foreach (GameObject g in all) foreach (Component c in g.m_Components.ToList()) Deactivate(c, true);
+                    foreach (GameObject g in all) foreach (Component c in g.m_Components.ToList()) DestroyComponent(c);
                     go.transform.m_Parent?.m_Children.Remove(go.transform);
                     foreach (GameObject g in all) { g.m_Destroyed = true; g.OnDestroyedByEngine(); }
                     break;
                 case Component comp:
                     Deactivate(comp, true);
-                    if (comp.m_Awoken) SendMessage(comp, "OnDestroy");
-                    if (comp is MonoBehaviour m) CancelInvoke(m, null);
-                    comp.m_Destroyed = true;
+                    DestroyComponent(comp);
                     comp.gameObject?.m_Components.Remove(comp);
                     break;
                 default:
@@ -159,6 +147,13 @@ namespace UnityEngine
                     obj.OnDestroyedByEngine();
                     break;
             }
+        }
+
+        static void DestroyComponent(Component c)
+        {
+            if (c.m_Awoken) SendMessage(c, "OnDestroy");
+            if (c is MonoBehaviour mb) CancelInvoke(mb, null);
+            c.m_Destroyed = true;
         }
 
         static void ProcessDestroys()
@@ -239,8 +234,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             foreach (GameObject go in GameObject.s_All.Where(g => g.transform.parent == null).ToList()) DestroyNow(go);
-            foreach (GameObject go in GameObject.s_All.ToList()) { go.m_Destroyed = true; foreach (Component c in go.m_Components) c.m_Destroyed = true; }
-            GameObject.s_All.Clear();
             s_Deferred.Clear();
             s_Destroys.Clear();
             s_Invokes.Clear();

@@ -84,27 +84,27 @@ namespace UnityEngine
             NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
             TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { UnityFields } },
         };
-        static readonly JsonSerializerOptions s_Pretty = new JsonSerializerOptions(s_Options) { WriteIndented = true };
 
         static void UnityFields(JsonTypeInfo info)
         {
+            // Dictionaries and other generic collections but List are not serialised by the engine.
             if (info.Kind != JsonTypeInfoKind.Object) return;
             info.Properties.Clear();
             if (info.CreateObject == null && !info.Type.IsAbstract && !info.Type.IsValueType) info.CreateObject = () => Activator.CreateInstance(info.Type, true);
             var names = new HashSet<string>();
             foreach (FieldInfo f in SerializedFields.Fields(info.Type))
             {
-                if (!SerializedFields.IsSerialized(f) || typeof(Object).IsAssignableFrom(f.FieldType) || !names.Add(f.Name)) continue;
-                JsonPropertyInfo p = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
-                p.Get = f.GetValue;
+                Type t = f.FieldType;
+                if (!SerializedFields.IsSerialized(f) || typeof(Object).IsAssignableFrom(t) || (t.IsGenericType && !SerializedFields.IsList(t)) || !names.Add(f.Name)) continue;
+                JsonPropertyInfo p = info.CreateJsonPropertyInfo(t, f.Name);
+                // A null string is written as "", a null serialisable class as its default.
+                p.Get = o => f.GetValue(o) ?? (t == typeof(string) ? "" : SerializedFields.NewFilled(t));
                 p.Set = f.SetValue;
                 info.Properties.Add(p);
             }
         }
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint)
-            => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? s_Pretty : s_Options);
+        public static string ToJson(object obj) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), s_Options);
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
         public static object FromJson(string json, Type type)
         {
@@ -151,10 +151,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        internal readonly Type m_Type0, m_Type1, m_Type2;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
+        internal readonly Type m_Type;
+        public RequireComponent(Type requiredComponent) { m_Type = requiredComponent; }
     }
     public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1, AfterAssembliesLoaded = 2, BeforeSplashScreen = 3, SubsystemRegistration = 4 }
     [AttributeUsage(AttributeTargets.Method)]

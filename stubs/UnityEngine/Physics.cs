@@ -16,7 +16,7 @@ namespace UnityEngine
         FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112, FreezeAll = 126
     }
 
-    public partial class Collider : Component
+    public abstract partial class Collider : Component
     {
         bool m_Enabled = true;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
@@ -55,7 +55,6 @@ namespace UnityEngine
     public struct ContactPoint
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
     }
 
     public partial class Collision
@@ -64,7 +63,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
         public Vector3 relativeVelocity { get; internal set; }
         public int contactCount => 1;
         public ContactPoint GetContact(int index) => m_Contact;
@@ -72,12 +70,8 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     public static class Physics
@@ -99,20 +93,19 @@ namespace UnityEngine
             Vector3 dir = direction.normalized;
             foreach (Collider c in Colliders(layerMask, queryTriggerInteraction))
             {
-                if (!RayBox(origin, dir, c.bounds, out float distance, out Vector3 normal) || distance > maxDistance) continue;
+                if (!RayBox(origin, dir, c.bounds, out float distance) || distance > maxDistance) continue;
                 if (found && distance >= hitInfo.distance) continue;
-                hitInfo = new RaycastHit { collider = c, distance = distance, point = origin + dir * distance, normal = normal };
+                hitInfo = new RaycastHit { collider = c, distance = distance };
                 found = true;
             }
             return found;
         }
 
         // Slab test; a ray that starts inside a box does not hit it, as with the engine's colliders.
-        static bool RayBox(Vector3 o, Vector3 d, Bounds b, out float distance, out Vector3 normal)
+        static bool RayBox(Vector3 o, Vector3 d, Bounds b, out float distance)
         {
-            distance = 0f; normal = Vector3.zero;
+            distance = 0f;
             float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
-            int axis = 0;
             float[] oo = { o.x, o.y, o.z }, dd = { d.x, d.y, d.z }, mn = { b.min.x, b.min.y, b.min.z }, mx = { b.max.x, b.max.y, b.max.z };
             for (int i = 0; i < 3; i++)
             {
@@ -123,15 +116,12 @@ namespace UnityEngine
                 }
                 float t1 = (mn[i] - oo[i]) / dd[i], t2 = (mx[i] - oo[i]) / dd[i];
                 if (t1 > t2) (t1, t2) = (t2, t1);
-                if (t1 > tMin) { tMin = t1; axis = i; }
+                tMin = Mathf.Max(tMin, t1);
                 tMax = Mathf.Min(tMax, t2);
                 if (tMin > tMax) return false;
             }
             if (tMin < 0f) return false;
             distance = tMin;
-            float[] n = new float[3];
-            n[axis] = dd[axis] > 0f ? -1f : 1f;
-            normal = new Vector3(n[0], n[1], n[2]);
             return true;
         }
 
@@ -162,11 +152,11 @@ namespace UnityEngine
                 if (trigger) SendPair(pair, entered ? "OnTriggerEnter" : "OnTriggerStay", true);
                 else if (entered) SendPair(pair, "OnCollisionEnter", false);
             }
-            foreach (var pair in s_Touching.Where(p => !now.Contains(p)).ToList())
+            // A collider that was destroyed, disabled or deactivated while touching sends no exit.
+            foreach (var pair in s_Touching.Where(p => !now.Contains(p) && p.Item1.Live && p.Item2.Live).ToList())
             {
-                bool live = pair.Item1 != null && pair.Item2 != null;
-                if (!live) continue;
-                SendPair(pair, pair.Item1.isTrigger || pair.Item2.isTrigger ? "OnTriggerExit" : "OnCollisionExit", pair.Item1.isTrigger || pair.Item2.isTrigger);
+                bool trigger = pair.Item1.isTrigger || pair.Item2.isTrigger;
+                SendPair(pair, trigger ? "OnTriggerExit" : "OnCollisionExit", trigger);
             }
             s_Touching.Clear();
             s_Touching.UnionWith(now);
@@ -187,7 +177,7 @@ namespace UnityEngine
                 Vector3 point = other.bounds.ClosestPoint(self.bounds.center);
                 Vector3 va = self.attachedRigidbody != null ? self.attachedRigidbody.velocity : Vector3.zero;
                 Vector3 vb = other.attachedRigidbody != null ? other.attachedRigidbody.velocity : Vector3.zero;
-                arg = new Collision { collider = other, relativeVelocity = vb - va, m_Contact = new ContactPoint { point = point, normal = (self.bounds.center - point).normalized } };
+                arg = new Collision { collider = other, relativeVelocity = vb - va, m_Contact = new ContactPoint { point = point } };
             }
             var targets = new List<GameObject> { self.gameObject };
             Rigidbody rb = self.attachedRigidbody;

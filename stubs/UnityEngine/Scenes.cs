@@ -56,7 +56,7 @@ namespace UnityEngine.SceneManagement
 
         static bool CheckCanLoad(string name)
         {
-            if (EngineHost.s_Scenes.Any(s => s.name == name)) return true;
+            if (Application.CanStreamedLevelBeLoaded(name)) return true;
             Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
             return false;
         }
@@ -91,7 +91,6 @@ namespace UnityEngine.SceneManagement
         internal static void LoadNow(string name, LoadSceneMode mode, AsyncOperation op)
         {
             int index = EngineHost.s_Scenes.FindIndex(s => s.name == name);
-            if (index < 0) { CheckCanLoad(name); return; }
             if (mode == LoadSceneMode.Single)
             {
                 foreach (GameObject go in GameObject.s_All.Where(g => g.transform.parent == null && g.m_Scene != DontDestroyScene && !g.IsAsset).ToList())

@@ -21,6 +21,7 @@ namespace UnityEngine
             m_LocalPosition = other.m_LocalPosition;
             m_LocalRotation = other.m_LocalRotation;
             m_LocalScale = other.m_LocalScale;
+            if (this is RectTransform rt && other is RectTransform from) rt.CopyLayout(from);
             if (links)
             {
                 m_GameObject = other.m_GameObject;
@@ -138,6 +139,12 @@ namespace UnityEngine
         public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
         public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
+
+        internal void CopyLayout(RectTransform from)
+        {
+            m_AnchorMin = from.m_AnchorMin; m_AnchorMax = from.m_AnchorMax; m_Pivot = from.m_Pivot;
+            m_AnchoredPosition = from.m_AnchoredPosition; m_SizeDelta = from.m_SizeDelta;
+        }
 
         Vector2 ParentSize()
         {
