@@ -370,7 +370,7 @@ namespace UnityEngine
     {
         internal static bool IsSerialized(FieldInfo f)
             => !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized
-               && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null || f.GetCustomAttribute<SerializeReference>() != null);
+               && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
 
         internal static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 

@@ -67,22 +67,21 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    public class InputDevice { }
 
-    public sealed class Keyboard : InputDevice
+    public sealed class Keyboard
     {
-        /// <summary>The host's keyboard; null when the host has none connected.</summary>
-        public static Keyboard current { get; set; } = new Keyboard();
+        /// <summary>The host's keyboard, always connected.</summary>
+        public static Keyboard current { get; } = new Keyboard();
         public Controls.KeyControl escapeKey { get; } = new Controls.KeyControl(KeyCode.Escape);
     }
 
-    public sealed class Mouse : InputDevice
+    public sealed class Mouse
     {
-        public static Mouse current { get; set; } = new Mouse();
+        public static Mouse current { get; } = new Mouse();
         public Controls.ButtonControl leftButton { get; } = new Controls.ButtonControl(KeyCode.Mouse0);
     }
 
-    public sealed class Touchscreen : InputDevice
+    public sealed class Touchscreen
     {
         /// <summary>This host has no touch screen.</summary>
         public static Touchscreen current => null;

@@ -5,8 +5,8 @@ namespace UnityEngine
 {
     public static partial class Random
     {
-        // One shared generator; the host may replace it (e.g. with a seeded one) for repeatable runs.
-        internal static System.Random Generator = new System.Random();
+        // One shared generator.
+        static readonly System.Random Generator = new System.Random();
 
         // [0, 1], both ends included.
         public static float value => Generator.Next(0, 16777217) / 16777216f;

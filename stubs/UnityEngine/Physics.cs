@@ -28,7 +28,6 @@ namespace UnityEngine
 
     public partial class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public override Bounds bounds
         {
@@ -36,7 +35,7 @@ namespace UnityEngine
             {
                 Vector3 s = transform.lossyScale;
                 float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z));
-                return new Bounds(transform.TransformPoint(center), Vector3.one * (2f * r));
+                return new Bounds(transform.position, Vector3.one * (2f * r));
             }
         }
     }

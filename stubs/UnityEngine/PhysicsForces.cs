@@ -8,10 +8,9 @@ namespace UnityEngine
 
     public partial class Rigidbody
     {
-        public float mass { get; set; } = 1f;
         public CollisionDetectionMode collisionDetectionMode { get; set; }
 
-        /// <summary>An impulse or velocity change alters velocity at once; nothing moves the body.</summary>
+        /// <summary>An impulse (on a body of mass 1) or velocity change alters velocity at once; nothing moves the body.</summary>
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic)
@@ -22,8 +21,6 @@ namespace UnityEngine
             switch (mode)
             {
                 case ForceMode.Impulse:
-                    velocity += force / Mathf.Max(0.0001f, mass);
-                    break;
                 case ForceMode.VelocityChange:
                     velocity += force;
                     break;

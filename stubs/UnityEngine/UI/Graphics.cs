@@ -23,11 +23,6 @@ namespace UnityEngine.UI
             vertices.Add(new UIVertex { position = position, color = color, uv0 = new Vector4(uv0.x, uv0.y, 0f, 0f) });
         }
 
-        public void AddVert(UIVertex vertex)
-        {
-            vertices.Add(vertex);
-        }
-
         public void AddTriangle(int idx0, int idx1, int idx2)
         {
             indices.Add(idx0);

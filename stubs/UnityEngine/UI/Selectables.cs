@@ -75,13 +75,7 @@ namespace UnityEngine.UI
         {
         }
 
-        private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick
-        {
-            get => m_OnClick;
-            set => m_OnClick = value ?? new ButtonClickedEvent();
-        }
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
@@ -89,7 +83,7 @@ namespace UnityEngine.UI
             {
                 return;
             }
-            m_OnClick.Invoke();
+            onClick.Invoke();
         }
     }
 
@@ -103,7 +97,7 @@ namespace UnityEngine.UI
 
         private bool m_IsOn;
 
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        public ToggleEvent onValueChanged { get; } = new ToggleEvent();
 
         public bool isOn
         {

@@ -131,11 +131,6 @@ namespace UnityEngine
             SetFloat(Shader.IDToProperty(nameID), value);
         }
 
-        public float GetFloat(string name)
-        {
-            object value;
-            return properties.TryGetValue(name, out value) && value is float ? (float)value : 0f;
-        }
     }
 
     /// <summary>Mesh data arrays, bounds and blend shape names; nothing is uploaded anywhere.</summary>

@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
@@ -114,7 +113,7 @@ namespace UnityEngine
                     playingSources.Remove(source);
                     continue;
                 }
-                source.time += Time.deltaTime * source.pitch;
+                source.time += Time.deltaTime;
                 float length = source.clip.length;
                 if (source.time < length)
                 {
