@@ -11,9 +11,6 @@ namespace UnityEngine
 {
     internal static class EngineLoop
     {
-        /// <summary>Raised once per frame after LateUpdate (UI meshes, playables, IMGUI).</summary>
-        public static event Action EndOfFrame;
-
         static int s_DeferDepth;
         static readonly List<Component> s_Deferred = new List<Component>();
         static readonly List<(Object obj, float due)> s_Destroys = new List<(Object, float)>();
@@ -223,7 +220,10 @@ namespace UnityEngine
             StepCoroutines(Coroutine.Phase.Update);
             RunInvokes();
             Broadcast("LateUpdate");
-            EndOfFrame?.Invoke();
+            Playables.PlayableGraphState.AdvancePlayingGraphs();
+            AudioSource.AdvancePlayingSources();
+            UI.Graphic.RebuildDirtyGraphics();
+            GUI.BeginFrame();
             Broadcast("OnGUI");
             StepCoroutines(Coroutine.Phase.EndOfFrame);
             ProcessDestroys();

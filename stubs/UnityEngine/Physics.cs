@@ -132,16 +132,16 @@ namespace UnityEngine
         /// </summary>
         internal static void Step()
         {
-            Collider[] all = Object.FindObjectsOfType<Collider>().Where(c => c.Live).ToArray();
+            var all = Object.FindObjectsOfType<Collider>().Where(c => c.Live).Select(c => (c, rb: c.attachedRigidbody, box: c.bounds)).ToArray();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Length; i++)
             {
                 for (int j = i + 1; j < all.Length; j++)
                 {
-                    Collider a = all[i], b = all[j];
-                    if (a.attachedRigidbody == null && b.attachedRigidbody == null) continue;
-                    if (a.attachedRigidbody != null && a.attachedRigidbody == b.attachedRigidbody) continue;
-                    if (a.bounds.Intersects(b.bounds)) now.Add((a, b));
+                    var (a, b) = (all[i], all[j]);
+                    if (a.rb == null && b.rb == null) continue;
+                    if (a.rb != null && a.rb == b.rb) continue;
+                    if (a.box.Intersects(b.box)) now.Add((a.c, b.c));
                 }
             }
             foreach (var pair in now)

@@ -25,7 +25,6 @@ namespace UnityEngine.Playables
     internal sealed class PlayableGraphState
     {
         private static readonly List<PlayableGraphState> liveGraphs = new List<PlayableGraphState>();
-        private static bool hooked;
 
         public DirectorUpdateMode UpdateMode = DirectorUpdateMode.GameTime;
         public bool Playing;
@@ -35,11 +34,6 @@ namespace UnityEngine.Playables
         public PlayableGraphState()
         {
             liveGraphs.Add(this);
-            if (!hooked)
-            {
-                hooked = true;
-                EngineLoop.EndOfFrame += AdvancePlayingGraphs;
-            }
         }
 
         internal static void Reset() => liveGraphs.Clear();
@@ -59,7 +53,7 @@ namespace UnityEngine.Playables
             liveGraphs.Remove(this);
         }
 
-        private static void AdvancePlayingGraphs()
+        internal static void AdvancePlayingGraphs()
         {
             foreach (PlayableGraphState graph in liveGraphs.ToArray())
             {

@@ -50,11 +50,6 @@ namespace UnityEngine.UI
         private bool hasBuilt;
         private Rect lastBuiltRect;
 
-        static Graphic()
-        {
-            EngineLoop.EndOfFrame += RebuildDirtyGraphics;
-        }
-
         public virtual Color color
         {
             get => m_Color;

@@ -78,11 +78,8 @@ namespace UnityEngine
 
         private static readonly Stack<ScrollView> scrollViews = new Stack<ScrollView>();
 
-        static GUI()
-        {
-            // A scroll view left open (e.g. by an exception in OnGUI) does not leak into the next frame.
-            EngineLoop.EndOfFrame += scrollViews.Clear;
-        }
+        // A scroll view left open (e.g. by an exception in OnGUI) does not leak into the next frame.
+        internal static void BeginFrame() => scrollViews.Clear();
 
         public static GUISkin skin { get; set; } = new GUISkin();
         public static bool enabled { get; set; } = true;

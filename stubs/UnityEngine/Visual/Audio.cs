@@ -12,7 +12,6 @@ namespace UnityEngine
     public partial class AudioSource : Behaviour
     {
         private static readonly List<AudioSource> playingSources = new List<AudioSource>();
-        private static bool hooked;
 
         /// <summary>Every clip this source started, by Play or PlayOneShot, oldest first.</summary>
         public readonly List<AudioClip> PlayedClips = new List<AudioClip>();
@@ -58,11 +57,6 @@ namespace UnityEngine
             {
                 playingSources.Add(this);
             }
-            if (!hooked)
-            {
-                hooked = true;
-                EngineLoop.EndOfFrame += AdvancePlayingSources;
-            }
         }
 
         public void Stop()
@@ -104,7 +98,7 @@ namespace UnityEngine
         }
 
         // A source that is not looping stops when its clip has run to the end.
-        private static void AdvancePlayingSources()
+        internal static void AdvancePlayingSources()
         {
             foreach (AudioSource source in playingSources.ToArray())
             {
