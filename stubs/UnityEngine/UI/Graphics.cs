@@ -164,7 +164,7 @@ namespace UnityEngine.UI
             Rect rect = GetPixelAdjustedRect();
             if (!verticesDirty && hasBuilt && rect == lastBuiltRect)
             {
-                    return;
+                return;
             }
 
             var helper = new VertexHelper();
