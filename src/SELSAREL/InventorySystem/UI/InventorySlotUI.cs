@@ -18,7 +18,8 @@ namespace SELSAREL.InventorySystem.UI
 
         /// <summary>
         /// Takes the slot's item out of the inventory: it is locked, emptied and leaves the hand
-        /// that held it. A pickup of it is left at the owner's feet. The slot becomes empty.
+        /// that held it. A pickup of it is left at the owner's feet. The slot keeps the item and shows
+        /// nothing while it is locked.
         /// </summary>
         public void Drop()
         {
@@ -39,7 +40,6 @@ namespace SELSAREL.InventorySystem.UI
             dropped.transform.localScale = Vector3.one * 0.25f;
             JUDroppedPickup pickup = dropped.AddComponent<JUDroppedPickup>();
             pickup.Configure(JUDroppedPickup.PickupRewardType.InventoryItem, item.ItemName, item, quantity, false);
-            ItemIDToDraw = -1;
         }
 
         /// <summary>
