@@ -219,9 +219,15 @@ namespace Tests
             Assert.True(EngineHost.Drop(dropArea, slot.ItemIconImage.gameObject));
             Weapon p226 = Item<Weapon>("P226");
             Assert.False(p226.Unlocked);
-            Assert.Equal(-1, slot.ItemIDToDraw);
             Assert.Equal("", slot.ItemQuantityText.text);
-            Assert.Contains(Pickups(), p => p.TargetName == "P226");
+            Assert.False(slot.ItemIconImage.enabled);
+
+            // Picked up again, the item shows in its slot again.
+            PickUp(Pickups().Single(p => p.TargetName == "P226").gameObject);
+            Assert.True(p226.Unlocked);
+            Press(KeyCode.I);
+            Press(KeyCode.I);
+            Assert.Equal("1", slot.ItemQuantityText.text);
 
             // An empty slot has nothing to drop.
             int before = Pickups().Length;
