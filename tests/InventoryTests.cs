@@ -359,7 +359,15 @@ namespace Tests
             Frames(2);
             Assert.True(target != null);
 
-            Shoot(target.transform.position, Player);
+            // A trigger with nothing to damage lets the bullet through.
+            GameObject through = Shoot(GameObject.Find("Ambush Trigger").transform.position, Player);
+            Frames(2);
+            Assert.True(through != null);
+
+            // The target's own touch deals maxHealth - protection = 0: only the bullet's damage,
+            // owned by the bullet (the shooter found through GetOwner), breaks it.
+            Example.Inspector.Set(target.GetComponent<JUSimpleExplosiveTarget>(), "protection", 50f);
+            Shoot(target.transform.position, Player).GetComponent<Bullet>().Damage = 100f;
             Frames(2);
 
             Assert.True(target == null);

@@ -12,7 +12,7 @@ namespace SELSAREL.WeaponSystem
     public class Bullet : MonoBehaviour
     {
         /// <summary>
-        /// The character that fired this bullet; hits are credited to it.
+        /// The character that fired this bullet, reported by GetOwner().
         /// </summary>
         public GameObject Owner;
         public float Damage = 20f;
@@ -59,8 +59,15 @@ namespace SELSAREL.WeaponSystem
                 return;
             }
 
-            hasHit = true;
+            // Trigger volumes (pickups, interaction zones, ambush triggers) let it through unless
+            // something on them takes damage.
             IHealth health = other.GetComponentInParent<IHealth>();
+            if (other.isTrigger && health == null)
+            {
+                return;
+            }
+
+            hasHit = true;
             if (health != null)
             {
                 health.DoDamage(new IHealth.DamageInfo
@@ -70,7 +77,8 @@ namespace SELSAREL.WeaponSystem
                     HitPosition = transform.position,
                     HitDirection = transform.forward,
                     HitOriginPosition = Owner != null ? Owner.transform.position : transform.position,
-                    DamageOwner = Owner
+                    // The bullet itself: damage takers find the shooter through GetOwner().
+                    DamageOwner = gameObject
                 });
             }
 
