@@ -23,15 +23,6 @@ namespace SELSAREL.CameraSystems
 
         protected virtual void Start()
         {
-            if (TargetToFollow == null)
-            {
-                GameObject player = GameObject.FindGameObjectWithTag("Player");
-                if (player != null)
-                {
-                    TargetToFollow = player.transform;
-                }
-            }
-
             if (lockMouseOnStart)
             {
                 LockMouse(true, true);
@@ -52,12 +43,21 @@ namespace SELSAREL.CameraSystems
             transform.rotation = TargetToFollow.rotation;
         }
 
-        /// <summary>Puts the camera on its follow position at once, with no smoothing.</summary>
+        /// <summary>
+        /// Puts the camera on its follow position at once, with no smoothing. A camera that follows
+        /// nothing takes the "Player"-tagged object first.
+        /// </summary>
         public void SnapCameraToFollowTarget()
         {
             if (TargetToFollow == null)
             {
-                return;
+                GameObject player = GameObject.FindGameObjectWithTag("Player");
+                if (player == null)
+                {
+                    return;
+                }
+
+                TargetToFollow = player.transform;
             }
 
             transform.SetPositionAndRotation(GetFollowPosition(), TargetToFollow.rotation);
