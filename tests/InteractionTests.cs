@@ -256,6 +256,10 @@ namespace Tests
                 var start = new GameObject("Title Start");
                 start.transform.position = new Vector3(3f, 0f, 3f);
                 start.AddComponent<JUTitleStartSpawnPoint>();
+                // A camera that follows nothing and never started.
+                var spare = new GameObject("Spare Camera");
+                spare.AddComponent<TPSCameraController>();
+                spare.SetActive(false);
             });
             Start();
             Example.Inspector.Set(Find<JUSceneTransitionInteractable>(), "destinationSceneName", "Title");
@@ -266,6 +270,9 @@ namespace Tests
 
             Assert.Equal("Title", ActiveScene);
             Assert.Equal(new Vector3(3f, 0f, 3f), Player.transform.position);
+            // Every camera jumped behind the player, the one that followed nothing too.
+            Vector3 behind = new Vector3(3f, 2f, -1f);
+            Assert.All(Object.FindObjectsOfType<TPSCameraController>(true), c => Assert.True(Vector3.Distance(behind, c.transform.position) < 0.01f, c.name));
         }
 
         static JUInventory Inventory => Player.GetComponent<JUInventory>() != null ? Player.GetComponent<JUInventory>() : Player.AddComponent<JUInventory>();

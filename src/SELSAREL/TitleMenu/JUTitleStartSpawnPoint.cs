@@ -1,3 +1,4 @@
+using SELSAREL.CameraSystems;
 using UnityEngine;
 
 namespace SELSAREL.TitleMenu
@@ -11,8 +12,8 @@ namespace SELSAREL.TitleMenu
     public class JUTitleStartSpawnPoint : MonoBehaviour
     {
         /// <summary>
-        /// Moves the player onto this point and returns true, or returns false (and moves nothing)
-        /// when the player is missing or this point is disabled.
+        /// Moves the player onto this point, snaps the cameras after it and returns true, or returns
+        /// false (and moves nothing) when the player is missing or this point is disabled.
         /// </summary>
         public bool TryApplyBattleReturnPlacement(GameObject player)
         {
@@ -20,6 +21,11 @@ namespace SELSAREL.TitleMenu
             {
                 return false;
             }
+
+            // As the scene transition's own placement: the controller is off around the teleport,
+            // and the cameras on the player (or on nothing) jump along instead of lerping.
+            CharacterController controller = player.GetComponent<CharacterController>();
+            if (controller != null) controller.enabled = false;
 
             Rigidbody rb = player.GetComponent<Rigidbody>();
             if (rb != null)
@@ -31,6 +37,17 @@ namespace SELSAREL.TitleMenu
             }
 
             player.transform.SetPositionAndRotation(transform.position, transform.rotation);
+            Physics.SyncTransforms();
+            if (controller != null) controller.enabled = true;
+
+            foreach (JUCameraController cameraController in FindObjectsOfType<JUCameraController>(true))
+            {
+                if (cameraController.TargetToFollow == null || cameraController.TargetToFollow.root == player.transform.root)
+                {
+                    cameraController.SnapCameraToFollowTarget();
+                }
+            }
+
             return true;
         }
     }
