@@ -1,5 +1,6 @@
 using LANSATIA;
 using SELSAREL;
+using SELSAREL.DestructibleSystem;
 using SELSAREL.FX;
 using SELSAREL.UI;
 using SELSAREL.Utilities;
@@ -234,10 +235,17 @@ namespace Tests
             Start();
             var target = Find<JUShootingTargetHealth>();
             Example.Inspector.Set(target, "respawnAfterDestruction", false);
+            // Pieces drawn 1 up from their pivot are moved down onto the target's bounds.
+            var destructible = target.GetComponent<DestructibleObject>();
+            destructible.AlignFracturedObjectToOriginalBounds = true;
+            var piece = new GameObject("Piece");
+            piece.transform.SetParent(destructible.FracturedObject.transform, false);
+            piece.transform.localPosition = Vector3.up;
+            piece.AddComponent<MeshRenderer>();
             target.GetComponent<JUHealth>().Kill();
             Seconds(0.1f);
             Assert.True(target == null);
-            Assert.NotNull(GameObject.Find("Target Pieces(Clone)"));
+            Assert.Equal(new Vector3(4f, -1f, 4f), GameObject.Find("Target Pieces(Clone)").transform.position);
         }
 
         [Fact]

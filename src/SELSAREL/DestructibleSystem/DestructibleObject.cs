@@ -65,7 +65,12 @@ namespace SELSAREL.DestructibleSystem
 
             if (FracturedObject != null)
             {
-                Instantiate(FracturedObject, transform.position + PositionOffset, transform.rotation);
+                GameObject fractured = Instantiate(FracturedObject, transform.position + PositionOffset, transform.rotation);
+                // Centres the pieces' visible bounds on the original's, for prefabs with another pivot.
+                if (AlignFracturedObjectToOriginalBounds && TryGetRenderBounds(gameObject, out Bounds original) && TryGetRenderBounds(fractured, out Bounds pieces))
+                {
+                    fractured.transform.position += original.center - pieces.center;
+                }
             }
 
             if (FractureSound != null)
@@ -74,6 +79,32 @@ namespace SELSAREL.DestructibleSystem
             }
 
             Destroy(gameObject);
+        }
+
+        /// <summary>The box around the enabled renderers of the object and its children.</summary>
+        private static bool TryGetRenderBounds(GameObject target, out Bounds bounds)
+        {
+            bounds = default;
+            bool found = false;
+            foreach (Renderer renderer in target.GetComponentsInChildren<Renderer>(true))
+            {
+                if (!renderer.enabled)
+                {
+                    continue;
+                }
+
+                if (found)
+                {
+                    bounds.Encapsulate(renderer.bounds);
+                }
+                else
+                {
+                    bounds = renderer.bounds;
+                    found = true;
+                }
+            }
+
+            return found;
         }
     }
 }
