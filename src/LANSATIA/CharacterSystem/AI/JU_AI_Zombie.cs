@@ -28,7 +28,6 @@ namespace LANSATIA.CharacterSystem.AI
         }
 
         public FieldOfViewSettings FieldOfView = new FieldOfViewSettings();
-        public float MoveSpeed = 2f;
         public float AttackDistance = 1.2f;
 
         public Collider OverrideTarget;
@@ -39,7 +38,11 @@ namespace LANSATIA.CharacterSystem.AI
 
         private void Update()
         {
-            if (FieldOfView.Enabled && Time.time >= nextViewRefresh)
+            if (OverrideTarget)
+            {
+                CurrentTarget = OverrideTarget;
+            }
+            else if (FieldOfView.Enabled && Time.time >= nextViewRefresh)
             {
                 nextViewRefresh = Time.time + FieldOfView.RefreshRate;
                 Collider seen = LookForTarget();
@@ -47,11 +50,6 @@ namespace LANSATIA.CharacterSystem.AI
                 {
                     CurrentTarget = seen;
                 }
-            }
-
-            if (OverrideTarget)
-            {
-                CurrentTarget = OverrideTarget;
             }
 
             if (!CurrentTarget || !CurrentTarget.gameObject.activeInHierarchy)
@@ -70,20 +68,10 @@ namespace LANSATIA.CharacterSystem.AI
             }
 
             CurrentState = ZombieState.Chasing;
-            if (!MoveEnabled)
+            if (MoveEnabled)
             {
-                return;
-            }
-
-            // The character walks when there is one; a bare zombie slides at MoveSpeed.
-            Vector3 direction = toTarget.normalized;
-            if (Character)
-            {
+                Vector3 direction = toTarget.normalized;
                 Character._Move(direction.x, direction.z, false);
-            }
-            else
-            {
-                transform.position += direction * MoveSpeed * Time.deltaTime;
             }
         }
 
@@ -121,8 +109,8 @@ namespace LANSATIA.CharacterSystem.AI
         }
 
         /// <summary>
-        /// Takes the target at once; with attackImmediately the zombie attacks without chasing
-        /// first.
+        /// Takes the target at once, without waiting for the view; with attackImmediately the zombie
+        /// is attacking at once. From the next Update on, a target out of reach is chased.
         /// </summary>
         public void ForceAttackTarget(Collider target, bool attackImmediately)
         {
