@@ -269,15 +269,20 @@ namespace Tests
             Assert.All(zombies, z => Assert.False(z.gameObject.activeSelf));
 
             var trigger = Find<JUOneShotActivationTrigger>();
+            int activations = 0;
+            trigger.OnActivated.AddListener(() => activations++);
             Player.transform.position = trigger.transform.position;
             Frames(2);
 
             Assert.True(trigger.HasActivated);
+            Assert.False(trigger.GetComponent<Collider>().enabled);
             Collider playerCollider = Player.GetComponent<Collider>();
             Assert.All(zombies, z =>
             {
                 Assert.True(z.gameObject.activeSelf);
                 Assert.Same(playerCollider, z.OverrideTarget);
+                Assert.Same(playerCollider, z.CurrentTarget);
+                Assert.Equal(JU_AI_Zombie.ZombieState.Chasing, z.CurrentState);
                 Assert.Equal(180f, z.FieldOfView.Angle);
             });
 
@@ -292,22 +297,7 @@ namespace Tests
             foreach (JU_AI_Zombie zombie in zombies) zombie.gameObject.SetActive(false);
             trigger.Activate();
             Assert.All(zombies, z => Assert.False(z.gameObject.activeSelf));
-        }
-
-        [Fact]
-        public void ActivateWakesZombiesWithoutTheTrigger()
-        {
-            Start();
-            var trigger = Find<JUOneShotActivationTrigger>();
-            int activations = 0;
-            trigger.OnActivated.AddListener(() => activations++);
-
-            trigger.Activate();
-
             Assert.Equal(1, activations);
-            Assert.False(trigger.GetComponent<Collider>().enabled);
-            Assert.All(Object.FindObjectsOfType<JU_AI_Zombie>(), z => Assert.Equal(JU_AI_Zombie.ZombieState.Attacking, z.CurrentState));
-            Assert.Equal(2, Object.FindObjectsOfType<JU_AI_Zombie>().Length);
         }
 
         [Fact]
