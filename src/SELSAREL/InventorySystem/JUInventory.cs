@@ -51,10 +51,11 @@ namespace SELSAREL.InventorySystem
 
         private void Update()
         {
-            ItemToPickUp = FindItemInReach();
-            if (ItemToPickUp != null && Input.GetKeyDown(PickUpKey))
+            JUDroppedPickup pickup = FindPickupInReach();
+            ItemToPickUp = pickup;
+            if (pickup != null && Input.GetKeyDown(PickUpKey))
             {
-                PickUpItem(ItemToPickUp);
+                pickup.TryCollect(this);
             }
         }
 
@@ -228,64 +229,29 @@ namespace SELSAREL.InventorySystem
         }
 
         /// <summary>
-        /// The nearest item in the world (not one of this inventory's own) within PickUpRadius.
+        /// The nearest pickup in the world (not one of this inventory's own) within PickUpRadius.
         /// </summary>
-        private JUItem FindItemInReach()
+        private JUDroppedPickup FindPickupInReach()
         {
-            JUItem nearest = null;
+            JUDroppedPickup nearest = null;
             float nearestDistance = float.MaxValue;
             foreach (Collider collider in Physics.OverlapSphere(transform.position, PickUpRadius))
             {
-                JUItem item = collider.GetComponentInParent<JUItem>();
-                if (item == null || !item.enabled || item.transform.IsChildOf(transform))
+                JUDroppedPickup pickup = collider.GetComponentInParent<JUDroppedPickup>();
+                if (pickup == null || !pickup.enabled || pickup.transform.IsChildOf(transform))
                 {
                     continue;
                 }
 
-                float distance = Vector3.Distance(transform.position, item.transform.position);
+                float distance = Vector3.Distance(transform.position, pickup.transform.position);
                 if (distance < nearestDistance)
                 {
-                    nearest = item;
+                    nearest = pickup;
                     nearestDistance = distance;
                 }
             }
 
             return nearest;
-        }
-
-        /// <summary>
-        /// A dropped pickup collects itself. Any other world item unlocks and stacks the inventory's
-        /// item of the same name, then is removed from the world.
-        /// </summary>
-        private void PickUpItem(JUItem worldItem)
-        {
-            if (worldItem is JUDroppedPickup pickup)
-            {
-                pickup.TryCollect(this);
-                return;
-            }
-
-            JUItem owned = null;
-            foreach (JUItem item in AllItems)
-            {
-                if (item != null && item.ItemName == worldItem.ItemName)
-                {
-                    owned = item;
-                    break;
-                }
-            }
-
-            if (owned == null || (owned.Unlocked && owned.ItemQuantity >= owned.MaxItemQuantity))
-            {
-                return;
-            }
-
-            owned.Unlocked = true;
-            owned.AddItem();
-            ItemToPickUp = null;
-            RefreshInBodyItemVisibility();
-            OnPickUpItem(owned);
-            Destroy(worldItem.gameObject);
         }
     }
 }
