@@ -14,7 +14,6 @@ namespace SELSAREL
     {
         [Header("Movement")]
         public float Speed = 3f;
-        public float RunSpeedMultiplier = 2f;
 
         [Header("Roll")]
         public float RollSpeed = 6f;
@@ -139,8 +138,7 @@ namespace SELSAREL
                 direction = direction.normalized;
             }
 
-            float speed = Speed * (running ? RunSpeedMultiplier : 1f);
-            transform.position += direction * speed * Time.deltaTime;
+            transform.position += direction * Speed * Time.deltaTime;
         }
 
         private void Roll()
