@@ -2,13 +2,9 @@ using UnityEngine;
 
 namespace SELSAREL.CameraSystems
 {
-    /// <summary>First-person camera: stays on the target's eyes every frame, with no smoothing.</summary>
+    /// <summary>First-person camera: follows as the base controller does; callers only switch it off and on.</summary>
     [AddComponentMenu("JU TPS/Camera/FPS Camera Controller")]
     public class FPSCameraController : JUCameraController
     {
-        protected override void LateUpdate()
-        {
-            SnapCameraToFollowTarget();
-        }
     }
 }
