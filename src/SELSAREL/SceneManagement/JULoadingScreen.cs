@@ -64,13 +64,6 @@ namespace SELSAREL.SceneManagement
 
         private void Awake()
         {
-            if (instance != null && instance != this)
-            {
-                Destroy(gameObject);
-                return;
-            }
-
-            instance = this;
             BuildOverlay();
         }
 
@@ -88,7 +81,7 @@ namespace SELSAREL.SceneManagement
             // One frame with the overlay up before the old scene goes away.
             yield return null;
 
-            AsyncOperation operation = CanLoadScene(sceneName) ? SceneManager.LoadSceneAsync(sceneName, mode) : null;
+            AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName, mode);
             if (operation == null)
             {
                 Finish();
