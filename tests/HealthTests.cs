@@ -197,7 +197,7 @@ namespace Tests
             Assert.Equal(60f, health.Health);
             Assert.Equal(0.6f, TargetFill(target).fillAmount, 3);
             Assert.True(target != null);
-            Assert.Equal(40f, Find<HitMarkerEffect>().Damage);
+            Assert.Equal("Damage Number 40", Find<HitMarkerEffect>().name);
 
             Seconds(2.9f);
             Assert.Equal(60f, health.Health);

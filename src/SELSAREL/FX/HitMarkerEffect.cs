@@ -7,8 +7,6 @@ namespace SELSAREL.FX
     /// </summary>
     public class HitMarkerEffect : MonoBehaviour
     {
-        public float Damage;
-        public bool IsCritical;
         public float LifeTime = 1f;
         public float RiseSpeed = 1f;
 
@@ -18,9 +16,7 @@ namespace SELSAREL.FX
         {
             var numberObject = new GameObject("Damage Number " + Mathf.RoundToInt(damage));
             numberObject.transform.position = position;
-            HitMarkerEffect effect = numberObject.AddComponent<HitMarkerEffect>();
-            effect.Damage = damage;
-            effect.IsCritical = critical;
+            numberObject.AddComponent<HitMarkerEffect>();
         }
 
         private void Update()
