@@ -57,14 +57,7 @@ public class OrbitCameraController : MonoBehaviour
     public void ToggleFirstPersonPreview()
     {
         IsFirstPersonPreview = !IsFirstPersonPreview;
-        if (IsFirstPersonPreview)
-        {
-            RefreshFirstPersonTarget();
-        }
-        else
-        {
-            RefreshTargetAndFrame();
-        }
+        RefreshTargetAndFrame();
     }
 
     /// <summary>Leaves the first-person view and frames the character again.</summary>
