@@ -24,7 +24,7 @@ namespace SELSAREL.InteractionSystem.Interactables
         /// </summary>
         public virtual bool CanInteract(JUInteractionSystem interactionSystem)
         {
-            return InteractionEnabled && isActiveAndEnabled;
+            return InteractionEnabled;
         }
 
         public virtual void Interact()
