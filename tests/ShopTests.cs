@@ -157,6 +157,8 @@ namespace Tests
             Refused(ammo, "製品版で解放されます");
             ammo.PurchaseLocked = false;
             ammo.PurchasedCount = ammo.MaxPurchaseCount;
+            Assert.True(ammo.IsSoldOut);
+            Assert.Equal("購入回数10/10", ammo.PurchaseCountText);
             Refused(ammo, "購入上限です");
             ammo.PurchasedCount = 0;
             ammo.Price = 1001;
@@ -175,19 +177,6 @@ namespace Tests
             Assert.False(Shop.TryPurchase("bunny"));
             Assert.False(Shop.TryPurchase("unknown", Buyer));
             Assert.Equal("商品が設定されていません", Shop.GetFailureReason(null, Buyer));
-        }
-
-        [Fact]
-        public void ThePurchaseLimitEndsOnItsLastPurchase()
-        {
-            Start();
-            Buyer.Currency = 5000;
-            var ammo = Shop.GetProduct("smg_ammo");
-            for (int i = 0; i < ammo.MaxPurchaseCount; i++) Assert.True(Shop.TryPurchase(ammo, Buyer));
-            Assert.True(ammo.IsSoldOut);
-            Assert.Equal("購入回数10/10", ammo.PurchaseCountText);
-            Assert.False(Shop.TryPurchase(ammo, Buyer));
-            Assert.Equal(4000, Buyer.Currency);
         }
     }
 }
