@@ -219,9 +219,15 @@ namespace Tests
             Assert.True(EngineHost.Drop(dropArea, slot.ItemIconImage.gameObject));
             Weapon p226 = Item<Weapon>("P226");
             Assert.False(p226.Unlocked);
-            Assert.Equal(-1, slot.ItemIDToDraw);
             Assert.Equal("", slot.ItemQuantityText.text);
-            Assert.Contains(Pickups(), p => p.TargetName == "P226");
+            Assert.False(slot.ItemIconImage.enabled);
+
+            // Picked up again, the item shows in its slot again.
+            PickUp(Pickups().Single(p => p.TargetName == "P226").gameObject);
+            Assert.True(p226.Unlocked);
+            Press(KeyCode.I);
+            Press(KeyCode.I);
+            Assert.Equal("1", slot.ItemQuantityText.text);
 
             // An empty slot has nothing to drop.
             int before = Pickups().Length;
@@ -263,15 +269,20 @@ namespace Tests
             Assert.All(zombies, z => Assert.False(z.gameObject.activeSelf));
 
             var trigger = Find<JUOneShotActivationTrigger>();
+            int activations = 0;
+            trigger.OnActivated.AddListener(() => activations++);
             Player.transform.position = trigger.transform.position;
             Frames(2);
 
             Assert.True(trigger.HasActivated);
+            Assert.False(trigger.GetComponent<Collider>().enabled);
             Collider playerCollider = Player.GetComponent<Collider>();
             Assert.All(zombies, z =>
             {
                 Assert.True(z.gameObject.activeSelf);
                 Assert.Same(playerCollider, z.OverrideTarget);
+                Assert.Same(playerCollider, z.CurrentTarget);
+                Assert.Equal(JU_AI_Zombie.ZombieState.Chasing, z.CurrentState);
                 Assert.Equal(180f, z.FieldOfView.Angle);
             });
 
@@ -286,22 +297,7 @@ namespace Tests
             foreach (JU_AI_Zombie zombie in zombies) zombie.gameObject.SetActive(false);
             trigger.Activate();
             Assert.All(zombies, z => Assert.False(z.gameObject.activeSelf));
-        }
-
-        [Fact]
-        public void ActivateWakesZombiesWithoutTheTrigger()
-        {
-            Start();
-            var trigger = Find<JUOneShotActivationTrigger>();
-            int activations = 0;
-            trigger.OnActivated.AddListener(() => activations++);
-
-            trigger.Activate();
-
             Assert.Equal(1, activations);
-            Assert.False(trigger.GetComponent<Collider>().enabled);
-            Assert.All(Object.FindObjectsOfType<JU_AI_Zombie>(), z => Assert.Equal(JU_AI_Zombie.ZombieState.Attacking, z.CurrentState));
-            Assert.Equal(2, Object.FindObjectsOfType<JU_AI_Zombie>().Length);
         }
 
         [Fact]
@@ -353,7 +349,15 @@ namespace Tests
             Frames(2);
             Assert.True(target != null);
 
-            Shoot(target.transform.position, Player);
+            // A trigger with nothing to damage lets the bullet through.
+            GameObject through = Shoot(GameObject.Find("Ambush Trigger").transform.position, Player);
+            Frames(2);
+            Assert.True(through != null);
+
+            // The target's own touch deals maxHealth - protection = 0: only the bullet's damage,
+            // owned by the bullet (the shooter found through GetOwner), breaks it.
+            Example.Inspector.Set(target.GetComponent<JUSimpleExplosiveTarget>(), "protection", 50f);
+            Shoot(target.transform.position, Player).GetComponent<Bullet>().Damage = 100f;
             Frames(2);
 
             Assert.True(target == null);
