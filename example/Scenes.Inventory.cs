@@ -16,15 +16,21 @@ namespace Example
     public static partial class Scenes
     {
         /// <summary>The player's inventory: currency, the four weapons (UMP and P226 owned, the
-        /// Benelli M4 and the SNIPER M82 still locked) and a stack of medkits; the UMP in hand.</summary>
+        /// Benelli M4 and the SNIPER M82 still locked) firing one bullet prefab, and a stack of
+        /// medkits; the UMP in hand.</summary>
         static partial void AddInventoryToPlayer(GameObject player)
         {
             var items = new GameObject("Items");
             items.transform.SetParent(player.transform, false);
-            AddWeapon(items.transform, "UMP", true, 30, 120);
-            AddWeapon(items.transform, "P226", true, 12, 48);
-            AddWeapon(items.transform, "Benelli M4", false, 8, 32);
-            AddWeapon(items.transform, "SNIPER M82", false, 5, 20);
+            GameObject bullet = EngineHost.CreatePrefab("Bullet");
+            bullet.tag = "Bullet";
+            bullet.AddComponent<Rigidbody>().isKinematic = true;
+            bullet.AddComponent<SphereCollider>().radius = 0.25f;
+            bullet.AddComponent<Bullet>().Speed = 30f;
+            AddWeapon(items.transform, "UMP", true, 30, 120).BulletPrefab = bullet;
+            AddWeapon(items.transform, "P226", true, 12, 48).BulletPrefab = bullet;
+            AddWeapon(items.transform, "Benelli M4", false, 8, 32).BulletPrefab = bullet;
+            AddWeapon(items.transform, "SNIPER M82", false, 5, 20).BulletPrefab = bullet;
             var medkit = new GameObject("Medkit").AddComponent<JUItem>();
             medkit.transform.SetParent(items.transform, false);
             medkit.ItemName = "Medkit";
@@ -61,9 +67,10 @@ namespace Example
             AddPickup("UMP Ammo Pickup", new Vector3(3f, 0f, 6f), JUDroppedPickup.PickupRewardType.WeaponAmmo, JUDroppedPickup.WeaponAmmoType.UMP, "", 60);
             AddPickup("Medkit Pickup", new Vector3(6f, 0f, 6f), JUDroppedPickup.PickupRewardType.InventoryItem, JUDroppedPickup.WeaponAmmoType.Custom, "Medkit", 1);
 
-            // The blast (radius 5) reaches the enemy and the crate, not the player.
+            // Protection 10 leaves a bullet hit 40 of its 50 health. The blast (radius 5) reaches
+            // the enemy and the crate, not the player.
             GameObject target = CreateObject("Explosive Target", new Vector3(20f, 0f, 20f));
-            target.AddComponent<JUSimpleExplosiveTarget>();
+            Inspector.Set(target.AddComponent<JUSimpleExplosiveTarget>(), "protection", 10f);
             target.AddComponent<JUDestructibleDropTable>().Drops.Add(new JUDestructibleDropTable.DropEntry
             {
                 RewardType = JUDroppedPickup.PickupRewardType.Currency, TargetName = "Currency", MinAmount = 100, MaxAmount = 100

@@ -185,8 +185,12 @@ namespace Tests
         {
             Start();
             Weapon ump = Item<Weapon>("UMP");
-            ump.BulletsAmounts = 5;
-            ump.Reload();
+            ump.BulletsAmounts = 0;
+            EngineHost.SetMouseButton(0, true);
+            Frames(1);
+            Assert.Null(GameObject.Find("Bullet(Clone)"));
+            EngineHost.SetMouseButton(0, false);
+            Press(KeyCode.R);
             Assert.Equal(30, ump.BulletsAmounts);
             Assert.Equal(120, ump.TotalBullets);
 
@@ -354,11 +358,11 @@ namespace Tests
             Frames(2);
             Assert.True(through != null);
 
-            // The target's own touch deals maxHealth - protection = 0: only the bullet's damage,
-            // owned by the bullet (the shooter found through GetOwner), breaks it.
-            Example.Inspector.Set(target.GetComponent<JUSimpleExplosiveTarget>(), "protection", 50f);
-            Shoot(target.transform.position, Player).GetComponent<Bullet>().Damage = 100f;
-            Frames(2);
+            // Protection 10: the player's first bullet leaves 10 of 50, the second explodes it.
+            Player.transform.position = new Vector3(20f, 0f, 15f);
+            CombatTests.Fire();
+            Assert.Equal(10f, target.GetComponent<JUSimpleExplosiveTarget>().Health);
+            CombatTests.Fire();
 
             Assert.True(target == null);
             Assert.True(enemy.IsDead);

@@ -1,5 +1,7 @@
 using LANSATIA;
+using SELSAREL.InventorySystem;
 using SELSAREL.UI;
+using SELSAREL.WeaponSystem;
 using UnityEngine;
 
 namespace SELSAREL
@@ -59,7 +61,9 @@ namespace SELSAREL
             }
         }
 
-        private bool LocomotionAllowed => CanMove && !DisableAllMove;
+        private bool LocomotionAllowed => CanMove && !DisableAllMove && !IsDead;
+
+        private bool IsDead => CharacterHealth != null && CharacterHealth.IsDead;
 
         private void Awake()
         {
@@ -71,6 +75,13 @@ namespace SELSAREL
 
         private void Update()
         {
+            // A dead character neither moves, rolls nor fires.
+            if (IsDead)
+            {
+                IsRolling = false;
+                return;
+            }
+
             if (UseDefaultControllerInput)
             {
                 // An open menu or dialog takes the keys, so the character stands still.
@@ -94,7 +105,8 @@ namespace SELSAREL
         }
 
         /// <summary>
-        /// Keyboard input: W/A/S/D or the arrows move, Space rolls.
+        /// Keyboard and mouse input: W/A/S/D or the arrows move, Space rolls, the left mouse button
+        /// fires, the right one aims and R reloads.
         /// </summary>
         private void ReadDefaultInput()
         {
@@ -108,6 +120,9 @@ namespace SELSAREL
             {
                 Roll();
             }
+
+            DefaultUseOfAllItems(Input.GetMouseButton(0), Input.GetMouseButtonDown(0), Input.GetMouseButtonUp(0), Input.GetKeyDown(KeyCode.R),
+                Input.GetMouseButton(1), Input.GetMouseButtonDown(1), Input.GetMouseButtonUp(1));
         }
 
         /// <summary>
@@ -195,12 +210,28 @@ namespace SELSAREL
 
         /// <summary>
         /// Drives the held items the way the player's buttons would: firing and aiming follow the
-        /// held buttons.
+        /// held buttons, and the weapon in the right hand reloads or fires.
         /// </summary>
         public void DefaultUseOfAllItems(bool shot, bool shotDown, bool shotUp, bool reload, bool aim, bool aimDown, bool aimUp)
         {
             IsAiming = aim;
             FiringMode = shot || aim;
+
+            JUInventory inventory = GetComponent<JUInventory>();
+            Weapon weapon = inventory != null ? inventory.GetHandItem(inventory.CurrentRightHandItemID, false) as Weapon : null;
+            if (weapon == null || IsDead)
+            {
+                return;
+            }
+
+            if (reload)
+            {
+                weapon.Reload();
+            }
+            else if (shot)
+            {
+                weapon.Shot();
+            }
         }
 
         /// <summary>
@@ -209,7 +240,7 @@ namespace SELSAREL
         /// </summary>
         public void SwitchToItem(int itemSwitchID, bool rightHand)
         {
-            InventorySystem.JUInventory inventory = GetComponent<InventorySystem.JUInventory>();
+            JUInventory inventory = GetComponent<JUInventory>();
             if (inventory != null) inventory.SwitchToItem(itemSwitchID, rightHand);
         }
     }

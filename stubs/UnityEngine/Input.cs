@@ -40,6 +40,8 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => InputState.Key(key);
         public static bool GetKeyDown(KeyCode key) => InputState.KeyDown(key);
         public static bool GetMouseButtonDown(int button) => InputState.KeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButton(int button) => InputState.Key(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => InputState.KeyUp(KeyCode.Mouse0 + button);
     }
 }
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace SELSAREL.FX
 {
@@ -16,6 +17,7 @@ namespace SELSAREL.FX
         {
             var numberObject = new GameObject("Damage Number " + Mathf.RoundToInt(damage));
             numberObject.transform.position = position;
+            numberObject.AddComponent<Text>().text = Mathf.RoundToInt(damage).ToString();
             numberObject.AddComponent<HitMarkerEffect>();
         }
 

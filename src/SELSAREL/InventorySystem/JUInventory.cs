@@ -209,7 +209,7 @@ namespace SELSAREL.InventorySystem
             }
         }
 
-        private JUHoldableItem GetHandItem(int itemSwitchID, bool leftHand)
+        internal JUHoldableItem GetHandItem(int itemSwitchID, bool leftHand)
         {
             if (AllItems == null || itemSwitchID < 0)
             {

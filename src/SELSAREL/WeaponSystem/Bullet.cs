@@ -77,8 +77,7 @@ namespace SELSAREL.WeaponSystem
                     HitPosition = transform.position,
                     HitDirection = transform.forward,
                     HitOriginPosition = Owner != null ? Owner.transform.position : transform.position,
-                    // The bullet itself: damage takers find the shooter through GetOwner().
-                    DamageOwner = gameObject
+                    DamageOwner = Owner
                 });
             }
 

@@ -5,7 +5,8 @@ namespace LANSATIA.CharacterSystem.AI
 {
     /// <summary>
     /// A zombie brain: it looks for targets with its field of view, walks to the target and attacks
-    /// it in reach. OverrideTarget, when set, is the target whatever the view sees.
+    /// it in reach, dealing AttackDamage every AttackInterval seconds. OverrideTarget, when set, is
+    /// the target whatever the view sees. A dead zombie does nothing.
     /// </summary>
     [AddComponentMenu("LANSATIA TPS/AI/Zombie AI")]
     public class JU_AI_Zombie : JUCharacterAIBase
@@ -29,15 +30,24 @@ namespace LANSATIA.CharacterSystem.AI
 
         public FieldOfViewSettings FieldOfView = new FieldOfViewSettings();
         public float AttackDistance = 1.2f;
+        public float AttackDamage = 10f;
+        public float AttackInterval = 1f;
 
         public Collider OverrideTarget;
         public Collider CurrentTarget { get; private set; }
         public ZombieState CurrentState { get; private set; }
 
         private float nextViewRefresh;
+        private float nextAttackTime;
 
         private void Update()
         {
+            if (Character.CharacterHealth != null && Character.CharacterHealth.IsDead)
+            {
+                CurrentState = ZombieState.Idle;
+                return;
+            }
+
             if (OverrideTarget)
             {
                 CurrentTarget = OverrideTarget;
@@ -64,6 +74,12 @@ namespace LANSATIA.CharacterSystem.AI
             if (toTarget.magnitude <= AttackDistance)
             {
                 CurrentState = ZombieState.Attacking;
+                if (Time.time >= nextAttackTime)
+                {
+                    nextAttackTime = Time.time + AttackInterval;
+                    Attack();
+                }
+
                 return;
             }
 
@@ -106,6 +122,19 @@ namespace LANSATIA.CharacterSystem.AI
             }
 
             return nearest;
+        }
+
+        private void Attack()
+        {
+            IHealth health = CurrentTarget.GetComponentInParent<IHealth>();
+            health?.DoDamage(new IHealth.DamageInfo
+            {
+                Damage = AttackDamage,
+                HitPosition = CurrentTarget.transform.position,
+                HitDirection = (CurrentTarget.transform.position - transform.position).normalized,
+                HitOriginPosition = transform.position,
+                DamageOwner = gameObject
+            });
         }
 
         /// <summary>
