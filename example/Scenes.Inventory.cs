@@ -60,6 +60,7 @@ namespace Example
             AddPickup("Currency Pickup", new Vector3(0f, 0f, 6f), JUDroppedPickup.PickupRewardType.Currency, JUDroppedPickup.WeaponAmmoType.Custom, "Currency", 250);
             AddPickup("UMP Ammo Pickup", new Vector3(3f, 0f, 6f), JUDroppedPickup.PickupRewardType.WeaponAmmo, JUDroppedPickup.WeaponAmmoType.UMP, "", 60);
             AddPickup("Medkit Pickup", new Vector3(6f, 0f, 6f), JUDroppedPickup.PickupRewardType.InventoryItem, JUDroppedPickup.WeaponAmmoType.Custom, "Medkit", 1);
+            AddPickup("Flashlight Pickup", new Vector3(-6f, 0f, -6f), JUDroppedPickup.PickupRewardType.InventoryItem, JUDroppedPickup.WeaponAmmoType.Custom, "Flashlight", 1);
 
             // The blast (radius 5) reaches the enemy and the crate, not the player.
             GameObject target = CreateObject("Explosive Target", new Vector3(20f, 0f, 20f));

@@ -1,4 +1,4 @@
-// Example host: the player's state persistence and a saved holdable item lying in the scene.
+// Example host: the player's state persistence and the player's saved flashlight.
 using LANSATIA.SaveLoad;
 using SELSAREL.ItemSystem;
 using UnityEngine;
@@ -8,17 +8,17 @@ namespace Example
     public static partial class Scenes
     {
         /// <summary>The player keeps its currency, items, ammo, equipped items and costume across
-        /// scene loads (in memory, profile "default"); the scene also holds a flashlight whose
-        /// unlocked state and quantity are saved for that scene.</summary>
+        /// scene loads (in memory, profile "default") and runs (in PlayerPrefs); its flashlight,
+        /// locked until picked up, saves its unlocked state and quantity for every scene.</summary>
         static partial void AddSaveToPlayer(GameObject player)
         {
-            player.AddComponent<JUPlayerStatePersistence>();
+            Inspector.Set(player.AddComponent<JUPlayerStatePersistence>(), "persistToPlayerPrefs", true);
 
-            GameObject flashlight = CreateObject("Flashlight", new Vector3(-6f, 0f, -6f), 0.3f, true);
-            var item = flashlight.AddComponent<GeneralHoldableObject>();
+            var item = new GameObject("Flashlight").AddComponent<GeneralHoldableObject>();
+            item.transform.SetParent(player.transform.Find("Items"), false);
             item.ItemName = "Flashlight";
             item.MaxItemQuantity = 1;
-            flashlight.AddComponent<JUSaveLoadGeneralItem>();
+            item.gameObject.AddComponent<JUSaveLoadGeneralItem>().SaveMode = SaveLoadModes.Global;
         }
 
         /// <summary>A new run of the program starts with an empty in-memory store, as a new

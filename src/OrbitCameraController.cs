@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Frames the preview character from the front, or looks out from its eyes in the first-person
-/// preview. The framing follows the bounds the AnimationPreviewManager reports.
+/// preview. The framing follows the bounds the AnimationPreviewManager reports. Outside the
+/// first-person view a right-drag turns the camera around the framing's centre and W/A/S/D move it.
 /// </summary>
 [DisallowMultipleComponent]
 public class OrbitCameraController : MonoBehaviour
@@ -11,12 +12,40 @@ public class OrbitCameraController : MonoBehaviour
     public AnimationPreviewManager previewManager;
     [Tooltip("Extra room around the character when framing, as a factor of its size.")]
     public float framingPadding = 1.2f;
+    [Tooltip("Degrees the camera turns per pixel of right-drag.")]
+    public float orbitSpeed = 0.3f;
+    [Tooltip("Metres per second the W/A/S/D keys move the camera.")]
+    public float moveSpeed = 2f;
+
+    private Vector3 framingCentre;
+    private Vector3 lastMousePosition;
 
     public bool IsFirstPersonPreview { get; private set; }
 
     private void Start()
     {
         RefreshTargetAndFrame();
+    }
+
+    private void Update()
+    {
+        Vector3 mouseDelta = Input.mousePosition - lastMousePosition;
+        lastMousePosition = Input.mousePosition;
+        if (IsFirstPersonPreview)
+        {
+            return;
+        }
+
+        if (Input.GetMouseButton(1))
+        {
+            Quaternion turn = Quaternion.AngleAxis(mouseDelta.x * orbitSpeed, Vector3.up);
+            transform.position = framingCentre + turn * (transform.position - framingCentre);
+            transform.rotation = turn * transform.rotation;
+        }
+
+        float right = (Input.GetKey(KeyCode.D) ? 1f : 0f) - (Input.GetKey(KeyCode.A) ? 1f : 0f);
+        float forward = (Input.GetKey(KeyCode.W) ? 1f : 0f) - (Input.GetKey(KeyCode.S) ? 1f : 0f);
+        transform.Translate(new Vector3(right, 0f, forward) * moveSpeed * Time.deltaTime, Space.Self);
     }
 
     /// <summary>Looks the character up again and places the camera in front of it.</summary>
@@ -36,6 +65,7 @@ public class OrbitCameraController : MonoBehaviour
         float distance = radius / Mathf.Max(0.05f, Mathf.Sin(halfFov));
 
         Vector3 forward = GetCharacterForward();
+        framingCentre = bounds.center;
         transform.position = bounds.center + forward * distance;
         transform.rotation = FacingRotation(-forward);
     }

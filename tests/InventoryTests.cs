@@ -139,6 +139,18 @@ namespace Tests
         }
 
         [Fact]
+        public void FCollectsACoinNextToAFullMedkitDrop()
+        {
+            Start();
+            Item<JUItem>("Medkit").ItemQuantity = 3;
+            GameObject medkit = GameObject.Find("Medkit Pickup");
+            GameObject.Find("Currency Pickup").transform.position = medkit.transform.position + new Vector3(0.5f, 0f, 0f);
+            PickUp(medkit);
+            Assert.Equal(1300, Inventory.Currency);
+            Assert.True(medkit != null);
+        }
+
+        [Fact]
         public void InventorySpendsOnlyWhatItHas()
         {
             Start();

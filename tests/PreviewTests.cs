@@ -172,6 +172,31 @@ namespace Tests
         }
 
         [Fact]
+        public void RightDragTurnsTheCameraAroundTheCharacterAndWMovesItForward()
+        {
+            Start();
+            Load("AnimationPreview");
+            Transform camera = Find<OrbitCameraController>().transform;
+            Vector3 centre = Manager.GetPreviewBounds().center, framed = camera.position;
+            EngineHost.SetMouseButton(1, true);
+            Frames(1);
+            EngineHost.SetMousePosition(new Vector2(300f, 0f));
+            Frames(1);
+            EngineHost.SetMouseButton(1, false);
+            Assert.Equal((framed - centre).magnitude, (camera.position - centre).magnitude, 3);
+            Assert.True((camera.position - framed).magnitude > 1f);
+
+            Vector3 turned = camera.position, forward = camera.forward;
+            EngineHost.SetKey(KeyCode.W, true);
+            Seconds(0.5f);
+            EngineHost.SetKey(KeyCode.W, false);
+            Assert.Equal(1f, Vector3.Dot(camera.position - turned, forward), 2);
+
+            Click("Reset Camera");
+            Assert.Equal(framed, camera.position);
+        }
+
+        [Fact]
         public void UiEquipsACostumeAfterConfirmationAndSavesIt()
         {
             Start();

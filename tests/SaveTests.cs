@@ -1,9 +1,9 @@
-using System;
 using System.Linq;
 using Example;
 using LANSATIA.SaveLoad;
 using SELSAREL.CostumeSystem;
 using SELSAREL.InventorySystem;
+using SELSAREL.InventorySystem.UI;
 using SELSAREL.ItemSystem;
 using SELSAREL.SceneManagement;
 using SELSAREL.WeaponSystem;
@@ -102,36 +102,35 @@ namespace Tests
             Assert.True(PlayerStateStore.TryGet("default", out JUPlayerStatePersistence.PlayerState state));
             Assert.Equal(1005, state.Currency);
             Assert.Equal(4, state.Weapons.Count);
-            Assert.Equal("Medkit", state.Items.Single().ItemName);
-            Assert.False(PlayerPrefs.HasKey(StateKey));
+            Assert.Equal(new[] { "Medkit", "Flashlight" }, state.Items.Select(i => i.ItemName));
+            Assert.Equal(1005, JsonUtility.FromJson<JUPlayerStatePersistence.PlayerState>(PlayerPrefs.GetString(StateKey)).Currency);
         }
 
         [Fact]
-        public void WithPlayerPrefsTheSavedJsonComesBackInANewRun()
+        public void CurrencySpentInOneRunIsStillSpentInTheNext()
         {
-            PersistenceSettings(("persistToPlayerPrefs", true));
             Start();
-            Inventory.AddCurrency(234);
-            Gun("P226").BulletsAmounts = 3;
-            Persistence.SaveNow();
+            Player.transform.position = GameObject.Find("Shop Stand").transform.position + new Vector3(1.2f, 0f, 0f);
+            Press(KeyCode.E);
+            Transform panel = Find<JUShopUI>().transform.Find("Generated Shop Canvas/Shop Screen/Shop Panel");
+            Assert.True(EngineHost.Click(panel.Find("ProductListPanel/Products/bunny").gameObject));
+            Assert.True(EngineHost.Click(panel.Find("ProductDetailPanel/PurchaseButton").gameObject));
+            Assert.Equal(0, Inventory.Currency);
 
-            var json = JsonUtility.FromJson<JUPlayerStatePersistence.PlayerState>(PlayerPrefs.GetString(StateKey));
-            Assert.Equal(1234, json.Currency);
+            NewRun();
 
-            NewRun(("persistToPlayerPrefs", true));
-
-            Assert.Equal(1234, Inventory.Currency);
-            Assert.Equal(3, Gun("P226").BulletsAmounts);
+            Assert.Equal(0, Inventory.Currency);
         }
 
         [Fact]
         public void WithoutPlayerPrefsANewRunStartsFromTheScene()
         {
+            PersistenceSettings(("persistToPlayerPrefs", false));
             Start();
             Inventory.AddCurrency(234);
             Persistence.SaveNow();
 
-            NewRun();
+            NewRun(("persistToPlayerPrefs", false));
 
             Assert.Equal(1000, Inventory.Currency);
         }
@@ -144,7 +143,6 @@ namespace Tests
             state.Weapons.Add(new JUPlayerStatePersistence.WeaponState { ItemName = "UMP", Unlocked = true, Quantity = 1, BulletsInMagazine = 99, TotalBullets = -1 });
             PlayerPrefs.SetString(StateKey, JsonUtility.ToJson(state));
             PlayerPrefs.Save();
-            PersistenceSettings(("persistToPlayerPrefs", true));
 
             Start();
             Frames(1);
@@ -159,7 +157,6 @@ namespace Tests
         public void ClearStateForgetsTheStoreAndThePlayerPrefs()
         {
             PlayerPrefs.SetString("JU_PREVIEW_EQUIPPED_COSTUME_default", "bodysuit");
-            PersistenceSettings(("persistToPlayerPrefs", true));
             Start();
             Persistence.SetCustomString("note", "kept");
             Persistence.SaveNow();
@@ -176,12 +173,11 @@ namespace Tests
         [Fact]
         public void ClearStateOnStartForgetsTheLastRun()
         {
-            PersistenceSettings(("persistToPlayerPrefs", true));
             Start();
             Inventory.AddCurrency(500);
             Persistence.SaveNow();
 
-            NewRun(("persistToPlayerPrefs", true), ("clearStateOnStart", true));
+            NewRun(("clearStateOnStart", true));
 
             Assert.Equal(1000, Inventory.Currency);
             Assert.False(PlayerPrefs.HasKey(StateKey));
@@ -227,43 +223,20 @@ namespace Tests
         }
 
         [Fact]
-        public void ASavedHoldableItemComesBackWhenItsSceneLoadsAgain()
+        public void APickedUpFlashlightIsStillUnlockedInANewRun()
         {
             Start();
-            Flashlight.Unlocked = true;
-            Flashlight.ItemQuantity = 1;
-            Flashlight.GetComponent<JUSaveLoadGeneralItem>().Save();
-
-            SceneManager.LoadScene("Hub");
-            Frames(2);
             Assert.False(Flashlight.Unlocked);
+            Player.transform.position = GameObject.Find("Flashlight Pickup").transform.position;
+            Frames(1);
+            Press(KeyCode.F);
+            Assert.True(Flashlight.gameObject.activeSelf);
 
-            SceneManager.LoadScene("SampleScene");
-            Frames(2);
-            Assert.True(Flashlight.Unlocked);
-            Assert.Equal(1, Flashlight.ItemQuantity);
-        }
-
-        [Fact]
-        public void AGlobalHoldableItemStateIsSharedByEveryScene()
-        {
-            Action build = () =>
-            {
-                Scenes.BuildSampleScene();
-                Find<JUSaveLoadGeneralItem>().SaveMode = SaveLoadModes.Global;
-            };
-            EngineHost.RegisterScene("SampleScene", build);
-            EngineHost.RegisterScene("Hub", build);
-            Start();
-            Flashlight.Unlocked = true;
-            Flashlight.ItemQuantity = 4;
-            Flashlight.GetComponent<JUSaveLoadGeneralItem>().Save();
-
-            SceneManager.LoadScene("Hub");
-            Frames(2);
+            NewRun();
 
             Assert.True(Flashlight.Unlocked);
-            Assert.Equal(1, Flashlight.ItemQuantity);
+            Assert.True(Flashlight.gameObject.activeSelf);
+            Assert.Contains("\"Unlocked\":true", PlayerPrefs.GetString("JU_SAVE_ITEM_Player/Items/Flashlight"));
         }
     }
 }

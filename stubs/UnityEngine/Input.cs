@@ -37,9 +37,11 @@ namespace UnityEngine
 
     public static class Input
     {
+        public static Vector3 mousePosition => InputState.MousePosition;
         public static bool GetKey(KeyCode key) => InputState.Key(key);
         public static bool GetKeyDown(KeyCode key) => InputState.KeyDown(key);
         public static bool GetMouseButtonDown(int button) => InputState.KeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButton(int button) => InputState.Key(KeyCode.Mouse0 + button);
     }
 }
 

@@ -5,10 +5,11 @@ using UnityEngine;
 namespace LANSATIA.SaveLoad
 {
     /// <summary>
-    /// Saves the unlocked state and quantity of the item T on this object to PlayerPrefs when Save
-    /// is called, and gives them back to the item when the object starts again. In Scene mode the
-    /// saved state belongs to the scene the object is in; in Global mode one state is shared by
-    /// every scene that holds an object at the same place in the hierarchy.
+    /// Saves the unlocked state and quantity of the item T on this object to PlayerPrefs when the
+    /// object is disabled (a scene unload, the end of the run) or Save is called, and gives them
+    /// back to the item when the object wakes again, before any Start can hide a locked item. In
+    /// Scene mode the saved state belongs to the scene the object is in; in Global mode one state is
+    /// shared by every scene that holds an object at the same place in the hierarchy.
     /// </summary>
     public class JUSaveLoadItem<T> : MonoBehaviour, ISave where T : JUItem
     {
@@ -34,9 +35,14 @@ namespace LANSATIA.SaveLoad
             }
         }
 
-        private void Start()
+        private void Awake()
         {
             Load();
+        }
+
+        private void OnDisable()
+        {
+            Save();
         }
 
         public void Save()

@@ -4,7 +4,7 @@ namespace SELSAREL.CameraSystems
 {
     /// <summary>
     /// Base camera controller: follows <see cref="TargetToFollow"/> at an offset and locks the
-    /// mouse for play. TPS and FPS controllers only change the offset and smoothing.
+    /// mouse for play. The TPS and FPS controllers add nothing of their own.
     /// </summary>
     public class JUCameraController : MonoBehaviour
     {

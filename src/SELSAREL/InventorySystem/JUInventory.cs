@@ -49,13 +49,23 @@ namespace SELSAREL.InventorySystem
             RefreshInBodyItemVisibility();
         }
 
+        /// <summary>
+        /// ItemToPickUp is the nearest pickup in reach; the pickup key collects the nearest one that
+        /// can be collected.
+        /// </summary>
         private void Update()
         {
-            JUDroppedPickup pickup = FindPickupInReach();
-            ItemToPickUp = pickup;
-            if (pickup != null && Input.GetKeyDown(PickUpKey))
+            List<JUDroppedPickup> pickups = FindPickupsInReach();
+            ItemToPickUp = pickups.Count > 0 ? pickups[0] : null;
+            if (Input.GetKeyDown(PickUpKey))
             {
-                pickup.TryCollect(this);
+                foreach (JUDroppedPickup pickup in pickups)
+                {
+                    if (pickup.TryCollect(this))
+                    {
+                        break;
+                    }
+                }
             }
         }
 
@@ -229,12 +239,11 @@ namespace SELSAREL.InventorySystem
         }
 
         /// <summary>
-        /// The nearest pickup in the world (not one of this inventory's own) within PickUpRadius.
+        /// The pickups in the world (not this inventory's own) within PickUpRadius, nearest first.
         /// </summary>
-        private JUDroppedPickup FindPickupInReach()
+        private List<JUDroppedPickup> FindPickupsInReach()
         {
-            JUDroppedPickup nearest = null;
-            float nearestDistance = float.MaxValue;
+            List<JUDroppedPickup> pickups = new List<JUDroppedPickup>();
             foreach (Collider collider in Physics.OverlapSphere(transform.position, PickUpRadius))
             {
                 JUDroppedPickup pickup = collider.GetComponentInParent<JUDroppedPickup>();
@@ -243,15 +252,12 @@ namespace SELSAREL.InventorySystem
                     continue;
                 }
 
-                float distance = Vector3.Distance(transform.position, pickup.transform.position);
-                if (distance < nearestDistance)
-                {
-                    nearest = pickup;
-                    nearestDistance = distance;
-                }
+                pickups.Add(pickup);
             }
 
-            return nearest;
+            pickups.Sort((a, b) => Vector3.Distance(transform.position, a.transform.position)
+                .CompareTo(Vector3.Distance(transform.position, b.transform.position)));
+            return pickups;
         }
     }
 }
