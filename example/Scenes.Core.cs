@@ -10,7 +10,7 @@ namespace Example
     public static partial class Scenes
     {
         /// <summary>The utilities: a mover heading into a mesh that sheds its pieces, a timed
-        /// object, a quit button host and the trigger that loads the Hub.</summary>
+        /// object, the HUD's quit button and the trigger that loads the Hub.</summary>
         static partial void AddCoreParts(GameObject player)
         {
             GameObject mover = CreateObject("Auto Mover", new Vector3(0f, 0f, -4f));
@@ -23,7 +23,7 @@ namespace Example
             for (int i = 0; i < 3; i++) new GameObject("Piece " + i).transform.SetParent(mesh.transform);
 
             new GameObject("Auto Disable").AddComponent<AutoDisable>().SecondsToDisable = 2f;
-            new GameObject("Quit Application").AddComponent<QuitApplication>();
+            QuitApplication quit = new GameObject("Quit Application").AddComponent<QuitApplication>();
             CreateObject("Level Transition", new Vector3(10f, 0f, 0f), 1f, true).AddComponent<SimpleLevelTransition>();
 
             Canvas hud = CreateCanvas("HUD");
@@ -34,6 +34,7 @@ namespace Example
             Inspector.Set(feedback, "clickSound", new AudioClip { name = "UI Click", length = 0.2f });
             Inspector.Set(feedback, "hoverSound", new AudioClip { name = "UI Hover", length = 0.1f });
             AddUI<Image>("Menu Button", hud.transform, new Vector2(160f, 40f)).gameObject.AddComponent<Button>();
+            AddUI<Image>("Quit Button", hud.transform, new Vector2(160f, 40f)).gameObject.AddComponent<Button>().onClick.AddListener(quit._QuitApp);
 
             Toggle rootMotion = AddUI<Image>("Root Motion Toggle", hud.transform, new Vector2(40f, 40f)).gameObject.AddComponent<Toggle>();
             var character = new GameObject("Animated Character");

@@ -2,6 +2,7 @@ using SELSAREL;
 using SELSAREL.CameraSystems;
 using SELSAREL.InteractionSystem;
 using SELSAREL.SceneManagement;
+using SELSAREL.TitleMenu;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -16,19 +17,16 @@ namespace Example
         }
 
         /// <summary>The camera that follows the player, the scene's event system, the pause, the spawn point a
-        /// scene transition lands on, and three interactables west of the player: a healing station,
-        /// a gate back to the Hub and the sortie board, whose stages name the scene "Stage01".</summary>
+        /// scene transition lands on, the start spawn point a return from battle lands on (not in the
+        /// Hub), and four interactables west of the player: a healing station, a gate back to the Hub,
+        /// the sortie board, whose stages name the scene "Stage01", and the way to the costume-change
+        /// screen (AnimationPreview).</summary>
         static partial void AddInteractionParts(GameObject player)
         {
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.AddComponent<Camera>();
-            camera.AddComponent<TPSCameraController>().TargetToFollow = player.transform;
-
-            var eventSystem = new GameObject("EventSystem");
-            eventSystem.AddComponent<EventSystem>();
-            eventSystem.AddComponent<StandaloneInputModule>();
+            AddCameraAndEventSystem(player);
 
             new GameObject("PlayerSpawnPoint").transform.position = new Vector3(-2f, 0f, 6f);
+            if (!buildingHub) new GameObject("Title Start Spawn Point").AddComponent<JUTitleStartSpawnPoint>().transform.position = new Vector3(-12f, 0f, 3f);
             new GameObject("Pause Game").AddComponent<JUPauseGame>();
 
             GameObject healing = CreateObject("Healing Station", new Vector3(-6f, 0f, 0f), 1f, true);
@@ -48,6 +46,23 @@ namespace Example
             board.Stages.Add(new JUSortieBoard.SortieStage { Id = "stage_03", DisplayName = "演習", Subtitle = "準備中", Description = "出撃先はまだ決まっていません。", SceneName = "" });
             board.Stages.Add(new JUSortieBoard.SortieStage { Id = "stage_ace", DisplayName = "エースマッチ", Subtitle = "暗礁宙域", Description = "高難度の出撃エリアです。", SceneName = "Stage01", Locked = true });
             boardObject.AddComponent<JUSortieInteractable>();
+
+            GameObject wardrobe = CreateObject("Costume Change", new Vector3(-18f, 0f, 0f), 1f, true);
+            JUSceneTransitionInteractable toPreview = wardrobe.AddComponent<JUSceneTransitionInteractable>();
+            Inspector.Set(toPreview, "destinationSceneName", "AnimationPreview");
+            Inspector.Get<JUSceneTransitionInteractable.DialogTextSettings>(toPreview, "text").Message = "衣装変更画面に移動しますか？";
+        }
+
+        /// <summary>The camera that follows the player and the scene's event system.</summary>
+        static void AddCameraAndEventSystem(GameObject player)
+        {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<Camera>();
+            camera.AddComponent<TPSCameraController>().TargetToFollow = player.transform;
+
+            var eventSystem = new GameObject("EventSystem");
+            eventSystem.AddComponent<EventSystem>();
+            eventSystem.AddComponent<StandaloneInputModule>();
         }
     }
 }

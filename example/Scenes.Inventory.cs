@@ -2,6 +2,7 @@ using LANSATIA;
 using LANSATIA.CharacterSystem.AI;
 using SELSAREL;
 using SELSAREL.Gameplay.Scenary;
+using SELSAREL.InteractionSystem;
 using SELSAREL.InventorySystem;
 using SELSAREL.InventorySystem.UI;
 using SELSAREL.ItemSystem;
@@ -51,8 +52,8 @@ namespace Example
         }
 
         /// <summary>The scene's ammo rule (free reserve for the player), pickups to walk to, an
-        /// explosive target beside an enemy and a crate, hidden zombies woken by a one-shot trigger,
-        /// and the inventory screen with its slots and drop area.</summary>
+        /// explosive target beside an enemy and a crate, hidden zombies woken by a one-shot trigger
+        /// (no enemies in the Hub), and the inventory screen.</summary>
         static partial void AddInventoryParts(GameObject player)
         {
             new GameObject("Scene Ammo Rule").AddComponent<JUSceneAmmoRule>().InfinitePlayerReserveAmmo = true;
@@ -68,12 +69,12 @@ namespace Example
             {
                 RewardType = JUDroppedPickup.PickupRewardType.Currency, TargetName = "Currency", MinAmount = 100, MaxAmount = 100
             });
-            CreateEnemy("Training Enemy", new Vector3(22f, 0f, 20f), false);
+            if (!buildingHub) CreateEnemy("Training Enemy", new Vector3(22f, 0f, 20f), false);
             CreateObject("Wooden Crate", new Vector3(18f, 0f, 20f)).AddComponent<JUHealth>();
 
             var zombies = new GameObject("Ambush Zombies");
             zombies.transform.position = new Vector3(-10f, 0f, 20f);
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 2 && !buildingHub; i++)
             {
                 CreateEnemy("Ambush Zombie " + i, new Vector3(-10f + 2f * i, 0f, 24f), true).transform.SetParent(zombies.transform, true);
             }
@@ -81,7 +82,12 @@ namespace Example
             var trigger = CreateObject("Ambush Trigger", new Vector3(-10f, 0f, 14f), 1.5f, true).AddComponent<JUOneShotActivationTrigger>();
             trigger.ActivateChildrenOfRoot = true;
             trigger.EnemiesRoot = zombies.transform;
+            AddInventoryScreen();
+        }
 
+        /// <summary>The inventory screen (I opens it) with its slots and drop area.</summary>
+        static void AddInventoryScreen()
+        {
             Canvas canvas = CreateCanvas("Inventory UI");
             var manager = canvas.gameObject.AddComponent<InventoryUIManager>();
             var screen = new GameObject("Inventory Screen", typeof(RectTransform));
@@ -133,8 +139,9 @@ namespace Example
             return enemy;
         }
 
-        /// <summary>Registers "Stage01": the player and three "Enemy"-tagged zombies with drop
-        /// tables; the enemy counter creates itself when the stage loads.</summary>
+        /// <summary>Registers "Stage01": the player with the following camera, the event system and
+        /// the inventory screen, three "Enemy"-tagged zombies with drop tables and, past them, the
+        /// return to SampleScene; the enemy counter creates itself when the stage loads.</summary>
         public static void RegisterStageScene()
         {
             EngineHost.RegisterScene("Stage01", BuildStageScene);
@@ -142,11 +149,18 @@ namespace Example
 
         static void BuildStageScene()
         {
-            CreatePlayer();
+            GameObject player = CreatePlayer();
+            AddCameraAndEventSystem(player);
+            AddInventoryScreen();
             for (int i = 0; i < 3; i++)
             {
                 CreateEnemy("Stage Zombie " + i, new Vector3(-6f + 6f * i, 0f, 30f), true);
             }
+
+            // The return keeps JUSceneTransitionInteractable's defaults (SampleScene, 拠点に戻りますか？); a spawn
+            // mode other than None lets the JUTitleStartSpawnPoint there place the player.
+            GameObject back = CreateObject("Battle Return", new Vector3(0f, 0f, 45f), 1f, true);
+            Inspector.Set(back.AddComponent<JUSceneTransitionInteractable>(), "destinationSpawnMode", JUSceneTransitionInteractable.DestinationSpawnMode.NamedSpawnPoint);
         }
     }
 }

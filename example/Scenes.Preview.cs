@@ -18,9 +18,9 @@ namespace Example
         }
 
         /// <summary>
-        /// A camera with the studio background, the character under "CharacterRoot" with its
-        /// costumes under "CostumeRoot", the preview manager with three motions (the last one locked
-        /// as in the trial build) and the preview UI with the shared settings screen.
+        /// A camera with the studio background, the character under "CharacterRoot" with the
+        /// player's costumes under "CostumeRoot", the preview manager with three motions (the last one
+        /// locked as in the trial build) and the preview UI with the shared settings screen.
         /// </summary>
         public static void BuildAnimationPreviewScene()
         {
@@ -39,7 +39,7 @@ namespace Example
             character.AddComponent<BodyLeanInert>();
             var costumes = new GameObject("CostumeRoot");
             costumes.transform.SetParent(root.transform, false);
-            foreach (string costume in new[] { "Costume A", "Costume B" })
+            foreach (string costume in CostumeNames)
             {
                 new GameObject(costume).transform.SetParent(costumes.transform, false);
             }

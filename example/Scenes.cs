@@ -11,7 +11,7 @@ namespace Example
         public static void RegisterAll()
         {
             EngineHost.RegisterScene("SampleScene", BuildSampleScene);
-            EngineHost.RegisterScene("Hub", BuildSampleScene);
+            EngineHost.RegisterScene("Hub", BuildHubScene);
             RegisterStageScene();
             RegisterMoreScenes();
         }
@@ -36,6 +36,17 @@ namespace Example
             AddInventoryParts(player);
             AddInteractionParts(player);
             AddShopParts(player);
+        }
+
+        /// <summary>Set while the Hub is built: the base without SampleScene's practice enemies and start spawn point.</summary>
+        static bool buildingHub;
+
+        /// <summary>The Hub, where SimpleLevelTransition and the Hub Gate lead.</summary>
+        static void BuildHubScene()
+        {
+            buildingHub = true;
+            BuildSampleScene();
+            buildingHub = false;
         }
 
         /// <summary>The "Player"-tagged player: a body collider, a rigidbody and the player's components.</summary>

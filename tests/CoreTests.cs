@@ -38,11 +38,14 @@ namespace Tests
         }
 
         [Fact]
-        public void QuitApplicationEndsTheRun()
+        public void QuitButtonEndsTheRun()
         {
             Start();
-            Find<QuitApplication>()._QuitApp();
+            Assert.True(EngineHost.Click(GameObject.Find("Quit Button")));
             Assert.True(EngineHost.QuitRequested);
+            int frames = Time.frameCount;
+            Seconds(1f);
+            Assert.Equal(frames, Time.frameCount);
 
             EngineHost.Reset();
             // QuitOnAwake is read in Awake, so it is set while the object is still inactive.
@@ -68,6 +71,18 @@ namespace Tests
             Frames(2);
             Assert.Equal("Hub", SceneManager.GetActiveScene().name);
             Assert.NotNull(Player);
+        }
+
+        [Fact]
+        public void WalkingEastReachesTheHubWhichShowsNoEnemyCounter()
+        {
+            Start();
+            EngineHost.SetKey(KeyCode.D, true);
+            for (int i = 0; i < 600 && SceneManager.GetActiveScene().name == "SampleScene"; i++) Frames(1);
+            EngineHost.SetKey(KeyCode.D, false);
+            Frames(2);
+            Assert.Equal("Hub", SceneManager.GetActiveScene().name);
+            Assert.Null(Find<JUEnemyCounterUI>());
         }
 
         static GameObject Scenes(Vector3 position)

@@ -4,6 +4,7 @@ using SELSAREL;
 using SELSAREL.CameraSystems;
 using SELSAREL.InteractionSystem;
 using SELSAREL.InventorySystem;
+using SELSAREL.InventorySystem.UI;
 using SELSAREL.SceneManagement;
 using SELSAREL.TitleMenu;
 using SELSAREL.UI;
@@ -253,9 +254,6 @@ namespace Tests
             EngineHost.RegisterScene("Title", () =>
             {
                 Example.Scenes.BuildSampleScene();
-                var start = new GameObject("Title Start");
-                start.transform.position = new Vector3(3f, 0f, 3f);
-                start.AddComponent<JUTitleStartSpawnPoint>();
                 // A camera that follows nothing and never started.
                 var spare = new GameObject("Spare Camera");
                 spare.AddComponent<TPSCameraController>();
@@ -269,10 +267,44 @@ namespace Tests
             WaitForLoad();
 
             Assert.Equal("Title", ActiveScene);
-            Assert.Equal(new Vector3(3f, 0f, 3f), Player.transform.position);
+            Vector3 start = Find<JUTitleStartSpawnPoint>().transform.position;
+            Assert.Equal(start, Player.transform.position);
             // Every camera jumped behind the player, the one that followed nothing too.
-            Vector3 behind = new Vector3(3f, 2f, -1f);
+            Vector3 behind = start + new Vector3(0f, 2f, -4f);
             Assert.All(Object.FindObjectsOfType<TPSCameraController>(true), c => Assert.True(Vector3.Distance(behind, c.transform.position) < 0.01f, c.name));
+        }
+
+        [Fact]
+        public void CostumeChange_YesLoadsTheCostumeScreen()
+        {
+            Start();
+            StandBy("Costume Change");
+            Press(KeyCode.E);
+            Assert.Equal("衣装変更画面に移動しますか？", GameObject.Find("Message").GetComponent<Text>().text);
+            Assert.True(Click("Yes Button"));
+            WaitForLoad();
+            Assert.Equal("AnimationPreview", ActiveScene);
+        }
+
+        [Fact]
+        public void BattleReturn_YesLoadsSampleSceneOntoItsTitleStartSpawnPoint()
+        {
+            Start();
+            SceneManager.LoadScene("Stage01");
+            Frames(2);
+            // The stage holds the player's HUD: the following camera locks the cursor, I opens the inventory.
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+            Press(KeyCode.I);
+            Assert.True(Find<InventoryUIManager>().InventoryScreen.activeSelf);
+            Press(KeyCode.I);
+
+            StandBy("Battle Return");
+            Press(KeyCode.E);
+            Assert.Equal("拠点に戻りますか？", GameObject.Find("Message").GetComponent<Text>().text);
+            Assert.True(Click("Yes Button"));
+            WaitForLoad();
+            Assert.Equal("SampleScene", ActiveScene);
+            Assert.Equal(Find<JUTitleStartSpawnPoint>().transform.position, Player.transform.position);
         }
 
         static JUInventory Inventory => Player.GetComponent<JUInventory>() != null ? Player.GetComponent<JUInventory>() : Player.AddComponent<JUInventory>();

@@ -180,23 +180,52 @@ namespace Tests
             Assert.Equal("costume_a", costumes.EquippedCostumeId);
             GameObject dialog = Named("Preview Confirmation Dialog");
 
-            Click("Costume 2");
-            Assert.True(costumes.IsUnlocked("costume_b"));
+            Click("Costume 5");
+            Assert.True(costumes.IsUnlocked("hada"));
             Assert.False(dialog.activeSelf);
-            Click("Costume 2");
+            Click("Costume 5");
             Assert.True(dialog.activeSelf);
             Click("No");
             Assert.Equal("costume_a", costumes.EquippedCostumeId);
-            Click("Costume 2");
+            Click("Costume 5");
             Click("Yes");
-            Assert.Equal("costume_b", costumes.EquippedCostumeId);
+            Assert.Equal("hada", costumes.EquippedCostumeId);
             Assert.False(Named("Costume A").activeSelf);
-            Assert.Equal("costume_b", PlayerPrefs.GetString("JU_PREVIEW_EQUIPPED_COSTUME_default"));
+            Assert.Equal("hada", PlayerPrefs.GetString("JU_PREVIEW_EQUIPPED_COSTUME_default"));
 
             // A new visit starts with the saved costume while the shared player state holds none.
             PlayerStateStore.Clear("default");
             Load("AnimationPreview");
-            Assert.Equal("costume_b", Find<JUCostumeManager>().EquippedCostumeId);
+            Assert.Equal("hada", Find<JUCostumeManager>().EquippedCostumeId);
+        }
+
+        [Fact]
+        public void ACostumeBoughtInTheShopIsEquippedHereAndWornBackInSampleScene()
+        {
+            Start();
+            Walk("Shop Stand");
+            Transform shop = Find<SELSAREL.InventorySystem.UI.JUShopUI>().transform.Find("Generated Shop Canvas/Shop Screen/Shop Panel");
+            Assert.True(EngineHost.Click(shop.Find("ProductListPanel/Products/bunny").gameObject));
+            Assert.True(EngineHost.Click(shop.Find("ProductDetailPanel/PurchaseButton").gameObject));
+            Press(KeyCode.Escape);
+            Walk("Costume Change");
+            Click("Yes Button");
+            Frames(3);
+
+            Click("Costume 3");
+            Click("Yes");
+            Assert.Equal("bunny", Find<JUCostumeManager>().EquippedCostumeId);
+            Click("Return Button");
+            Click("Yes");
+            Frames(3);
+            Assert.Equal("bunny", Player.GetComponentInChildren<JUCostumeManager>().EquippedCostumeId);
+        }
+
+        /// <summary>Puts the player beside the object and presses E.</summary>
+        static void Walk(string objectName)
+        {
+            Player.transform.position = GameObject.Find(objectName).transform.position + new Vector3(1.2f, 0f, 0f);
+            Press(KeyCode.E);
         }
 
         [Fact]
@@ -280,6 +309,14 @@ namespace Tests
             EngineHost.Step();
             EngineHost.SetMouseButton(0, false);
             EngineHost.Step();
+        }
+
+        [Fact]
+        public void TheExampleStartsInTheSceneItsSecondArgumentNames()
+        {
+            Assert.Equal(0, Example.Program.Main(new[] { "3", "DemoEnding" }));
+            Assert.Equal("DemoEnding", SceneManager.GetActiveScene().name);
+            Assert.Equal(1f, Find<JUDemoEndingScreen>().GetComponentsInChildren<Image>().First(i => i.name == "Background").color.a, 3);
         }
 
         [Fact]
