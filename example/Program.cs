@@ -15,19 +15,14 @@ namespace Example
         {
             float seconds = 3f;
             string startScene = args.Length > 1 ? args[1] : "SampleScene";
-            Scenes.RegisterAll(); // the names the start scene is checked against
+            Scenes.RegisterAll();
             if ((args.Length > 0 && !float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) || !float.IsFinite(seconds) || !Application.CanStreamedLevelBeLoaded(startScene))
             {
                 Console.Error.WriteLine("Usage: dotnet run --project example -- [seconds (3)] [start scene (SampleScene)]");
                 return 2;
             }
 
-            // Start loads the first registered scene, as the engine plays the scene that is open:
-            // the registration starts over with the start scene's name first.
-            EngineHost.Reset();
-            EngineHost.RegisterScene(startScene, null);
-            Scenes.RegisterAll();
-            EngineHost.Start();
+            EngineHost.Start(startScene);
             EngineHost.Run(seconds);
             Console.WriteLine(EngineHost.QuitRequested ? "Run ended by Application.Quit." : $"Ran {seconds} s from {startScene} ({Time.frameCount} frames).");
             return EngineHost.Exceptions.Count == 0 ? 0 : 1;

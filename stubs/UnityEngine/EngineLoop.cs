@@ -263,8 +263,9 @@ namespace UnityEngine
             else s_Scenes.Add((name, build));
         }
 
-        /// <summary>Runs the [RuntimeInitializeOnLoadMethod] methods and loads the first registered scene.</summary>
-        public static void Start()
+        /// <summary>Runs the [RuntimeInitializeOnLoadMethod] methods and loads the scene named, or
+        /// the first registered scene, as the engine plays the scene that is open.</summary>
+        public static void Start(string sceneName = null)
         {
             QuitRequested = false;
             List<(MethodInfo m, RuntimeInitializeLoadType type)> inits = InitializeMethods();
@@ -273,7 +274,7 @@ namespace UnityEngine
             {
                 RunInits(inits, t);
             }
-            if (s_Scenes.Count > 0) SceneManager.LoadNow(s_Scenes[0].name, LoadSceneMode.Single, null);
+            if (s_Scenes.Count > 0) SceneManager.LoadNow(sceneName ?? s_Scenes[0].name, LoadSceneMode.Single, null);
             RunInits(inits, RuntimeInitializeLoadType.AfterSceneLoad);
         }
 
