@@ -21,10 +21,8 @@ namespace Tests
         /// <summary>Clicks the left mouse button, then waits past the fire rate.</summary>
         internal static void Fire()
         {
-            EngineHost.SetMouseButton(0, true);
-            Frames(1);
-            EngineHost.SetMouseButton(0, false);
-            Frames(12);
+            Press(KeyCode.Mouse0);
+            Frames(11);
         }
 
         [Fact]

@@ -228,12 +228,9 @@ namespace Tests
         public void ACostumeBoughtInTheShopIsEquippedHereAndWornBackInSampleScene()
         {
             Start();
-            Walk("Shop Stand");
-            Transform shop = Find<SELSAREL.InventorySystem.UI.JUShopUI>().transform.Find("Generated Shop Canvas/Shop Screen/Shop Panel");
-            Assert.True(EngineHost.Click(shop.Find("ProductListPanel/Products/bunny").gameObject));
-            Assert.True(EngineHost.Click(shop.Find("ProductDetailPanel/PurchaseButton").gameObject));
+            BuyAtTheShopStand("bunny");
             Press(KeyCode.Escape);
-            Walk("Costume Change");
+            Interact("Costume Change");
             Click("Yes Button");
             Frames(3);
 
@@ -244,13 +241,6 @@ namespace Tests
             Click("Yes");
             Frames(3);
             Assert.Equal("bunny", Player.GetComponentInChildren<JUCostumeManager>().EquippedCostumeId);
-        }
-
-        /// <summary>Puts the player beside the object and presses E.</summary>
-        static void Walk(string objectName)
-        {
-            Player.transform.position = GameObject.Find(objectName).transform.position + new Vector3(1.2f, 0f, 0f);
-            Press(KeyCode.E);
         }
 
         [Fact]
@@ -328,14 +318,6 @@ namespace Tests
     /// <summary>The demo ending: fade-in with music, then a click returns to the title.</summary>
     public class DemoEndingTests : SceneTest
     {
-        static void Click()
-        {
-            EngineHost.SetMouseButton(0, true);
-            EngineHost.Step();
-            EngineHost.SetMouseButton(0, false);
-            EngineHost.Step();
-        }
-
         [Fact]
         public void TheExampleStartsInTheSceneItsSecondArgumentNames()
         {
@@ -360,10 +342,10 @@ namespace Tests
             Assert.Equal(1f, picture.color.a, 3);
             Assert.Equal(1f, music.volume, 3);
 
-            Click();
+            Press(KeyCode.Mouse0);
             Assert.Equal("DemoEnding", SceneManager.GetActiveScene().name);
             Seconds(3f);
-            Click();
+            Press(KeyCode.Mouse0);
             Frames(3);
             Assert.Equal("TitleScene", SceneManager.GetActiveScene().name);
         }

@@ -3,7 +3,6 @@ using Example;
 using LANSATIA.SaveLoad;
 using SELSAREL.CostumeSystem;
 using SELSAREL.InventorySystem;
-using SELSAREL.InventorySystem.UI;
 using SELSAREL.ItemSystem;
 using SELSAREL.SceneManagement;
 using SELSAREL.WeaponSystem;
@@ -110,11 +109,7 @@ namespace Tests
         public void CurrencySpentInOneRunIsStillSpentInTheNext()
         {
             Start();
-            Player.transform.position = GameObject.Find("Shop Stand").transform.position + new Vector3(1.2f, 0f, 0f);
-            Press(KeyCode.E);
-            Transform panel = Find<JUShopUI>().transform.Find("Generated Shop Canvas/Shop Screen/Shop Panel");
-            Assert.True(EngineHost.Click(panel.Find("ProductListPanel/Products/bunny").gameObject));
-            Assert.True(EngineHost.Click(panel.Find("ProductDetailPanel/PurchaseButton").gameObject));
+            BuyAtTheShopStand("bunny");
             Assert.Equal(0, Inventory.Currency);
 
             NewRun();

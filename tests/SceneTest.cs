@@ -50,6 +50,22 @@ namespace Tests
             EngineHost.Step();
         }
 
+        /// <summary>Stands the player beside the object and presses E.</summary>
+        protected static void Interact(string objectName)
+        {
+            Player.transform.position = GameObject.Find(objectName).transform.position + new Vector3(1.2f, 0f, 0f);
+            Press(KeyCode.E);
+        }
+
+        /// <summary>Opens the shop at its stand and buys the product through the shop screen.</summary>
+        protected static void BuyAtTheShopStand(string product)
+        {
+            Interact("Shop Stand");
+            Transform panel = Find<SELSAREL.InventorySystem.UI.JUShopUI>().transform.Find("Generated Shop Canvas/Shop Screen/Shop Panel");
+            Assert.True(EngineHost.Click(panel.Find("ProductListPanel/Products/" + product).gameObject));
+            Assert.True(EngineHost.Click(panel.Find("ProductDetailPanel/PurchaseButton").gameObject));
+        }
+
         public virtual void Dispose()
         {
             Exception[] thrown = EngineHost.Exceptions.ToArray();

@@ -191,12 +191,6 @@ namespace Tests
         static string Text(string path) => Panel.Find(path).GetComponent<UnityEngine.UI.Text>().text;
         static bool Click(string path) => EngineHost.Click(Panel.Find(path).gameObject);
 
-        static void StandBy(string objectName)
-        {
-            Player.transform.position = GameObject.Find(objectName).transform.position + new Vector3(1.2f, 0f, 0f);
-            Press(KeyCode.E);
-        }
-
         [Fact]
         public void TheStandOpensTheShopWhereTheSelectedProductIsBought()
         {
@@ -206,7 +200,7 @@ namespace Tests
             CursorLockMode lockBefore = Cursor.lockState;
             bool visibleBefore = Cursor.visible;
 
-            StandBy("Shop Stand");
+            Interact("Shop Stand");
             Assert.True(ui.IsOpen);
             Assert.True(SELSAREL.InventorySystem.UI.JUShopUI.IsAnyShopOpen);
             Assert.True(SELSAREL.UI.JUBlockingUIState.IsAnyOpen);
@@ -258,7 +252,7 @@ namespace Tests
         {
             Start();
             Find<JUShop>().GetProduct("maid").PurchaseLocked = true;
-            StandBy("Shop Stand");
+            Interact("Shop Stand");
             Assert.True(Click("ProductListPanel/Products/maid"));
             Assert.Equal("【製品版で解放されます】", Text("ProductDetailPanel/PurchaseButton/Text"));
             Assert.False(Panel.Find("ProductDetailPanel/PurchaseButton").GetComponent<UnityEngine.UI.Button>().interactable);
@@ -277,14 +271,14 @@ namespace Tests
             var ui = Find<SELSAREL.InventorySystem.UI.JUShopUI>();
             Assert.True(stand.CanInteract(null));
 
-            StandBy("Shop Stand");
+            Interact("Shop Stand");
             Assert.False(stand.CanInteract(null));
             Press(KeyCode.Escape);
 
-            StandBy("Sortie Board");
+            Interact("Sortie Board");
             Assert.True(SELSAREL.SceneManagement.JUSortieUI.IsAnySortieOpen);
             Assert.False(stand.CanInteract(null));
-            StandBy("Shop Stand");
+            Interact("Shop Stand");
             Assert.False(ui.IsOpen);
             Press(KeyCode.Escape);
             Assert.False(SELSAREL.SceneManagement.JUSortieUI.IsAnySortieOpen);
