@@ -146,7 +146,7 @@ public class AnimationPreviewManager : MonoBehaviour
     public bool LoopPlayback => loopPlayback;
 
     /// <summary>Groundグリッドが表示されているかどうか</summary>
-    public bool IsGridVisible => !useRifleGirlDomeBackground ? gridRoot == null || gridRoot.activeSelf : gridVisibleBeforeDome;
+    public bool IsGridVisible => !useRifleGirlDomeBackground ? gridRoot != null && gridRoot.activeSelf : gridVisibleBeforeDome;
 
     private void Awake()
     {

@@ -175,6 +175,14 @@ namespace Tests
             Player.transform.position = new Vector3(0f, 0f, 20f);
             Seconds(0.5f);
             Assert.False(root.activeSelf);
+
+            // A player put away inside the zone sends no exit; the hint still goes.
+            Player.transform.position = zone.transform.position;
+            Seconds(0.5f);
+            Assert.True(root.activeSelf);
+            Player.SetActive(false);
+            Seconds(0.5f);
+            Assert.False(root.activeSelf);
         }
 
         [Fact]

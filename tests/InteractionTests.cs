@@ -389,11 +389,15 @@ namespace Tests
             Assert.True(Find<TPSCameraController>().enabled);
             Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
 
+            // Opened again while open, it still gives the camera and the cursor back on closing.
             Press(KeyCode.E);
             Assert.True(JUSortieUI.IsAnySortieOpen);
+            Assert.True(Find<JUSortieUI>().OpenSortie());
             Assert.True(Click("Close"));
             Assert.False(JUSortieUI.IsAnySortieOpen);
             Assert.True(Controller.CanMove);
+            Assert.True(Find<TPSCameraController>().enabled);
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         }
 
         [Fact]

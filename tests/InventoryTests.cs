@@ -270,10 +270,34 @@ namespace Tests
             Seconds(1f);
             Assert.Equal("残敵数<size=30>2</size>体", text.text);
 
+            // A tagged root whose health sits on a child, put away when killed, counts as dead.
+            var root = new GameObject("Tagged Enemy Root") { tag = "Enemy" };
+            var body = new GameObject("Body");
+            body.transform.SetParent(root.transform, false);
+            JUHealth bodyHealth = body.AddComponent<JUHealth>();
+            Seconds(1f);
+            Assert.Equal("残敵数<size=30>3</size>体", text.text);
+            bodyHealth.Kill();
+            root.SetActive(false);
+
             enemies[1].Kill();
             enemies[2].Kill();
             Seconds(1f);
             Assert.Equal("殲滅完了", text.text);
+        }
+
+        [Fact]
+        public void AStageLoadedBesideAnotherKeepsItsEnemyCounterInItself()
+        {
+            Example.Scenes.RegisterStageScene();
+            Start();
+            SceneManager.LoadScene("Stage01", LoadSceneMode.Additive);
+            Frames(2);
+
+            var counter = Find<JUEnemyCounterUI>();
+            Assert.Equal("Stage01", counter.gameObject.scene.name);
+            Text text = Object.FindObjectsOfType<Text>().First(t => t.name == "Enemy Counter Text");
+            Assert.Equal(counter.gameObject.scene, text.transform.root.gameObject.scene);
         }
 
         [Fact]

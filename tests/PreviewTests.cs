@@ -57,6 +57,18 @@ namespace Tests
             Assert.True(grid.activeSelf);
             manager.ToggleGrid();
             Assert.False(grid.activeSelf);
+
+            // A manager that made no grid on start makes and shows one on the first toggle.
+            var later = new GameObject("Later Manager");
+            later.SetActive(false);
+            var gridless = later.AddComponent<AnimationPreviewManager>();
+            gridless.createGridOnStart = false;
+            gridless.useRifleGirlDomeBackground = false;
+            later.SetActive(true);
+            Assert.False(gridless.IsGridVisible);
+            gridless.ToggleGrid();
+            Assert.True(gridless.IsGridVisible);
+            Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name == "Preview Grid");
         }
 
         [Fact]

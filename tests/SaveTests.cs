@@ -87,6 +87,17 @@ namespace Tests
             Assert.True(Gun("P226").InfiniteAmmo);
             Assert.Equal(Item("Benelli M4").ItemSwitchID, Inventory.CurrentRightHandItemID);
             Assert.Equal("hada", Costumes.EquippedCostumeId);
+
+            // A later item that shares the medkit's switch id keeps its own saved state.
+            var ration = new GameObject("Ration").AddComponent<JUItem>();
+            ration.ItemName = "Ration";
+            ration.transform.SetParent(Item("Medkit").transform.parent, false);
+            Inventory.SetupItems();
+            Persistence.SaveNow();
+            Item("Medkit").ItemQuantity = 1;
+            Persistence.LoadNow();
+            Assert.True(Item("Medkit").Unlocked);
+            Assert.Equal(3, Item("Medkit").ItemQuantity);
         }
 
         [Fact]
@@ -197,6 +208,13 @@ namespace Tests
             LoadThroughLoadingScreen("SampleScene");
 
             Assert.Equal("hada", Costumes.EquippedCostumeId);
+
+            // A locked preview id falls back to the default costume; the unlocked ones stay unlocked.
+            PlayerPrefs.SetString("JU_PREVIEW_EQUIPPED_COSTUME_default", "bunny");
+            LoadThroughLoadingScreen("Hub");
+
+            Assert.Equal("costume_a", Costumes.EquippedCostumeId);
+            Assert.True(Costumes.IsUnlocked("hada"));
         }
 
         [Fact]

@@ -245,6 +245,36 @@ namespace Tests
             Assert.True(Find<SELSAREL.CameraSystems.TPSCameraController>().enabled);
             Assert.Equal(lockBefore, Cursor.lockState);
             Assert.Equal(visibleBefore, Cursor.visible);
+
+            // Opened again while open, it still gives the camera and the cursor back on closing.
+            Interact("Shop Stand");
+            Assert.True(ui.OpenShop());
+            Press(KeyCode.Escape);
+            Assert.True(Controller.CanMove);
+            Assert.True(Find<SELSAREL.CameraSystems.TPSCameraController>().enabled);
+            Assert.Equal(lockBefore, Cursor.lockState);
+            Assert.Equal(visibleBefore, Cursor.visible);
+        }
+
+        [Fact]
+        public void AHandBuiltShopScreenBuysThroughItsPurchaseButton()
+        {
+            Start();
+            var screen = new GameObject("Hand-Built Shop Screen", typeof(RectTransform));
+            var rows = Example.Scenes.AddUI<RectTransform>("Rows", screen.transform, new Vector2(300f, 200f));
+            var purchase = Example.Scenes.AddUI<UnityEngine.UI.Image>("Buy", screen.transform, new Vector2(100f, 40f)).gameObject.AddComponent<UnityEngine.UI.Button>();
+            var host = new GameObject("Hand-Built Shop");
+            host.SetActive(false);
+            var ui = host.AddComponent<SELSAREL.InventorySystem.UI.JUShopUI>();
+            Example.Inspector.Set(ui, "shopScreen", screen);
+            Example.Inspector.Set(ui, "productsRoot", rows);
+            Example.Inspector.Set(ui, "purchaseButton", purchase);
+            host.SetActive(true);
+
+            Assert.True(ui.OpenShop());
+            Assert.True(EngineHost.Click(purchase.gameObject));
+            Assert.Equal(900, Buyer.Currency);
+            Assert.Equal(1, Find<JUShop>().GetProduct("smg_ammo").PurchasedCount);
         }
 
         [Fact]

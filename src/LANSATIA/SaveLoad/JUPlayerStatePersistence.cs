@@ -147,6 +147,19 @@ namespace LANSATIA.SaveLoad
         }
 
         /// <summary>
+        /// A disable ends the autosave routine, so a later enable starts it again; the first one
+        /// starts in Start.
+        /// </summary>
+        private void OnEnable()
+        {
+            if (autoSave && autoSaveRoutine != null)
+            {
+                StopCoroutine(autoSaveRoutine);
+                autoSaveRoutine = StartCoroutine(AutoSaveRoutine());
+            }
+        }
+
+        /// <summary>
         /// OnApplicationQuit runs before OnDisable, so this flag stops a second save during
         /// shutdown.
         /// </summary>
@@ -566,7 +579,7 @@ namespace LANSATIA.SaveLoad
 
         /// <summary>
         /// Returns the first match in AllItems, so items that share a name resolve to the earliest
-        /// one.
+        /// one. An item matched by name wins over an earlier one that only shares the switch id.
         /// </summary>
         private JUItem FindItem(ItemState state)
         {
@@ -575,6 +588,7 @@ namespace LANSATIA.SaveLoad
                 return null;
             }
 
+            JUItem switchIdMatch = null;
             foreach (JUItem item in inventory.AllItems)
             {
                 if (item == null)
@@ -584,11 +598,19 @@ namespace LANSATIA.SaveLoad
 
                 if (IsSameItem(item, state))
                 {
-                    return item;
+                    if (item.ItemName == state.ItemName || item.name == state.GameObjectName)
+                    {
+                        return item;
+                    }
+
+                    if (switchIdMatch == null)
+                    {
+                        switchIdMatch = item;
+                    }
                 }
             }
 
-            return null;
+            return switchIdMatch;
         }
 
         /// <summary>

@@ -36,6 +36,7 @@ namespace SELSAREL.CostumeSystem
         [SerializeField] private JUFootPlacement footwearFootPlacement;
 
         private string equippedCostumeId = "";
+        private bool initialLocksApplied;
         private readonly Dictionary<SkinnedMeshRenderer, float[]> defaultBlendShapeWeights = new Dictionary<SkinnedMeshRenderer, float[]>();
 
         public string EquippedCostumeId
@@ -416,8 +417,10 @@ namespace SELSAREL.CostumeSystem
                 if (costume == null)
                     continue;
 
+                // An initially locked costume is locked by the first refresh only, so a later
+                // refresh keeps an unlock earned since.
                 if (IsInitiallyLockedCostume(costume.CostumeId))
-                    costume.IsUnlocked = false;
+                    costume.IsUnlocked &= initialLocksApplied;
                 else if (IsAlwaysUnlockedCostume(costume.CostumeId))
                     costume.IsUnlocked = true;
                 else if (RequiresShopPurchase(costume))
@@ -425,6 +428,9 @@ namespace SELSAREL.CostumeSystem
                 else if (costume.UnlockedByDefault || (KeepDefaultUnlocked && costume.CostumeId == DefaultCostumeId))
                     costume.IsUnlocked = true;
             }
+
+            if (Costumes.Count > 0)
+                initialLocksApplied = true;
         }
 
         private bool GetBaseUnlockState(CostumeEntry costume)

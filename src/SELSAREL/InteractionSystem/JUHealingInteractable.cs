@@ -160,6 +160,15 @@ namespace SELSAREL.InteractionSystem
         }
 
         /// <summary>
+        /// The dialog lives under the shared canvas, so it goes with this component.
+        /// </summary>
+        private void OnDestroy()
+        {
+            if (dialogRoot != null)
+                Destroy(dialogRoot);
+        }
+
+        /// <summary>
         /// The camera controller can lock the cursor again on any frame, so the unlock is reapplied
         /// every frame while the dialog is open rather than only once in OpenDialog.
         /// </summary>
@@ -211,18 +220,18 @@ namespace SELSAREL.InteractionSystem
             if (player == null)
                 return null;
 
-            // This also writes the targetHealth field, so CanInteract and ConfirmHeal overwrite
-            // the health reference that RestoreTargetDamageState later uses. The component itself
-            // is searched first, then children, then parents.
-            targetHealth = player.GetComponent<IHealth>();
+            // Only the callers write the targetHealth field, so ConfirmHeal leaves the health that
+            // RestoreTargetDamageState later uses untouched. The component itself is searched
+            // first, then children, then parents.
+            IHealth health = player.GetComponent<IHealth>();
 
-            if (targetHealth == null)
-                targetHealth = player.GetComponentInChildren<IHealth>();
+            if (health == null)
+                health = player.GetComponentInChildren<IHealth>();
 
-            if (targetHealth == null)
-                targetHealth = player.GetComponentInParent<IHealth>();
+            if (health == null)
+                health = player.GetComponentInParent<IHealth>();
 
-            return targetHealth;
+            return health;
         }
 
         private void OpenDialog()

@@ -88,11 +88,16 @@ namespace SELSAREL.SceneManagement
         }
 
         /// <summary>
-        /// OnDisable and OnDestroy clear only the open flags. The camera, cursor and movement are
-        /// restored only by CloseSortie.
+        /// A screen still open when this is disabled or destroyed is closed, so the camera, cursor
+        /// and movement are given back; otherwise only the open flags are cleared.
         /// </summary>
         private void OnDisable()
         {
+            if (sortieScreen && sortieScreen.activeSelf)
+            {
+                CloseSortie();
+            }
+
             ResetOpenState();
         }
 
@@ -160,15 +165,19 @@ namespace SELSAREL.SceneManagement
             ApplyBoardPresentation();
 
             // The cursor state is saved before ShowSortieCursor changes it, so CloseSortie can put
-            // it back. If this is called again while already open, the saved values are the
-            // unlocked ones.
-            defaultMouseVisible = Cursor.visible;
-            defaultMouseLock = Cursor.lockState;
-            DisableCameraLook();
+            // it back. A call while already open keeps the values and the camera controllers
+            // taken by the first open.
+            if (!IsOpen)
+            {
+                defaultMouseVisible = Cursor.visible;
+                defaultMouseLock = Cursor.lockState;
+                DisableCameraLook();
+            }
+
             ShowSortieCursor();
             // The character is looked up again in case the inventory was passed in by this call
             // rather than found in ResolveDefaults.
-            if (disableMoveWhileOpen && character == null && playerInventory)
+            if (disableMoveWhileOpen && playerInventory)
             {
                 character = playerInventory.GetComponent<JUCharacterController>();
             }
@@ -187,11 +196,10 @@ namespace SELSAREL.SceneManagement
             // The cursor is shown a second time after the screen and blocking state are turned on,
             // in case a listener reacting to them locked it again.
             ShowSortieCursor();
-            // Cards are built before a stage is selected, so none is highlighted yet. The
-            // highlight appears once the player clicks a card, because SelectStage rebuilds every
-            // card.
-            BuildStageCards();
+            // The stage is selected before the cards are built, so its card is highlighted at
+            // once; SelectStage rebuilds every card for a later click.
             SelectFirstAvailableStage();
+            BuildStageCards();
             SetFeedback(string.Empty);
             ApplyRuntimeTextStyles();
             return true;
@@ -329,6 +337,11 @@ namespace SELSAREL.SceneManagement
             {
                 if (stageCards[i])
                 {
+                    foreach (Text text in stageCards[i].GetComponentsInChildren<Text>(true))
+                    {
+                        textBasePositions.Remove(text.rectTransform);
+                    }
+
                     Destroy(stageCards[i]);
                 }
             }
@@ -659,9 +672,9 @@ namespace SELSAREL.SceneManagement
             targetText.fontSize = Mathf.Max(1, style.FontSize);
 
             RectTransform rect = targetText.rectTransform;
-            // Base positions are keyed by RectTransform and never removed, so texts on destroyed
-            // stage cards keep their entries; cards rebuilt on each selection start from their
-            // freshly created position.
+            // Base positions are keyed by RectTransform; BuildStageCards removes the entries of
+            // the cards it destroys, and the rebuilt cards start from their freshly created
+            // position.
             if (!textBasePositions.TryGetValue(rect, out Vector2 basePosition))
             {
                 basePosition = rect.anchoredPosition;

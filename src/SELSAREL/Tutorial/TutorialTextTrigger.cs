@@ -198,7 +198,8 @@ namespace SELSAREL.Tutorial
             // still balances the count.
             touchingTargets.Add(other);
 
-            if (message.ShowOnlyOnce && hasShownOnce)
+            // Another collider of a target already inside does not show the hint again.
+            if (isShowing || (message.ShowOnlyOnce && hasShownOnce))
             {
                 return;
             }
@@ -225,6 +226,18 @@ namespace SELSAREL.Tutorial
             if (!isShowing && (!message.ShowOnlyOnce || !hasShownOnce))
             {
                 Show();
+            }
+        }
+
+        /// <summary>
+        /// A collider destroyed, disabled or deactivated inside the zone sends no exit, so it is
+        /// dropped here; the hint hides when it was the last one.
+        /// </summary>
+        private void Update()
+        {
+            if (touchingTargets.RemoveWhere(c => c == null || !c.enabled || !c.gameObject.activeInHierarchy) > 0 && touchingTargets.Count == 0)
+            {
+                Hide();
             }
         }
 
@@ -416,9 +429,11 @@ namespace SELSAREL.Tutorial
                 return;
             }
 
-            // The generated UI is built once per component. Later calls only restyle it.
+            // The generated UI is built once per component. Later calls move it to the canvas in use
+            // and restyle it.
             if (generatedRoot != null)
             {
+                generatedRoot.transform.SetParent(canvas.TargetCanvas.transform, false);
                 ApplyStyles();
                 return;
             }

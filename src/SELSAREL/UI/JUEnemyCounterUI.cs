@@ -424,19 +424,20 @@ namespace SELSAREL.UI
         /// <summary>
         /// The dead flag is looked up on the object itself, then its children, then its parents, so
         /// the tag can sit on either the root or a child of the health component. An object with no
-        /// IIsDead is treated as alive.
+        /// IIsDead is treated as alive. Inactive ones are searched too, so an enemy deactivated on
+        /// death is still found dead.
         /// </summary>
         private bool IsDead(GameObject enemy)
         {
             IIsDead target = enemy.GetComponent<IIsDead>();
             if (target == null)
             {
-                target = enemy.GetComponentInChildren<IIsDead>();
+                target = enemy.GetComponentInChildren<IIsDead>(true);
             }
 
             if (target == null)
             {
-                target = enemy.GetComponentInParent<IIsDead>();
+                target = enemy.GetComponentInParent<IIsDead>(true);
             }
 
             return target != null && target.IsDead;
@@ -833,6 +834,9 @@ namespace SELSAREL.UI
             // A GraphicRaycaster is added, but every element turns off raycastTarget, so this HUD
             // never blocks clicks.
             GameObject canvasObject = new GameObject("Enemy Counter Canvas", typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
+            // New objects go to the active scene, so the canvas is moved to this counter's scene
+            // to be unloaded with it.
+            SceneManager.MoveGameObjectToScene(canvasObject, gameObject.scene);
             Canvas canvas = canvasObject.GetComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             // A high sorting order draws the HUD above overlay canvases that keep the default

@@ -226,6 +226,9 @@ namespace SELSAREL.InventorySystem.UI
             // The screen starts hidden; only OpenShop shows it.
             if (shopScreen) shopScreen.SetActive(false);
             if (closeButton) closeButton.onClick.AddListener(CloseShop);
+            // The lambda reads selectedProduct when clicked, so the button always buys the product
+            // selected at that moment; a hand-built button is wired here as a generated one is.
+            if (purchaseButton) purchaseButton.onClick.AddListener(() => PurchaseProduct(selectedProduct));
             ResolveDefaults();
         }
 
@@ -404,15 +407,19 @@ namespace SELSAREL.InventorySystem.UI
             // computed.
             activeShop.BuyerInventory = buyerInventory;
 
-            // The cursor state is saved before this screen changes it, so CloseShop can restore
-            // the gameplay cursor. Opening twice without closing would save the shop's own
-            // unlocked cursor instead.
-            defaultMouseVisible = Cursor.visible;
-            defaultMouseLock = Cursor.lockState;
+            // The cursor state and the camera controllers are taken only when the screen is not
+            // already open, so CloseShop restores the gameplay cursor and cameras, not the shop's
+            // own unlocked cursor and already disabled controllers.
+            if (!IsOpen)
+            {
+                defaultMouseVisible = Cursor.visible;
+                defaultMouseLock = Cursor.lockState;
+                DisableCameraLook();
+            }
 
-            DisableCameraLook();
             ShowShopCursor();
-            if (disableMoveWhileOpen && character == null && buyerInventory)
+            // The character is taken from the current buyer, which may differ from an earlier open.
+            if (disableMoveWhileOpen && buyerInventory)
             {
                 character = buyerInventory.GetComponent<JUCharacterController>();
             }
@@ -584,10 +591,9 @@ namespace SELSAREL.InventorySystem.UI
             rect.anchorMin = new Vector2(0f, 1f);
             rect.anchorMax = new Vector2(1f, 1f);
             rect.pivot = new Vector2(0.5f, 1f);
-            // Rows are placed by index with a fixed 62-unit stride, not productRowHeight, so a row
-            // height above 62 makes rows overlap and a smaller one leaves wider gaps. Example: the
-            // third row (index 2) sits 124 units below the top.
-            rect.anchoredPosition = new Vector2(0f, -index * 62f);
+            // Rows are placed by index with a stride of productRowHeight plus a 4-unit gap. Example:
+            // with the default height 58, the third row (index 2) sits 124 units below the top.
+            rect.anchoredPosition = new Vector2(0f, -index * (productRowHeight + 4f));
             rect.sizeDelta = new Vector2(0f, productRowHeight);
 
             Button button = card.AddComponent<Button>();
@@ -1167,9 +1173,6 @@ namespace SELSAREL.InventorySystem.UI
             purchaseButtonText = purchaseButton.GetComponentInChildren<Text>();
             purchaseButtonText.color = purchaseButtonTextColor;
             SetRect(purchaseButton.transform as RectTransform, new Vector2(0.14f, 0.070f), new Vector2(0.86f, 0.200f), Vector2.zero, Vector2.zero);
-            // The lambda reads selectedProduct when clicked, so the button always buys the product
-            // selected at that moment.
-            purchaseButton.onClick.AddListener(() => PurchaseProduct(selectedProduct));
             ApplyRuntimeStyle();
         }
 
